@@ -1,0 +1,374 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Runtime.InteropServices;
+using Aladdin.Services;
+
+namespace Aladdin.Utils.Docman2
+{
+
+    public class ORCA
+    {
+        /// <summary>
+        /// One shared encoder and decoder serve every static call, so this class has no protection
+        /// for use from several threads at once.
+        /// </summary>
+        private static System.Text.Encoder  g_1251Encoder = System.Text.Encoding.GetEncoding(1251).GetEncoder();
+        private static System.Text.Decoder  g_1251Decoder = System.Text.Encoding.GetEncoding(1251).GetDecoder();
+
+        private static byte[][] g_libraryList = null;
+        private static StringBuilder g_compileErrors = new StringBuilder();
+        /// <summary>
+        /// The delegate is kept in a static field so the garbage collector cannot reclaim it while
+        /// native code may still call it during SaveEntry.
+        /// </summary>
+        private static CompileErrorCallback g_compileErrorCallback = new CompileErrorCallback(RegisterCompilerError);
+        private static String g_backupPath = null;
+        private static Hashtable g_library2fullpath = null;
+
+        private struct CompileErrorInfo
+        {
+            public Int16 Level;
+            public string MessageNumber;
+            public string MessageText;
+            public UInt16 ColumnNumber;
+            public UInt16 LineNumber;
+        }
+
+        private struct ReferenceInfo
+        {
+            public string LibraryName;
+            public string EntryName;
+            public Int16 EntryType;
+            public Int16 ReferenceType;
+        }
+
+        private delegate void ReferenceInfoCallback();
+        private delegate void CompileErrorCallback(ref CompileErrorInfo errorInfo, IntPtr userData);
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "OpenSession")]
+        private static extern bool ORCA_OpenSession();
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "CloseSession")]
+        private static extern bool ORCA_CloseSession();
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "SetLibraryList")]
+        private static extern bool ORCA_SetLibraryList(string [] libraryList, int libCount);
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "GetEntryInfo")]
+        private static extern bool ORCA_GetEntryInfo(
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 257, SizeParamIndex = 0)]
+                byte[] library,
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 257, SizeParamIndex = 0)]
+                byte[] entry,
+            out int textLength,
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 256, SizeParamIndex = 0)]
+                byte[] comment);
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "LoadEntry")]
+        private static extern bool ORCA_LoadEntry(
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 257)]
+                byte[] library,
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 257)]
+                byte[] entry,
+            int textLength,
+            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
+                byte[] text);
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "SaveEntry")]
+        private static extern bool ORCA_SaveEntry(
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 257)]
+                byte[] library,
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 257)]
+                byte[] entry,
+            int textLength,
+       		[MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
+                byte[] text,
+            [MarshalAs(UnmanagedType.LPArray, SizeConst = 256)]
+                byte[] comment, 
+            CompileErrorCallback callback);
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "GetErrorMessageLength")]
+        private static extern void ORCA_GetErrorMessageLength(out int length);
+
+        [DllImport("orca.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "GetErrorMessage")]
+        private static extern void ORCA_GetErrorMessage([MarshalAs(UnmanagedType.LPArray)] byte[] errorMessage);
+
+        private static string bts(byte[] data)
+        {
+            char[] msg = null;
+            int I = 0;
+
+            // Only 256-byte buffers, such as the comment header, are treated as zero-terminated
+            // and cut at the first 0. Any other length is decoded in full, so entry text and error
+            // messages keep any trailing bytes.
+            if(data.Length == 256)
+            for (; I < data.Length && data[I] != 0; I++);
+            else I = data.Length;
+
+            msg = new char[I];
+            g_1251Decoder.GetChars(data, 0, I, msg, 0);
+
+            return new string(msg);
+        }
+
+        /// <summary>
+        /// Code page 1251 is a single-byte encoding, so the output has exactly one byte per char,
+        /// for example "ab" gives 2 bytes. No terminating zero is appended. A null string gives an
+        /// empty array.
+        /// </summary>
+        private static byte[] stb(string data)
+        {
+            if (data == null) return (new byte[] { });
+
+            byte[] res = new byte[data.Length];
+            char[] source = data.ToCharArray();
+
+            g_1251Encoder.GetBytes(source, 0, source.Length, res, 0, true);
+            return res;
+        }
+
+        private static string GetErrorMessage()
+        {
+            int length = 0;
+            byte[] msg = null;
+
+            ORCA_GetErrorMessageLength(out length);
+            msg = new byte[length];
+            ORCA_GetErrorMessage(msg);
+
+            return bts(msg);
+        }
+
+        /// <summary>
+        /// Native callback for each compile error reported during SaveEntry. Messages build up in
+        /// g_compileErrors, one per line, until the next SaveEntry clears them.
+        /// </summary>
+        private static void RegisterCompilerError(ref CompileErrorInfo errorInfo, IntPtr userData)
+        {
+            if (0 < g_compileErrors.Length) g_compileErrors.Append(Environment.NewLine);
+            g_compileErrors.Append("Ошибка (");
+            g_compileErrors.Append(errorInfo.MessageNumber);
+            g_compileErrors.Append(") строка ");
+            g_compileErrors.Append(errorInfo.LineNumber);
+            g_compileErrors.Append(" символ ");
+            g_compileErrors.Append(errorInfo.ColumnNumber);
+            g_compileErrors.Append(" : ");
+            g_compileErrors.Append(errorInfo.MessageText);
+        }
+
+        /// <summary>
+        /// Must run before SetLibraryList and BackupLibrary, because it creates the file-name map
+        /// and fixes the backup folder for the whole session.
+        /// </summary>
+        public  static void OpenSession()
+        {
+			DateTime now = DateTime.Now;
+			
+            try
+            {
+                if (!ORCA_OpenSession()) throw new Exception(GetErrorMessage());
+                if (g_library2fullpath == null) g_library2fullpath = new Hashtable();
+                // The map is cleared on every session open, so libraries must be listed again
+                // after each OpenSession.
+                g_library2fullpath.Clear();
+                // The folder name joins day, month, year, hour, minute and second without padding
+                // or separators. For example, 1 Feb 2023 12:03:04 becomes "122023123 4"-style
+                // digits, "1220231234", so different moments can produce the same folder name.
+                g_backupPath = AppConfig.GetNode(@"DOCMAN\DATAWINDOW").GetString("BackupPath")
+                    + @"\" + now.Day + now.Month + now.Year + now.Hour + now.Minute + now.Second + @"\";
+            }
+            catch (Exception)
+            {
+                throw new AladdinException("Сессия работы с ORCA не открыта.");
+            }
+        }
+
+        public  static void CloseSession()
+        {
+            try
+            {
+                ORCA_CloseSession();
+            }
+            catch (Exception)
+            {
+                throw new AladdinException("Сессия работы с ORCA не закрыта.");
+            }
+        }
+
+        public  static void SetLibraryList(StringBuilder log, string libraryList)
+        {
+            StringCollection files = new StringCollection();
+            string [] result = null;
+            string fileName = string.Empty;
+            string errors = string.Empty;
+            int I = 0;
+            int IG = 0;
+            AladdinException exx = null;
+ 
+            try
+            {
+                AppConfig.GetNode(@"DOCMAN\DATAWINDOW").GetString("Aladdin");
+                result = libraryList.Split(new char[] { ',' });
+
+                for (I = 0; I < result.Length; I++)
+                {
+                    if (File.Exists(result[I]))
+                                files.Add(result[I]);
+                    else
+                    {
+                        log.Append("===================================================");
+                        log.Append(Environment.NewLine);
+                        log.Append("Библиотека из списка не найдена по указанному пути.");
+                        log.Append(Environment.NewLine);
+                        log.Append("Библиотека: ");
+                        log.Append(Path.GetFileNameWithoutExtension(result[I]));
+                        log.Append(Environment.NewLine);
+                        log.Append("Путь: ");
+                        log.Append(result[I]);
+                        log.Append(Environment.NewLine);
+                    }
+                }
+                // Every .pbd file in this fixed folder is appended after the configured libraries,
+                // so configured entries win on duplicate names.
+                files.AddRange(Directory.GetFiles(@"c:\aladdin\304\","*.pbd"));
+                result = new string[files.Count];
+                files.CopyTo(result, 0);
+                g_libraryList = new byte[result.Length][];
+
+                // Собираем список для последующего использования при оценке ссылок из DataWindow.
+                // Поскольку среди библиотек могут быть библиотеки с одинаковыми именами, 
+                // при формировании списка убираем повторения и берем только первую библиотеку из списка,
+                // чтобы не удивляться впоследствии, что ссылка указывает на неперврую библиотеку и ее не найти.
+                for (IG = 0; IG < result.Length; IG++)
+                {
+                    fileName = Path.GetFileName(result[IG]);
+                    // Only the first library with a given file name gets a slot in g_libraryList.
+                    // Later duplicates leave their slot null, so the array can hold null gaps
+                    // while its length still equals result.Length.
+                    if (!g_library2fullpath.Contains(fileName))
+                    {
+                        g_library2fullpath.Add(fileName, result[IG]);
+                        g_libraryList[IG] = stb(result[IG]);
+                    }
+                }
+
+                // The native list receives the full result array, duplicates included, not the
+                // deduplicated g_libraryList.
+                if (!ORCA_SetLibraryList(result, result.Length))
+                {
+                    throw new Exception(GetErrorMessage());
+                }
+            }
+            catch (Exception)
+            {
+                exx = new AladdinException("Список библиотек не установлен.");
+                exx.AddParameter("Список библиотек", libraryList);
+            }
+        }
+
+        /// <summary>
+        /// Copies a library once per session. If a copy with the same file name already exists in
+        /// the session folder, it is not overwritten, so the copy always holds the state from
+        /// before the first save.
+        /// </summary>
+        private static void BackupLibrary(string library)
+        {
+            string copy = string.Empty;
+
+            if (!Directory.Exists(g_backupPath))
+            {
+                Directory.CreateDirectory(g_backupPath);
+            }
+
+            // The short name passed in must match a file name registered by SetLibraryList,
+            // otherwise the save is refused before anything is written.
+            if (g_library2fullpath.Contains(library))
+            {
+                library = (string)g_library2fullpath[library];
+            }
+            else
+            {
+                throw new Exception("Библиотека отсутствует в списке.");
+            }
+
+            copy = g_backupPath + "\\" + Path.GetFileName(library);
+
+            if (!File.Exists(copy))
+            {
+                File.Copy(library, copy);
+            }
+        }
+
+        public static void LoadEntry(ref string library, string entry, out string text, out string comment)
+        {
+            byte[] buffer = null, header = null, libraryArray = null, entryArray = null;
+            int length = 0, I = 0;
+            bool ok = false;
+
+            try
+            {
+                entryArray = stb(entry);
+                libraryArray = stb(library);
+                header = new byte[256];
+                ok = ORCA_GetEntryInfo(libraryArray, entryArray, out length, header);
+                for (; I < g_libraryList.Length && !ok; I++) ok = ORCA_GetEntryInfo(g_libraryList[I], entryArray, out length, header);    
+                if (!ok ) 
+                {
+                    throw new Exception("Библиотека pbl, содержащая указанный datawindow, не найдена.");
+                }
+                if (0 < I) libraryArray = g_libraryList[I - 1];
+                library = Path.GetFileName(bts(libraryArray));
+                // The length comes from GetEntryInfo for whichever library matched, so the buffer
+                // fits that library's entry.
+                buffer = new byte[length];
+                if (!ORCA_LoadEntry(libraryArray, entryArray, length, buffer))
+                {
+                    throw new Exception(GetErrorMessage());
+                }
+                text = bts(buffer);
+                // The comment is decoded up to its first zero byte, then trimmed of spaces.
+                comment = bts(header).Trim();
+            }
+            catch (Exception xx)
+            {
+                AladdinException exx = new AladdinException("Данные datawindow не загружены.", xx);
+                exx.AddParameter("Библиотека", library);
+                exx.AddParameter("Запись", entry);
+                throw exx;
+            }
+        }
+
+        public static void SaveEntry(string library, string entry, string text, string comment)
+        {
+            byte[] libraryArray = null, entryArray = null, textArray = null, commentArray = null;
+
+            try
+            {
+                libraryArray = stb(library);
+                entryArray = stb(entry);
+                textArray = stb(text);
+                commentArray = stb(comment);
+                // Clears errors from any earlier save so that only this save's compile messages
+                // remain.
+                g_compileErrors.Remove(0, g_compileErrors.Length);
+                // The backup runs before the native save, so a failed backup throws and nothing is
+                // written to the library.
+                BackupLibrary(library);
+                if (!ORCA_SaveEntry(libraryArray, entryArray, textArray.Length, textArray, commentArray, g_compileErrorCallback))
+                {
+                    throw new Exception(GetErrorMessage());
+                }
+            }
+            catch (Exception xx)
+            {
+                AladdinException exx = new AladdinException("Данные datawindow не загружены.", xx);
+                exx.AddParameter("Библиотека", library);
+                exx.AddParameter("Запись", entry);
+                throw exx;
+            }
+        }
+    }
+}
