@@ -65,8 +65,9 @@ namespace Aladdin.Services
 			}
 			else
 			{
-				name = ConfigNode.DecodeName(reader.LocalName);
-				prefix = reader.Prefix;
+				// Префикс отделяется от имени здесь: файл читается без пространств имён.
+				name = ConfigNode.DecodeName(reader.Name.Substring(reader.Name.IndexOf(':') + 1));
+				prefix = reader.Name.Substring(0, Math.Max(0, reader.Name.IndexOf(':')));
 
 				switch (prefix)
 				{

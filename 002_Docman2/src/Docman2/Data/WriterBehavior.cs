@@ -2,8 +2,6 @@ namespace Docman2.Data
 {
 	using Aladdin.Services;
 
-	using Aladdin.Utils.Docman2.Struct;
-
 	/// <summary>
 	/// Поведение при записи в БД/XML
 	/// </summary>
@@ -20,6 +18,14 @@ namespace Docman2.Data
 		/// <summary>
 		/// добавить документ в список, простооо проверяем наличие в целевой БД, если документа в БД нет и WB = IdentifyOnly => документ записынается в lists.cs#lstMissingDocs 
 		/// </summary>
-		IdentifyOnly
+		IdentifyOnly,
+		/// <summary>
+		/// документ не записывается в целевую БД, только учитывается его идентификатор
+		/// </summary>
+		NotCommited = 4,
+		/// <summary>
+		/// тип ядра из xml дописывается к записываемым
+		/// </summary>
+		Append = 8
 	}
 }

@@ -1,3 +1,5 @@
+using Docman2.Data;
+
 namespace Aladdin.Utils.Docman2.Pages
 {
 	using System;
@@ -11,7 +13,6 @@ namespace Aladdin.Utils.Docman2.Pages
 
 	using Aladdin.Wizard;
 	using Aladdin.Services;
-	using Docman2.Data;
 	
 	public class PDataList : UserControl, IPageLogic
 	{

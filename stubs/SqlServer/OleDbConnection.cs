@@ -1,0 +1,258 @@
+// Заместитель (stand-in) сервера Microsoft SQL Server и поставщика OLE DB к нему.
+// Используется потому, что SQL Server здесь не запускается, а OleDb в Mono не реализован.
+//
+// Программа создаёт это подключение по имени типа из настроек (docman2.xml):
+//   Type = Stubs.SqlServer.OleDbConnection, SqlServer.StandIn
+// Ключевые слова строки подключения:
+//   Data Source     - папка с файлами баз (относительно текущего каталога, создаётся при отсутствии);
+//   Initial Catalog - имя базы: файл <Data Source>/<Initial Catalog>.sqlite;
+//   Seed            - необязательно; "demo" - при создании базы добавить демонстрационный
+//                     справочник (продукт DEMO: типы REGIONS и CITIES с записями), без него -
+//                     только метаданные ядра (продукт ALD_SQL);
+//   Provider, User Id, Password и прочие - принимаются и не проверяются.
+// Новый файл базы создаётся при первом открытии из встроенных скриптов schema.sql, kernel.sql
+// (и demo.sql). Тексты T-SQL программы переводятся для SQLite в OleDbCommand, хранимые
+// процедуры ядра выполняются в Procedures.
+
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using Mono.Data.Sqlite;
+
+namespace Stubs.SqlServer
+{
+	/// <summary>
+	/// Подключение к базе-заместителю SQL Server (файл SQLite).
+	/// </summary>
+	public sealed class OleDbConnection : IDbConnection
+	{
+		#region Поля
+
+		private string m_connectionString = string.Empty;
+		private SqliteConnection m_sqlite;
+		private Hashtable m_keywords = new Hashtable(StringComparer.OrdinalIgnoreCase);
+
+		#endregion
+
+		#region Конструкторы
+
+		static OleDbConnection()
+		{
+			// функции T-SQL регистрируются до открытия первого подключения
+			Functions.Register();
+		}
+
+		public OleDbConnection()
+		{
+		}
+
+		public OleDbConnection(string connectionString)
+		{
+			ConnectionString = connectionString;
+		}
+
+		#endregion
+
+		#region Свойства
+
+		public string ConnectionString
+		{
+			get { return m_connectionString; }
+			set
+			{
+				m_connectionString = value == null ? string.Empty : value;
+				m_keywords.Clear();
+				foreach (string part in m_connectionString.Split(';'))
+				{
+					int eq = part.IndexOf('=');
+					if (eq > 0)
+						m_keywords[part.Substring(0, eq).Trim()] = part.Substring(eq + 1).Trim();
+				}
+			}
+		}
+
+		public int ConnectionTimeout { get { return 15; } }
+
+		public string Database { get { return Keyword("Initial Catalog"); } }
+
+		public ConnectionState State
+		{
+			get { return m_sqlite == null ? ConnectionState.Closed : ConnectionState.Open; }
+		}
+
+		/// <summary> Подключение SQLite, выполняющее работу. </summary>
+		internal SqliteConnection Sqlite { get { return m_sqlite; } }
+
+		#endregion
+
+		#region Методы
+
+		private string Keyword(string name)
+		{
+			return m_keywords[name] as string;
+		}
+
+		public void Open()
+		{
+			if (m_sqlite != null)
+				throw new InvalidOperationException("Подключение уже открыто.");
+
+			string folder = Keyword("Data Source");
+			string database = Keyword("Initial Catalog");
+			if (string.IsNullOrEmpty(folder) || string.IsNullOrEmpty(database))
+				throw new OleDbException("В строке подключения не заданы Data Source и Initial Catalog.");
+
+			Directory.CreateDirectory(folder);
+			string file = Path.Combine(folder, database + ".sqlite");
+			bool create = !File.Exists(file);
+
+			SqliteConnection sqlite = new SqliteConnection("Data Source=" + file + ";Version=3");
+			sqlite.Open();
+			try
+			{
+				if (create)
+				{
+					string seed = Keyword("Seed");
+					RunScript(sqlite, "schema.sql");
+					RunScript(sqlite, "kernel.sql");
+					if (string.Equals(seed, "demo", StringComparison.OrdinalIgnoreCase))
+						RunScript(sqlite, "demo.sql");
+				}
+				RunText(sqlite, SYSTEM_VIEWS);
+			}
+			catch
+			{
+				sqlite.Dispose();
+				if (create)
+					File.Delete(file);
+				throw;
+			}
+			m_sqlite = sqlite;
+		}
+
+		public void Close()
+		{
+			if (m_sqlite != null)
+			{
+				m_sqlite.Dispose();
+				m_sqlite = null;
+			}
+		}
+
+		public void Dispose()
+		{
+			Close();
+		}
+
+		public void ChangeDatabase(string databaseName)
+		{
+			throw new NotSupportedException();
+		}
+
+		public IDbCommand CreateCommand()
+		{
+			return new OleDbCommand(string.Empty, this);
+		}
+
+		public IDbTransaction BeginTransaction()
+		{
+			return BeginTransaction(IsolationLevel.Unspecified);
+		}
+
+		public IDbTransaction BeginTransaction(IsolationLevel il)
+		{
+			new OleDbCommand("begin transaction", this).ExecuteNonQuery();
+			return new OleDbTransaction(this, il);
+		}
+
+		#endregion
+
+		#region Создание базы
+
+		// Системные таблицы SQL Server, которые читает Aladdin.Services.Connection (Const.cs):
+		// временные представления над sqlite_master и pragma_table_info.
+		private const string SYSTEM_VIEWS = @"
+create temp view sysobjects as
+	select lower(name) as id, name, case type when 'table' then 'U' when 'view' then 'V' end as type
+	from main.sqlite_master where type in ('table', 'view');
+create temp view syscolumns as
+	select lower(m.name) as id, c.name as name, sqltype(c.type, 'xtype') as xtype,
+		sqltype(c.type, 'length') as length, sqltype(c.type, 'prec') as prec, sqltype(c.type, 'scale') as scale
+	from main.sqlite_master m, pragma_table_info(m.name) c where m.type = 'table';
+create temp table systypes (name varchar(30), xtype int);
+insert into systypes values ('image', 34), ('text', 35), ('uniqueidentifier', 36), ('tinyint', 48),
+	('smallint', 52), ('int', 56), ('smalldatetime', 58), ('real', 59), ('money', 60), ('datetime', 61),
+	('float', 62), ('ntext', 99), ('bit', 104), ('decimal', 106), ('numeric', 108), ('smallmoney', 122),
+	('bigint', 127), ('varbinary', 165), ('varchar', 167), ('binary', 173), ('char', 175),
+	('timestamp', 189), ('nvarchar', 231), ('nchar', 239);";
+
+		private static void RunScript(SqliteConnection sqlite, string name)
+		{
+			Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Stubs.SqlServer." + name);
+			if (stream == null)
+				throw new OleDbException("Скрипт создания базы не найден: " + name);
+			using (StreamReader reader = new StreamReader(stream, System.Text.Encoding.UTF8))
+				RunText(sqlite, "begin;\n" + reader.ReadToEnd() + "\ncommit;");
+		}
+
+		private static void RunText(SqliteConnection sqlite, string text)
+		{
+			using (SqliteCommand command = sqlite.CreateCommand())
+			{
+				command.CommandText = text;
+				command.ExecuteNonQuery();
+			}
+		}
+
+		#endregion
+	}
+
+	/// <summary>
+	/// Транзакция, открытая текстом "begin transaction" на подключении.
+	/// </summary>
+	public sealed class OleDbTransaction : IDbTransaction
+	{
+		private OleDbConnection m_connection;
+		private IsolationLevel m_level;
+
+		internal OleDbTransaction(OleDbConnection connection, IsolationLevel level)
+		{
+			m_connection = connection;
+			m_level = level;
+		}
+
+		public IDbConnection Connection { get { return m_connection; } }
+
+		public IsolationLevel IsolationLevel { get { return m_level; } }
+
+		public void Commit()
+		{
+			new OleDbCommand("commit transaction", m_connection).ExecuteNonQuery();
+			m_connection = null;
+		}
+
+		public void Rollback()
+		{
+			new OleDbCommand("rollback transaction", m_connection).ExecuteNonQuery();
+			m_connection = null;
+		}
+
+		public void Dispose()
+		{
+			if (m_connection != null)
+				Rollback();
+		}
+	}
+
+	/// <summary>
+	/// Ошибка сервера-заместителя (в том числе raiserror).
+	/// </summary>
+	public class OleDbException : System.Data.Common.DbException
+	{
+		public OleDbException(string message) : base(message) { }
+
+		public OleDbException(string message, Exception inner) : base(message, inner) { }
+	}
+}
