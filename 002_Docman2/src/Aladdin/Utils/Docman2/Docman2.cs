@@ -120,7 +120,11 @@ namespace Aladdin.Utils.Docman2
 						m_step = 0;
 						return GetPage();
 					}
-					else System.Windows.Forms.Application.Exit();
+					else
+					{
+						System.Windows.Forms.Application.Exit();
+						return GetPage();
+					}
 				}
 				m_step++;
 				return GetPage();

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Aladdin.Services;
+using Aladdin.Utils.Docman2.Pages;
+using Aladdin.Wizard;
+using Xunit;
+
+// Настройки приложения общие для процесса, поэтому тесты идут по одному.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Docman2.Tests
+{
+	public class WizardTests
+	{
+		public static void LoadShippedSettings()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "docman2.xml"), path);
+			AppConfig.Load(path);
+		}
+
+		[Fact]
+		public void PagesFollowInWizardOrder()
+		{
+			LoadShippedSettings();
+			Aladdin.Utils.Docman2.Docman2 logic = new Aladdin.Utils.Docman2.Docman2();
+			FWizard wizard = new FWizard(logic);
+			object first = typeof(FWizard).GetField("m_currentPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+
+			Assert.IsType<PWelcome>(first);
+			Assert.IsType<PDataSource>(logic.Next());
+			Assert.IsType<PDataList>(logic.Next());
+			Assert.IsType<PDataSource>(logic.Next());
+			logic.Back();
+			logic.Back();
+			Assert.IsType<PDataList>(logic.Next());
+			wizard.Dispose();
+		}
+	}
+}
