@@ -1193,6 +1193,9 @@ namespace Aladdin.Services
 			returnCode = SaveChanges();
 			if(returnCode)
 			{
+				// Ответ "Нет" отбрасывает изменения: Application.Exit закрывает окно, и оно не
+				// спрашивает второй раз.
+				m_modified = false;
 				Application.Exit();
 			}
 
@@ -1384,7 +1387,24 @@ namespace Aladdin.Services
 		/// </summary>
 		private void HelpReport()
 		{
-			Process.Start("http://bugtracker.example/mantis/");
+			try
+			{
+				// Без программы, открывающей адреса (браузера), Process.Start бросает Win32Exception.
+				try
+				{
+					Process.Start("http://bugtracker.example/mantis/");
+				}
+				catch(Exception ex)
+				{
+					AladdinException failure = new AladdinException("Страница учета ошибок не открыта.", ex);
+					failure.AddParameter("Адрес", "http://bugtracker.example/mantis/");
+					throw failure;
+				}
+			}
+			catch(AladdinException exc)
+			{
+				exc.ShowDialog();
+			}
 		}
 
 		/// <summary>
@@ -1673,8 +1693,9 @@ namespace Aladdin.Services
 
 		private void FConfigEditor_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			//Если окно закрывается, прекращаем работу приложения.
-			e.Cancel = !FileExit();
+			// Окно закрывается (и из Application.Exit): только предлагаем сохранить изменения.
+			// Вызов FileExit отсюда снова звал Application.Exit - под Mono бесконечная рекурсия.
+			e.Cancel = !SaveChanges();
 		}
 
 		#endregion

@@ -136,7 +136,7 @@ namespace Aladdin.Services
 		{
 			// The file lives next to the executable, so the path changes with the install folder
 			// and needs write access there.
-			get { return Application.StartupPath + "\\lasterror.log"; }
+			get { return System.IO.Path.Combine(Application.StartupPath, "lasterror.log"); }
 		}
 	}
 }

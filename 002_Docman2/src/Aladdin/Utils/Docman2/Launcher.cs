@@ -1,6 +1,8 @@
 namespace Aladdin.Utils.Docman2
 {
 	using System;
+	using System.Threading;
+	using System.Windows.Forms;
 
 	using Aladdin.Services;
 	using Aladdin.Wizard;
@@ -34,18 +36,29 @@ namespace Aladdin.Utils.Docman2
 					case "/edit": edit = true; break;
 				}
 			}
-			// Edit mode opens the configuration editor and returns. It never loads AppConfig or
-			// starts the wizard.
-			if(edit)
+			// Необработанные ошибки потока окон, и в редакторе тоже, показывает окно ошибки.
+			Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+			AladdinException.ApplicationName = Const.TXT_WIZARD_CAPTION;
+			try
 			{
-				registry = new XmlRegistry(cfgname);
-				registry.Edit(true);
+				// Edit mode opens the configuration editor and returns. It never loads AppConfig or
+				// starts the wizard.
+				if(edit)
+				{
+					registry = new XmlRegistry(cfgname);
+					registry.Edit(true);
+					return;
+				}
+				// The configuration has to be loaded before the wizard is built, because the pages and
+				// workers are created from it.
+				AppConfig.Load(cfgname);
+			}
+			catch(AladdinException exc)
+			{
+				// Настройки не прочитаны, окон еще нет: причину показывает окно ошибки.
+				exc.ShowDialog();
 				return;
 			}
-			// The configuration has to be loaded before the wizard is built, because the pages and
-			// workers are created from it.
-			AppConfig.Load(cfgname);
-			AladdinException.ApplicationName = Const.TXT_WIZARD_CAPTION;
 			Docman2 logic = new Docman2();
 			WizardFacade.Run(logic);
             // Settings are saved only after Run returns. If Run throws, they are not saved.
@@ -57,7 +70,7 @@ namespace Aladdin.Utils.Docman2
 		/// </summary>
 		/// <param name="sender">Отправитель.</param>
 		/// <param name="e">Параметры ошибки.</param>
-		private void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
+		private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
 		{
 			AladdinException exception = null;
             try
