@@ -17,10 +17,6 @@ namespace Aladdin.Kernel.Reflection
 	/// </summary> 
 	public class Numgen: IDocumentInfo
 	{
-		/// <summary>
-		/// Nothing in Initialize registers DefferedInitialize, so this stays null unless it is set
-		/// some other way, and DocState and TypeOf depend on it.
-		/// </summary>
 		private DocumentType m_typeof;
 		private decimal m_id;
 		private string
@@ -63,6 +59,9 @@ namespace Aladdin.Kernel.Reflection
 			// A NULL value reads as 0; the stored value is read as a string and parsed, so a
 			// non-numeric string throws.
 			m_value = data.IsNull(NUMGEN.VAL) ? 0 : decimal.Parse(data.GetString(NUMGEN.VAL));
+
+			// Отложенная инициализация
+			Document.DefferRequest(new DefferedRequestDelegate(DefferedInitialize));
 		}
 
 		internal Numgen(Tuple data)

@@ -395,8 +395,9 @@ namespace Aladdin.Services
 
 		private void btnClose_Click(object sender, System.EventArgs e)
 		{
-			// Hide, not Close, so the shared instance survives for the next error.
-			this.Hide();
+			// Окно модальное: DialogResult закрывает его, не уничтожая общий экземпляр. Hide под
+			// Mono завершал ShowDialog, но оставлял остальные окна приложения недоступными.
+			this.DialogResult = DialogResult.Cancel;
 		}
 	}
 }

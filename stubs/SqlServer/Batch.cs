@@ -3,7 +3,8 @@
 // небольшими правками в диалект SQLite только для тех форм, что посылает программа:
 // dbo.-имена, "псевдоним = выражение" в списке select, convert(varchar, x), insert без into,
 // "+" со строковыми литералами, переменные @x, exec процедур ядра, if @@rowcount > N begin
-// raiserror ... end, begin/commit/rollback transaction, alter table .. alter column.
+// raiserror ... end, if [not] exists (select ...) оператор, begin/commit/rollback transaction,
+// alter table .. alter column, create/drop procedure (процедура хранится текстом).
 
 using System;
 using System.Collections;
@@ -167,22 +168,41 @@ namespace Stubs.SqlServer
 			int blocks = 0;
 			bool significant = false;
 			bool conditional = false;
+			bool body = false;
+			bool procedure = false;
 
 			for (int i = 0; i < tokens.Count; i++)
 			{
 				Token token = (Token)tokens[i];
+				// create procedure занимает весь остаток пакета
+				if (procedure)
+				{
+					current.Add(token);
+					continue;
+				}
 				if (depth == 0 && blocks == 0 && token.IsSymbol(";"))
 				{
 					if (significant) statements.Add(current);
 					current = new ArrayList();
-					significant = conditional = false;
+					significant = conditional = body = false;
 					continue;
 				}
 				if (depth == 0 && blocks == 0 && significant && IsStarter(tokens, i))
 				{
-					statements.Add(current);
-					current = new ArrayList();
-					significant = conditional = false;
+					// первый оператор после условия if без begin .. end - тело этого if
+					if (conditional && !body)
+						body = true;
+					else
+					{
+						statements.Add(current);
+						current = new ArrayList();
+						significant = conditional = body = false;
+					}
+				}
+				if (!significant && token.Is("create"))
+				{
+					Token next = Next(tokens, i);
+					procedure = next != null && (next.Is("procedure") || next.Is("proc"));
 				}
 				if (token.IsSymbol("(")) depth++;
 				if (token.IsSymbol(")")) depth--;
@@ -197,7 +217,7 @@ namespace Stubs.SqlServer
 						current.Add(token);
 						statements.Add(current);
 						current = new ArrayList();
-						significant = conditional = false;
+						significant = conditional = body = false;
 						continue;
 					}
 				}
@@ -287,7 +307,7 @@ namespace Stubs.SqlServer
 					return;
 
 				case "if":
-					ExecuteIf(words);
+					ExecuteIf(statement, words);
 					return;
 
 				case "begin":
@@ -304,7 +324,18 @@ namespace Stubs.SqlServer
 
 				case "create":
 					if (words.Count > 1 && (((Token)words[1]).Is("procedure") || ((Token)words[1]).Is("proc")))
-						throw new OleDbException("Создание процедур заместителем SQL Server не поддерживается.");
+					{
+						CreateProcedure(statement, words);
+						return;
+					}
+					break;
+
+				case "drop":
+					if (words.Count > 1 && (((Token)words[1]).Is("procedure") || ((Token)words[1]).Is("proc")))
+					{
+						DropProcedure(words);
+						return;
+					}
 					break;
 
 				case "alter":
@@ -375,9 +406,14 @@ namespace Stubs.SqlServer
 			return m_variables[name];
 		}
 
-		/// <summary> if @@rowcount > N begin raiserror N 'текст' end </summary>
-		private void ExecuteIf(ArrayList words)
+		/// <summary> if @@rowcount > N begin raiserror N 'текст' end; if [not] exists (select ...) оператор </summary>
+		private void ExecuteIf(ArrayList statement, ArrayList words)
 		{
+			if (((Token)words[1]).Is("exists") || (((Token)words[1]).Is("not") && ((Token)words[2]).Is("exists")))
+			{
+				ExecuteIfExists(statement);
+				return;
+			}
 			if (words.Count < 7 || !((Token)words[1]).Is("@@rowcount") || ((Token)words[4]).Is("begin") == false)
 				throw new OleDbException("Условный оператор этой формы не поддерживается.");
 			string op = ((Token)words[2]).Text;
@@ -404,6 +440,25 @@ namespace Stubs.SqlServer
 					break;
 				}
 			throw new OleDbException(message);
+		}
+
+		/// <summary> if [not] exists (select ...) оператор: тело - первый оператор после условия. </summary>
+		private void ExecuteIfExists(ArrayList statement)
+		{
+			int start = -1, body = -1, depth = 0;
+			for (int i = 0; i < statement.Count && body < 0; i++)
+			{
+				Token token = (Token)statement[i];
+				if (token.IsSymbol("(")) depth++;
+				else if (token.IsSymbol(")")) depth--;
+				else if (start < 0 && token.Is("if")) start = i + 1;
+				else if (start >= 0 && depth == 0 && IsStarter(statement, i)) body = i;
+			}
+			if (body < 0)
+				throw new OleDbException("У условного оператора нет тела.");
+			ResultSet set = Sqlite("select case when " + Translate(statement.GetRange(start, body - start)) + " then 1 else 0 end");
+			if (Convert.ToInt64(((object[])set.Rows[0])[0]) == 1)
+				Execute(statement.GetRange(body, statement.Count - body));
 		}
 
 		#endregion
@@ -640,6 +695,41 @@ namespace Stubs.SqlServer
 			Sqlite("drop table \"" + table + "\"");
 			Sqlite("alter table \"" + temp + "\" rename to \"" + table + "\"");
 			Sqlite("release alter_column");
+		}
+
+		#endregion
+
+		#region create/drop procedure
+
+		/// <summary>
+		/// create procedure [dbo.]имя ...: заместитель процедуру не выполняет, а хранит её текст в
+		/// таблице sysprocedures (представление sysobjects показывает её с типом 'P').
+		/// </summary>
+		private void CreateProcedure(ArrayList statement, ArrayList words)
+		{
+			string name = ProcedureName(words);
+			if (Sqlite("select 1 from sysprocedures where name = ?", name).Rows.Count > 0)
+				throw new OleDbException("В базе уже есть объект с именем '" + name + "'.");
+			Sqlite("insert into sysprocedures (name, proc_text) values (?, ?)", name, Join(statement).Trim());
+		}
+
+		/// <summary> drop procedure [dbo.]имя </summary>
+		private void DropProcedure(ArrayList words)
+		{
+			string name = ProcedureName(words);
+			Sqlite("delete from sysprocedures where name = ?", name);
+			if (m_rowCount == 0)
+				throw new OleDbException("Процедура '" + name + "' не найдена.");
+		}
+
+		/// <summary> Имя процедуры после create|drop procedure, без владельца dbo. </summary>
+		private static string ProcedureName(ArrayList words)
+		{
+			int i = 2;
+			if (i + 2 < words.Count && ((Token)words[i]).Is("dbo") && ((Token)words[i + 1]).IsSymbol(".")) i += 2;
+			if (i >= words.Count)
+				throw new OleDbException("Не задано имя процедуры.");
+			return ((Token)words[i]).Text;
 		}
 
 		#endregion

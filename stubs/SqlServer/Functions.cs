@@ -12,6 +12,13 @@ namespace Stubs.SqlServer
 	{
 		private static bool g_registered;
 
+		/// <summary>
+		/// Data Source подключения, которое сейчас открывается: SQLite создаёт функции для каждого
+		/// подключения при его открытии, и serverproperty запоминает папку своего подключения.
+		/// </summary>
+		[ThreadStatic]
+		internal static string g_openingDataSource;
+
 		/// <summary> Регистрирует функции для всех подключений, открываемых после вызова. </summary>
 		public static void Register()
 		{
@@ -57,17 +64,23 @@ namespace Stubs.SqlServer
 			}
 		}
 
-		/// <summary> serverproperty('MachineName' | 'InstanceName'). </summary>
+		/// <summary>
+		/// serverproperty('MachineName' | 'InstanceName'): "машина" заместителя - папка с файлами баз
+		/// (Data Source, как он задан в строке подключения), экземпляра нет. Так Connection.Server и
+		/// Connection.Database вместе указывают на тот же файл базы.
+		/// </summary>
 		[SqliteFunction(Name = "serverproperty", Arguments = 1, FuncType = FunctionType.Scalar)]
 		private sealed class ServerProperty : SqliteFunction
 		{
+			private readonly string m_dataSource = g_openingDataSource;
+
 			public override object Invoke(object[] args)
 			{
 				switch (Convert.ToString(args[0]).ToLowerInvariant())
 				{
 					case "machinename":
 					case "servername":
-						return Environment.MachineName;
+						return m_dataSource;
 					default:
 						// экземпляр по умолчанию
 						return DBNull.Value;

@@ -109,6 +109,8 @@ namespace Stubs.SqlServer
 			bool create = !File.Exists(file);
 
 			SqliteConnection sqlite = new SqliteConnection("Data Source=" + file + ";Version=3");
+			// функции подключения создаются при его открытии (serverproperty берёт папку отсюда)
+			Functions.g_openingDataSource = folder;
 			sqlite.Open();
 			try
 			{
@@ -172,11 +174,14 @@ namespace Stubs.SqlServer
 		#region Создание базы
 
 		// Системные таблицы SQL Server, которые читает Aladdin.Services.Connection (Const.cs):
-		// временные представления над sqlite_master и pragma_table_info.
+		// временные представления над sqlite_master и pragma_table_info. Процедуры, созданные
+		// create procedure, хранятся текстом в sysprocedures (Batch) и видны в sysobjects с типом 'P'.
 		private const string SYSTEM_VIEWS = @"
+create table if not exists main.sysprocedures (name varchar(128) not null primary key collate nocase, proc_text text null);
 create temp view sysobjects as
 	select lower(name) as id, name, case type when 'table' then 'U' when 'view' then 'V' end as type
-	from main.sqlite_master where type in ('table', 'view');
+	from main.sqlite_master where type in ('table', 'view')
+	union all select lower(name), name, 'P' from main.sysprocedures;
 create temp view syscolumns as
 	select lower(m.name) as id, c.name as name, sqltype(c.type, 'xtype') as xtype,
 		sqltype(c.type, 'length') as length, sqltype(c.type, 'prec') as prec, sqltype(c.type, 'scale') as scale

@@ -1390,7 +1390,7 @@ namespace Docman2.Data
                 m_simplesTypedWritten = false;
 
                 m_beforeScript.Clear();
-                m_beforeScript.Clear();
+                m_afterScript.Clear();
 				
 				// Инициализация базовых команд для записи
 				m_insertSimple = Connection.CreateCommand("insert into dbo.t_simples (id, type_id, simple_name, simple_code) values (?, ?, ?, ?)");
@@ -1629,7 +1629,7 @@ namespace Docman2.Data
                         v = "'"+(document.Values[i].Value as string).Replace("'","''")+"'";
                     }
                     else
-                        v = Convert.ToString(document.Values[i]);
+                        v = Convert.ToString(document.Values[i].Value);
 
                     sqlCode = sqlCode.Replace("%" + document.Values[i].Property + "%", v);
                 }
@@ -1705,9 +1705,9 @@ namespace Docman2.Data
 
 						commandLine.Remove(0, commandLine.Length);
 						commandLine.Append(" /type_sid:");
-						commandLine.Append(action.Parent.Id);
+						commandLine.Append(m_sid2sid[action.Parent.Id]);
 						commandLine.Append(" /action_sid:");
-						commandLine.Append(action.Id);
+						commandLine.Append(m_sid2sid[action.Id]);
 						commandLine.Append(" /proc:");
 						commandLine.Append(procName);
 						commandLine.Append(" /dbms:");

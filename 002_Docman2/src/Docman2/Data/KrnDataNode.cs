@@ -810,9 +810,9 @@ namespace Docman2.Data
       int index = 0;
       try
       {
-        type = Doc.LoadType(Doc.FindSystemDocument("NUMGEN : ALD_SQL", "NUMGEN : ALD_SQL"));
+        type = Doc.LoadType(Doc.FindSystemDocument("TYPES : ALD_SQL", "NUMGEN : ALD_SQL"));
         m_id = doc.SID;
-        m_code = DataHelper.CreateCode("ACTION2RELATION2PROPS : ALD_SQL", doc.SID);
+        m_code = DataHelper.CreateCode("NUMGEN : ALD_SQL", doc.SID);
         m_name = doc.Name;
         m_parent = parent;
         m_remark = string.Empty;

@@ -949,7 +949,7 @@ namespace Aladdin.Utils.Docman2
 		public static string FILE_TYPES_LIST {get{
 				// This path is built from the folder of the executable, not the current working
 				// directory, so it does not depend on where the program was started from.
-				return System.Windows.Forms.Application.StartupPath + @"\types.txt";
+				return System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "types.txt");
 			}}
 		/// <summary>
 		/// Расположение файла, используемого для вывода результатов компилирования в несерьёзный лог.
@@ -957,7 +957,7 @@ namespace Aladdin.Utils.Docman2
 		public static string FILE_NONCRITICAL_LOG {get{
 				// The log sits next to the executable, so the process needs write access to that
 				// folder.
-				return System.Windows.Forms.Application.StartupPath + @"\docman.log";
+				return System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "docman.log");
 			}}
 		/// <summary>
 		/// Расположение файла, в который сохраняется список id, по которым затем необходимо обновить список документов.
@@ -965,7 +965,7 @@ namespace Aladdin.Utils.Docman2
 		public static string FILE_TEMP_LIST {get{
 				// The file name starts with "~" and sits in the startup folder. Every run of the
 				// program from this folder uses the same path.
-				return System.Windows.Forms.Application.StartupPath + @"\~refresh.lst";
+				return System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "~refresh.lst");
 			}}
 		/// <summary>
 		/// Расположение файла, в который сохраняется скрипт перед передачей компилятору.

@@ -315,6 +315,11 @@ namespace Aladdin.Utils.Docman2.Pages
                     provider = new DbDataProvider(this.m_connection.Name, rootTypeCode);
                     ((DbDataProvider)provider).Compile = this.cbCompile.Visible && this.cbCompile.Enabled && this.cbCompile.Checked;
                     ((DbDataProvider)provider).ImportDatawindow = this.cbSaveDW.Visible && this.cbSaveDW.Enabled && this.cbSaveDW.Checked;
+                    // по признаку компиляции страница результатов показывает журнал сообщений
+                    if (((DbDataProvider)provider).Compile)
+                        this.m_wizardData["COMPILATION_ON"] = null;
+                    else
+                        this.m_wizardData.Remove("COMPILATION_ON");
                 }
             }
 

@@ -1,0 +1,187 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Aladdin.Kernel.Reflection;
+using Aladdin.Services;
+using Xunit;
+using Doc = Aladdin.Kernel.Document;
+
+namespace Docman2.Tests
+{
+	/// <summary>
+	/// БД ядра через Connection с настройками программы; у каждого теста своя новая база.
+	/// </summary>
+	public class DatabaseTests
+	{
+		#region Helpers
+		// Открывает соединение source из настроек программы, с папкой баз во временном каталоге
+		private static string Open()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+			WizardTests.LoadShippedSettings();
+			AppConfig.GetNode(@"APPLICATION\CONNECTIONS\source").Nodes.Value("Data Source").Value = folder;
+			Connection.CurrentConnection = "source";
+			Connection.Open();
+
+			return folder;
+		}
+
+		private static void Execute(string sql, params object[] values)
+		{
+			IDbCommand command = Connection.CreateCommand(sql);
+			IDbDataParameter parameter = null;
+
+			foreach(object value in values)
+			{
+				parameter = command.CreateParameter();
+				parameter.Value = value;
+				command.Parameters.Add(parameter);
+			}
+			command.ExecuteNonQuery();
+		}
+		#endregion
+
+		[Fact]
+		public void ServerAndDatabaseNameTheDatabaseFile()
+		{
+			string folder = Open();
+			try
+			{
+				Assert.Equal(folder, Connection.Server);
+				Assert.Equal("source", Connection.Database);
+				Assert.True(File.Exists(Path.Combine(Connection.Server, Connection.Database + ".sqlite")));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void LoadTypeReadsPropertiesStatesActionsAndRelations()
+		{
+			Open();
+			try
+			{
+				string sid = Doc.FindSystemDocument("TYPES : ALD_SQL", "RELATION : ALD_SQL");
+				Execute("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), sid, "EDIT", "Карточка связи", 0, 1);
+				DocumentType type = Doc.LoadType(sid);
+
+				Assert.Equal("RELATION", type.Code);
+				Assert.Equal("ALD_SQL", type.Product.Code);
+				Assert.Contains(type.Properties.Cast<Property>(), p => p.Code == "S_TYPE_ID" && p.FieldLength == 9);
+				Assert.Equal("ACTIVE", type.DefaulState.Code);
+				Assert.Equal("Действует", type.DefaulState.StateName.Name);
+				Assert.Equal("EDIT", Assert.Single(type.Actions.Cast<Aladdin.Kernel.Reflection.Action>()).Code);
+				Assert.Equal(new[] { "REL_S_TYPE_ID", "REL_T_TYPE_ID" }, type.Relations.Cast<Relation>().Select(r => r.Code));
+				Assert.All(type.Relations.Cast<Relation>(), r => Assert.Equal("TYPES", r.Target.Code));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void FindSystemDocumentFindsByCodeInAnyCaseAndGivesNullForMissing()
+		{
+			Open();
+			try
+			{
+				Assert.Equal(Doc.FindSystemDocument("TYPES : ALD_SQL", "REGIONS : DEMO"), Doc.FindSystemDocument("TYPES : ALD_SQL", "regions : demo"));
+				Assert.NotNull(Doc.FindSystemDocument("TYPES : ALD_SQL", "REGIONS : DEMO"));
+				Assert.Null(Doc.FindSystemDocument("TYPES : ALD_SQL", "NO_SUCH_TYPE : DEMO"));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void NumberGeneratorBecomesDataNodeOfNumgenType()
+		{
+			Open();
+			try
+			{
+				Execute("insert dbo.t_numgen (id, generator_code, generator_name, generator_value, state_id) values (?, ?, ?, ?, ?)",
+					Connection.NewId(), "NG1", "Номера договоров", 41, 178);
+				Numgen numgen = Doc.NumberGenerators[0];
+				Type nodeType = typeof(Aladdin.Utils.Docman2.Docman2).Assembly.GetType("Docman2.Data.KrnDataNode");
+				object node = Activator.CreateInstance(nodeType, numgen, null, new StringBuilder());
+
+				Assert.Equal("NG1", nodeType.GetProperty("Code").GetValue(node));
+				Assert.Equal("NUMGEN : ALD_SQL", nodeType.GetProperty("Type").GetValue(node));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void SegmentsSaveAndLoadKeepLinesAndQuotes()
+		{
+			Open();
+			try
+			{
+				Segments.Save("12345", "select 'a'" + Environment.NewLine + "from t_types");
+				Segments.Save("12345", "select 'O''Neil'" + Environment.NewLine + "from t_props");
+
+				Assert.Equal("select 'O''Neil'" + Environment.NewLine + "from t_props" + Environment.NewLine, Segments.Load("12345"));
+				Assert.Equal(string.Empty, Segments.Load("54321"));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void NewIdGivesDistinctIds()
+		{
+			Open();
+			try
+			{
+				string first = Connection.NewId();
+				string second = Connection.NewId();
+
+				Assert.NotEqual(first, second);
+				Assert.True(decimal.Parse(second) > decimal.Parse(first));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void TableAndColumnCallsOfCheckProperty()
+		{
+			string type = null;
+			int length = 0, scale = 0, prec = 0;
+
+			Open();
+			try
+			{
+				Assert.True(Connection.TableExists("dbo", "t_types"));
+				Assert.False(Connection.TableExists("dbo", "t_test"));
+				Connection.CreateTable("dbo", "t_test");
+				Assert.True(Connection.TableExists("dbo", "t_test"));
+
+				Assert.False(Connection.FieldExists("dbo", "t_test", "code"));
+				Connection.AddColumn("dbo", "t_test", "code", "varchar(10)");
+				Assert.True(Connection.FieldExists("dbo", "t_test", "code"));
+				Execute("insert dbo.t_test (id, code) values (?, ?)", 1, "Москва");
+
+				Connection.AlterColumn("dbo", "t_test", "code", "nvarchar(20)");
+				Connection.GetColumnData("dbo", "t_test", "code", ref type, ref length, ref scale, ref prec);
+				Assert.Equal(new object[] { "nvarchar", 40, 0, 20 }, new object[] { type, length, scale, prec });
+				Assert.Equal("Москва", Connection.ExecuteScalar("select code from dbo.t_test where id = 1"));
+
+				Connection.GetColumnData("dbo", "t_test", "id", ref type, ref length, ref scale, ref prec);
+				Assert.Equal(new object[] { "numeric", 9, 0, 18 }, new object[] { type, length, scale, prec });
+				Assert.Throws<AladdinException>(() => Connection.GetColumnData("dbo", "t_test", "name", ref type, ref length, ref scale, ref prec));
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void TypeCompatibilityByGroups()
+		{
+			Assert.Equal(3, Connection.GetTypeCompatibility("varchar", "varchar"));
+			Assert.Equal(2, Connection.GetTypeCompatibility("nvarchar", "varchar"));
+			Assert.Equal(1, Connection.GetTypeCompatibility("int", "varchar"));
+			Assert.Equal(0, Connection.GetTypeCompatibility("image", "varchar"));
+			AladdinException failure = Assert.Throws<AladdinException>(() => Connection.GetTypeCompatibility("geography", "varchar"));
+			Assert.Equal("Неизвестный тип данных sql.", failure.InnerException.Message);
+		}
+	}
+}
