@@ -56,7 +56,8 @@ namespace Stubs.SqlServer
 				if (char.IsWhiteSpace(c))
 				{
 					while (i < text.Length && char.IsWhiteSpace(text[i])) i++;
-					tokens.Add(new Token(Kind.Space, " "));
+					// пробелы как есть: текст create procedure хранится с переводами строк
+					tokens.Add(new Token(Kind.Space, text.Substring(start, i - start)));
 				}
 				else if (c == '-' && i + 1 < text.Length && text[i + 1] == '-')
 				{

@@ -1811,9 +1811,8 @@ namespace Docman2.Data
 						m_writeErrors.AddParameter("Отсутствующие документы", builder);
 					}
 
-					// The commit happens only when no error was collected. Otherwise the collected
-					// errors are thrown, and the transaction is left open for the caller to roll
-					// back through EndWrite(false).
+					// The commit happens only when no error was collected. Otherwise the whole write
+					// is rolled back and the collected errors are thrown.
 					if (m_errorCount == 0)
 					{
 						Connection.ExecuteNonQuery("commit transaction");
@@ -1825,7 +1824,10 @@ namespace Docman2.Data
 						}
 					}
 					else
+					{
+						Connection.ExecuteNonQuery("rollback transaction");
 						throw m_writeErrors;
+					}
 				}
 				else
 					Connection.ExecuteNonQuery("rollback transaction");

@@ -304,7 +304,13 @@ internal class XmlDataProvider : DataProvider {
 	private bool HasChildren(ConfigNode where, DataNode parent) {
 		try {
 			ConfigNode node						= FindNode(where, parent);
-			return							node.Nodes.Count > 0;
+			// дочерние документы лежат в папках типов; значения самого документа не в счёт
+			foreach(ConfigNode typeNode in node.Nodes) {
+				if(ConfigNodeType.Section == typeNode.NodeType) {
+					return					true;
+				}
+			}
+			return							false;
 		}
 		catch(Exception exception) {
 			AladdinException error					= new AladdinException("Проверка наличия дочерних документов не прошла.", exception);

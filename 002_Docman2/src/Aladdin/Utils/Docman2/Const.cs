@@ -973,7 +973,7 @@ namespace Aladdin.Utils.Docman2
 		public static string FILE_COMPILER_OUT {get{
 				// The script is written to a fixed file name, so each compilation overwrites the
 				// previous one.
-				return System.Windows.Forms.Application.StartupPath + @"\compiler.sql";
+				return System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "compiler.sql");
 			}}
 	}
 }

@@ -178,7 +178,7 @@ namespace Aladdin.Utils.Docman2
                 // or separators. For example, 1 Feb 2023 12:03:04 becomes "122023123 4"-style
                 // digits, "1220231234", so different moments can produce the same folder name.
                 g_backupPath = AppConfig.GetNode(@"DOCMAN\DATAWINDOW").GetString("BackupPath")
-                    + @"\" + now.Day + now.Month + now.Year + now.Hour + now.Minute + now.Second + @"\";
+                    + Path.DirectorySeparatorChar + now.Day + now.Month + now.Year + now.Hour + now.Minute + now.Second + Path.DirectorySeparatorChar;
             }
             catch (Exception)
             {
@@ -294,7 +294,7 @@ namespace Aladdin.Utils.Docman2
                 throw new Exception("Библиотека отсутствует в списке.");
             }
 
-            copy = g_backupPath + "\\" + Path.GetFileName(library);
+            copy = Path.Combine(g_backupPath, Path.GetFileName(library));
 
             if (!File.Exists(copy))
             {

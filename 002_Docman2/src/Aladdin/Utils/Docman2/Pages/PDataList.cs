@@ -551,6 +551,11 @@ namespace Aladdin.Utils.Docman2.Pages
 					}
 				}
 				LoadSelection(ofLoadChecked.FileName, append);
+				// флажки текущего списка - по загруженной выборке
+				if (m_typeCode.Length > 0)
+					ListDocuments(m_parent, m_typeCode);
+				else
+					ListFolders(m_parent);
 				OnUpdated();
 			}
 		}
@@ -568,11 +573,12 @@ namespace Aladdin.Utils.Docman2.Pages
 			m_parent		= null;
 			m_selected.Clear();
 			// Загружаем корневой уровень.
+			m_rootDocuments	= m_provider.GetChildren(null);
 			taskId		= m_wizardData["CURRENT_TASK_ID"] as string;
 			rootType	= AppConfig.GetNode(taskId).GetString("RootTypeCode");
-			ListDocuments(null, rootType);
-			// Восстанавливаем выборку.
+			// Восстанавливаем выборку: флажки списка ставятся по ней.
 			LoadSelection(Const.FILE_TEMP_LIST, false);			
+			ListDocuments(null, rootType);
 		}
 		
 		/// Запускает функцию, соответствующую нажатой кнопке панели инструментов.
@@ -1149,16 +1155,14 @@ namespace Aladdin.Utils.Docman2.Pages
 				/// Ищем запись ".\Document1[i]\\*".
 				path	= GetDocumentPath(documents[i]);
 				index	= m_selected.BinarySearch(path + "\\*");
-				if (index > -1)
-				{
-					// A "\*" entry on a node whose children were never loaded marks the whole
-					// subtree; WriteChildren lets the writer emit the children without listing
-					// them here.
-					if ( ! isExpanded && m_provider.HasChildren(documents[i]))
-						documents[i].Processing = WriterBehavior.WriteChildren;
-					else
-						documents[i].Processing = WriterBehavior.None;
-				}
+				// A "\*" entry on a node whose children were never loaded marks the whole
+				// subtree; WriteChildren lets the writer emit the children without listing
+				// them here. Any other node is reset to None, so a flag left by an earlier pass
+				// or read from a package does not write its children a second time.
+				if (index > -1 && ! isExpanded && m_provider.HasChildren(documents[i]))
+					documents[i].Processing = WriterBehavior.WriteChildren;
+				else
+					documents[i].Processing = WriterBehavior.None;
 				// When no "\*" entry exists, ~index is where that entry would sort, so the entry
 				// there begins with this path only if a descendant path is selected; that forces a
 				// load of the children so the walk can reach them.

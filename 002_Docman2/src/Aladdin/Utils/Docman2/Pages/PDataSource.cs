@@ -347,6 +347,8 @@ namespace Aladdin.Utils.Docman2.Pages
 				this.btnChange.Enabled = true;
 				this.cbConnections.Visible = false;
 			}
+			// Next зависит от вида источника: мастер перепроверяет его
+			this.OnUpdated();
 		}
 		private void cbConnections_SelectedIndexChanged(object sender, EventArgs e)
 		{

@@ -1,0 +1,152 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Aladdin.Services;
+using Aladdin.Utils.Docman2.Pages;
+using Aladdin.Wizard;
+using Docman2.Data;
+using Docman2.Workers;
+using Xunit;
+
+namespace Docman2.Tests
+{
+	/// <summary>
+	/// Выгрузка из БД в xml-пакет рабочим потоком мастера и страница результатов.
+	/// </summary>
+	public class ExportTests
+	{
+		#region Helpers
+		private static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		// Запись из списка поставщика по коду
+		private static DataNode Find(DataNode[] records, string code)
+		{
+			return Array.Find(records, delegate(DataNode record) { return record.Code == code; });
+		}
+		#endregion
+
+		[Fact]
+		public void DataWriterExportsTickedRecordsTheirChildrenAndKernelTypes()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			string package = Path.Combine(folder, "regions.xml");
+			Hashtable wizardData = new Hashtable();
+			Exception failure = null;
+			DbDataProvider source = null;
+			DataWriter writer = null;
+			DataNode[] regions = null;
+			ArrayList selected = new ArrayList();
+
+			Directory.CreateDirectory(folder);
+			WizardTests.LoadShippedSettings();
+			AppConfig.GetNode(@"APPLICATION\CONNECTIONS\source").Nodes.Value("Data Source").Value = folder;
+			try
+			{
+				// как после страницы списка: МО отмечена с подчинёнными ("\*"), НСО - одна
+				source = new DbDataProvider("source", "REGIONS : DEMO");
+				source.Open();
+				regions = source.GetChildren(null);
+				Find(regions, "MSK").Processing = WriterBehavior.WriteChildren;
+				selected.Add(Find(regions, "MSK"));
+				selected.Add(Find(regions, "NSK"));
+				wizardData["DATA_SOURCE"] = source;
+				wizardData["DATA_TARGET"] = new XmlDataProvider(package, true);
+				wizardData["SELECTED_RECORDS"] = selected;
+
+				File.Delete(Path.Combine(Application.StartupPath, "types.txt"));
+				// как страница прогресса: поток с состоянием, конец - событием
+				writer = new DataWriter(wizardData);
+				writer.Terminated += delegate(object sender, AsyncWorker.TerminatedEventArgs e) { failure = e.Reason; };
+				writer.Run(new ProgressState(new Control()));
+				writer.Wait();
+				Assert.Null(failure);
+			}
+			finally
+			{
+				if(Connection.IsConnected)
+					Connection.Close();
+			}
+
+			// пакет читается программой как источник
+			XmlDataProvider read = new XmlDataProvider(package, false);
+			read.Open();
+			DataNode[] documents = read.GetChildren(null);
+			Assert.Equal(new string[] { "MSK", "NSK" }, Array.ConvertAll(documents, delegate(DataNode d) { return d.Code; }));
+			Assert.Equal(new string[] { "MSK : BLG", "MSK : PDL" },
+				Array.ConvertAll(read.GetChildren(documents[0]), delegate(DataNode d) { return d.Code; }));
+			Assert.Empty(read.GetChildren(documents[1]));
+			Assert.Equal("Подольск", Find(read.GetChildren(documents[0]), "MSK : PDL").DisplayName);
+
+			XmlRegistry registry = new XmlRegistry(package);
+			Assert.Equal("region_code", registry.Nodes[@"KERNEL\TYPES : ALD_SQL\REGIONS : DEMO\PROPS : ALD_SQL\REGIONS : DEMO : REGION_CODE"].GetString("FIELD_NAME"));
+			Assert.Equal("int", registry.Nodes[@"KERNEL\TYPES : ALD_SQL\CITIES : DEMO\PROPS : ALD_SQL\CITIES : DEMO : POPULATION"].GetString("FIELD_TYPE"));
+			// города ссылаются на свой регион, записанный среди связанных
+			Assert.Equal("10014", registry.Nodes[@"RELATED\REGIONS : DEMO\MSK"].GetString("id"));
+			Assert.Equal(@"XmlConfig\RELATED\REGIONS : DEMO\MSK",
+				registry.Nodes[@"DOCUMENTS\REGIONS : DEMO\MSK\CITIES : DEMO\MSK : BLG"].GetString("^REGION_ID"));
+			// список записанных типов - рядом с программой, для кнопки страницы результатов
+			Assert.Contains("Регионы (REGIONS : DEMO)", File.ReadAllText(Path.Combine(Application.StartupPath, "types.txt")));
+		}
+
+		[Fact]
+		public void ResultsPageRestartGoesBackToAFreshWelcomePage()
+		{
+			WizardTests.LoadShippedSettings();
+			Aladdin.Utils.Docman2.Docman2 logic = new Aladdin.Utils.Docman2.Docman2();
+			IPageLogic welcome = logic.Next();
+			IPageLogic page = welcome;
+
+			// задача, источник и приёмник - по умолчанию, как их оставляют страницы выбора
+			for(int step = 1; step <= 5; step++)
+			{
+				if(page is PWelcome || page is PDataSource)
+				{
+					page.OnShow();
+					page.OnHide(true);
+				}
+				page = logic.Next();
+			}
+			Assert.IsType<PResultView>(page);
+			Hashtable oldData = (Hashtable)Field(logic, "m_wizardData");
+			Assert.NotNull(oldData["DATA_TARGET"]);
+
+			((CheckBox)Field(page, "cbRestart")).Checked = true;
+			page.OnShow();
+			page.OnHide(true);
+			IPageLogic restarted = logic.Next();
+
+			Assert.IsType<PWelcome>(restarted);
+			Assert.NotSame(welcome, restarted);
+			Hashtable data = (Hashtable)Field(logic, "m_wizardData");
+			Assert.NotSame(oldData, data);
+			Assert.False(data.Contains("RESTART_AFTER_FINISHED"));
+			Assert.Null(data["DATA_SOURCE"]);
+			Assert.Null(data["DATA_TARGET"]);
+			Assert.Equal("DOCTYPE_IMPORT", data["CURRENT_TASK_ID"]);
+			Assert.IsType<PDataSource>(logic.Next());
+		}
+
+		[Fact]
+		public void ChoosingAFileTargetAsksTheWizardToCheckNextAgain()
+		{
+			WizardTests.LoadShippedSettings();
+			PDataSource page = new PDataSource(new Hashtable(), "DATA_TARGET");
+			int updates = 0;
+
+			page.Updated += delegate { updates++; };
+			page.OnShow();
+			Assert.True(page.Next);
+			updates = 0;
+
+			// без выбранного файла дальше идти нельзя, и мастер должен об этом узнать
+			((RadioButton)Field(page, "rbSourceIsPackage")).Checked = true;
+			Assert.False(page.Next);
+			Assert.True(updates > 0);
+		}
+	}
+}

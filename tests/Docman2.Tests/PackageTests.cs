@@ -1,0 +1,223 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Aladdin.Services;
+using Aladdin.Utils.Docman2.Pages;
+using Aladdin.Wizard;
+using Docman2.Data;
+using Docman2.Workers;
+using Xunit;
+
+namespace Docman2.Tests
+{
+	/// <summary>
+	/// Перенос из xml-пакета в xml-пакет и выбор записей на странице списка.
+	/// Исходный пакет у каждого теста свой: регионы с городами, выгруженные из базы source.
+	/// </summary>
+	public class PackageTests
+	{
+		#region Helpers
+		private static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		private static DataNode Find(DataNode[] records, string code)
+		{
+			return Array.Find(records, delegate(DataNode record) { return record.Code == code; });
+		}
+
+		private static string[] Codes(DataNode[] records)
+		{
+			return Array.ConvertAll(records, delegate(DataNode record) { return record.Code; });
+		}
+
+		// Перенос отмеченных записей рабочим потоком мастера; его ошибка выбрасывается здесь
+		private static void Transfer(DataProvider source, DataProvider target, ArrayList records)
+		{
+			Hashtable wizardData = new Hashtable();
+			Exception failure = null;
+			DataWriter writer = null;
+
+			wizardData["DATA_SOURCE"] = source;
+			wizardData["DATA_TARGET"] = target;
+			wizardData["SELECTED_RECORDS"] = records;
+			writer = new DataWriter(wizardData);
+			writer.Terminated += delegate(object sender, AsyncWorker.TerminatedEventArgs e) { failure = e.Reason; };
+			writer.Run(new ProgressState(new Control()));
+			writer.Wait();
+			if(null != failure)
+				throw failure;
+		}
+
+		// Отмеченные записи источника: каждая - с подчинёнными (отметка "\*")
+		private static ArrayList Select(DataProvider source, params string[] codes)
+		{
+			ArrayList records = new ArrayList();
+			DataNode[] roots = null;
+
+			source.Open();
+			roots = source.GetChildren(null);
+			foreach(string code in codes)
+			{
+				Find(roots, code).Processing = WriterBehavior.WriteChildren;
+				records.Add(Find(roots, code));
+			}
+			return records;
+		}
+
+		// Все регионы исходной базы с городами - в новый пакет во временной папке
+		private static string Package()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			string package = Path.Combine(folder, "regions.xml");
+			DbDataProvider source = null;
+
+			Directory.CreateDirectory(folder);
+			WizardTests.LoadShippedSettings();
+			AppConfig.GetNode(@"APPLICATION\CONNECTIONS\source").Nodes.Value("Data Source").Value = folder;
+			try
+			{
+				source = new DbDataProvider("source", "REGIONS : DEMO");
+				Transfer(source, new XmlDataProvider(package, true), Select(source, "MSK", "SPB", "NSK"));
+			}
+			finally
+			{
+				if(Connection.IsConnected)
+					Connection.Close();
+			}
+			return package;
+		}
+		#endregion
+
+		[Fact]
+		public void CopyAndMergeBetweenPackages()
+		{
+			string package = Package();
+			string copy = Path.Combine(Path.GetDirectoryName(package), "copy.xml");
+			string merged = Path.Combine(Path.GetDirectoryName(package), "merged.xml");
+
+			// копия двух регионов в новый пакет
+			XmlDataProvider original = new XmlDataProvider(package, false);
+			Transfer(original, new XmlDataProvider(copy, true), Select(original, "MSK", "SPB"));
+			XmlDataProvider read = new XmlDataProvider(copy, false);
+			DataNode[] regions = read.GetChildren(null);
+			Assert.Equal(new string[] { "MSK", "SPB" }, Codes(regions));
+			Assert.Equal(new string[] { "MSK : BLG", "MSK : PDL" }, Codes(read.GetChildren(regions[0])));
+			Assert.Equal("Города", read.GetChildren(regions[1])[0].TypeName);
+
+			// в новом источнике МО - с другим именем и без Подольска, и НСО
+			File.WriteAllText(package, File.ReadAllText(package).Replace("Московская область</v:REGION_NAME>", "Подмосковье</v:REGION_NAME>"));
+			XmlRegistry source = new XmlRegistry(package);
+			source.Nodes[@"DOCUMENTS\REGIONS : DEMO\MSK\CITIES : DEMO"].Nodes.Remove("MSK : PDL");
+			source.Save(merged);
+
+			// слияние с копией (ответ "Нет" - дополнить): МО заменена, ЛО сохранена, НСО добавлена
+			XmlDataProvider from = new XmlDataProvider(merged, false);
+			Transfer(from, new XmlDataProvider(copy, false), Select(from, "MSK", "NSK"));
+			read = new XmlDataProvider(copy, false);
+			regions = read.GetChildren(null);
+			Assert.Equal(new string[] { "MSK", "NSK", "SPB" }, Codes(regions));
+			Assert.Equal("Подмосковье", Array.Find(regions[0].Values, delegate(ValueData v) { return v.Property == "REGION_NAME"; }).Value);
+			Assert.Equal(new string[] { "MSK : BLG" }, Codes(read.GetChildren(regions[0])));
+			Assert.Equal(new string[] { "NSK : BRD", "NSK : ISK" }, Codes(read.GetChildren(regions[1])));
+			Assert.Equal(new string[] { "SPB : GTN" }, Codes(read.GetChildren(regions[2])));
+			// ссылки добавленных городов ведут на записанные связанные регионы
+			XmlRegistry result = new XmlRegistry(copy);
+			Assert.Equal(@"XmlConfig\RELATED\REGIONS : DEMO\NSK",
+				result.Nodes[@"DOCUMENTS\REGIONS : DEMO\NSK\CITIES : DEMO\NSK : ISK"].GetString("^REGION_ID"));
+			Assert.NotNull(result.Nodes[@"KERNEL\TYPES : ALD_SQL\CITIES : DEMO\PROPS : ALD_SQL\CITIES : DEMO : POPULATION"]);
+		}
+
+		[Fact]
+		public void DataListCollectsTickedPathsWithAllBelowUnopenedRecords()
+		{
+			string package = Package();
+			Hashtable wizardData = new Hashtable();
+			wizardData["DATA_SOURCE"] = new XmlDataProvider(package, false);
+			wizardData["CURRENT_TASK_ID"] = @"DOCMAN\TASKS\REGIONS_IMPORT";
+			PDataList page = new PDataList(wizardData);
+			ListView list = (ListView)Field(page, "lvData");
+			MethodInfo listFolders = typeof(PDataList).GetMethod("ListFolders", BindingFlags.NonPublic | BindingFlags.Instance);
+			MethodInfo listDocuments = typeof(PDataList).GetMethod("ListDocuments", BindingFlags.NonPublic | BindingFlags.Instance);
+			DataNode[] roots = null;
+
+			page.OnShow();
+			roots = (DataNode[])Field(page, "m_rootDocuments");
+			Assert.False(page.Next);
+
+			// МО отмечена не раскрытой - со всем, что под ней
+			list.Items[0].Checked = true;
+			Assert.Equal("MSK", ((DataNode)list.Items[0].Tag).Code);
+			Assert.True(page.Next);
+			// в НСО открыта папка городов, отмечен Бердск; у города подчинённых нет
+			listFolders.Invoke(page, new object[] { Find(roots, "NSK") });
+			Assert.False(((XmlDataProvider)wizardData["DATA_SOURCE"]).HasChildren(((DataNode[])((Hashtable)Field(page, "m_treeData"))[Find(roots, "NSK")])[0]));
+			listDocuments.Invoke(page, new object[] { Find(roots, "NSK"), "CITIES : DEMO" });
+			Assert.Equal("..", list.Items[0].Text);
+			list.Items[1].Checked = true;
+			Assert.Equal(new string[] { @"MSK\*", @"NSK\CITIES : DEMO\NSK : BRD\*" }, ((ArrayList)Field(page, "m_selected")).ToArray(typeof(string)));
+
+			page.OnHide(true);
+			ArrayList selection = (ArrayList)wizardData["SELECTED_RECORDS"];
+			Assert.Equal(new string[] { "MSK", "NSK : BRD" }, Codes((DataNode[])selection.ToArray(typeof(DataNode))));
+			Assert.Equal(WriterBehavior.WriteChildren, ((DataNode)selection[0]).Processing);
+			Assert.Equal(WriterBehavior.None, ((DataNode)selection[1]).Processing);
+
+			// раскрытая после отметки МО: "\*" заменяется путями её городов
+			listFolders.Invoke(page, new object[] { Find(roots, "MSK") });
+			Assert.Equal(new string[] { "MSK", @"MSK\CITIES : DEMO\MSK : BLG", @"MSK\CITIES : DEMO\MSK : PDL", @"NSK\CITIES : DEMO\NSK : BRD\*" },
+				((ArrayList)Field(page, "m_selected")).ToArray(typeof(string)));
+			Assert.True(list.Items[1].Checked);
+			page.OnHide(true);
+			selection = (ArrayList)wizardData["SELECTED_RECORDS"];
+			Assert.Equal(new string[] { "MSK", "MSK : BLG", "MSK : PDL", "NSK : BRD" }, Codes((DataNode[])selection.ToArray(typeof(DataNode))));
+			Assert.Equal(WriterBehavior.None, ((DataNode)selection[0]).Processing);
+
+			// Обновить список: корневой уровень заново, с флажками по сохранённой выборке
+			typeof(PDataList).GetMethod("RefreshList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+			Assert.Equal("MSK", ((DataNode)list.Items[0].Tag).Code);
+			Assert.True(list.Items[0].Checked);
+			Assert.False(list.Items[1].Checked);
+			Assert.Equal(4, ((ArrayList)Field(page, "m_selected")).Count);
+		}
+
+		[Fact]
+		public void FilterMatchesEveryFilledFieldAsCaseInsensitivePart()
+		{
+			string package = Package();
+			XmlDataProvider source = new XmlDataProvider(package, false);
+			DataNode[] regions = source.GetChildren(null);
+			DataNode moscow = Find(regions, "MSK");
+			DocumentView view = new DocumentView(moscow);
+
+			// поля фильтра - из DOCMAN\PRESENTATION\REGIONS : DEMO\FILTER
+			Assert.Equal(new string[] { "Наименование", "Код региона" }, view.GetFilterFields());
+			Assert.Equal(new string[] { "Наименование", "Код региона", "Код документа" }, view.GetListColumns());
+			Assert.All(regions, delegate(DataNode region) { Assert.True(view.IsVisible(region)); });
+
+			view.SetFilterValue(0, "ОБЛАСТЬ");
+			view.SetFilterValue(1, "s");
+			Assert.True(view.IsVisible(moscow));
+			Assert.True(view.IsVisible(Find(regions, "SPB")));
+			Assert.True(view.IsVisible(Find(regions, "NSK")));
+			view.SetFilterValue(1, "sk");
+			Assert.False(view.IsVisible(Find(regions, "SPB")));
+			view.SetFilterValue(0, "новосиб");
+			Assert.False(view.IsVisible(moscow));
+			Assert.True(view.IsVisible(Find(regions, "NSK")));
+			// фильтр, которому не отвечает ни одна запись
+			view.SetFilterValue(1, "xyz");
+			Assert.DoesNotContain(regions, delegate(DataNode region) { return view.IsVisible(region); });
+			// пустое поле (null) фильтр снимает, Очистить - все поля
+			view.SetFilterValue(1, null);
+			Assert.True(view.IsVisible(Find(regions, "NSK")));
+			view.Clear();
+			Assert.True(view.IsVisible(moscow));
+			// запись другого типа в этот вид не попадает
+			Assert.False(view.IsVisible(source.GetChildren(moscow)[0]));
+		}
+	}
+}
