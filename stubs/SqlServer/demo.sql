@@ -1,6 +1,5 @@
--- Демонстрационный справочник (продукт DEMO): регионы и их города.
+-- Демонстрационный справочник (продукт DEMO, он в kernel.sql): регионы и их города.
 
-insert into t_aladdin_products (id, product_code, product_name, is_actual) values (10001, 'DEMO', 'DEMO', 1);
 insert into t_types (id, type_code, product_id, type_name, class_id, is_name_parm_form, is_partner_parm_form) values (10002, 'REGIONS', 10001, 'Регионы', 0, 0, 0);
 insert into t_types (id, type_code, product_id, type_name, class_id, is_name_parm_form, is_partner_parm_form) values (10003, 'CITIES', 10001, 'Города', 0, 0, 0);
 insert into t_props (id, type_id, prop_code, prop_name, table_name, field_name, field_type, field_length, field_prec, field_scale, is_unique, unique_index_no, page_no, prop_order) values (10004, 10002, 'REGION_CODE', 'Код региона', 't_demo_regions', 'region_code', 'varchar', 10, 10, 0, 1, 1, 1, 1);

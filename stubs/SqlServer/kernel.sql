@@ -1,6 +1,8 @@
 -- Метаданные ядра (продукт ALD_SQL): типы, свойства, статусы, связи.
 
 insert into t_aladdin_products (id, product_code, product_name, is_actual) values (1, 'ALD_SQL', 'ALD_SQL', 1);
+-- продукт демонстрационного справочника есть и в базе без документов
+insert into t_aladdin_products (id, product_code, product_name, is_actual) values (10001, 'DEMO', 'DEMO', 1);
 insert into t_sites (id, site_name, is_local) values (2, 'Центральная площадка', 1);
 insert into t_states_list (id, state_name) values (3, 'Действует');
 insert into t_types (id, type_code, product_id, type_name, class_id, is_name_parm_form, is_partner_parm_form) values (4, 'ALADDIN_PRODUCT', 1, 'Продукты', 0, 0, 0);

@@ -53,7 +53,11 @@ namespace Docman2.Tests
 		// Перенос записей рабочим потоком мастера; его ошибка выбрасывается здесь
 		internal static void Transfer(DataProvider source, DataProvider target, ArrayList records)
 		{
-			Hashtable wizardData = new Hashtable();
+			Transfer(source, target, records, new Hashtable());
+		}
+
+		internal static void Transfer(DataProvider source, DataProvider target, ArrayList records, Hashtable wizardData)
+		{
 			Exception failure = null;
 			DataWriter writer = null;
 
@@ -226,6 +230,30 @@ namespace Docman2.Tests
 				Assert.Equal(0, Count("select count(*) from dbo.t_types where type_code = 'REGIONS'"));
 				Assert.Equal(0, Count("select count(*) from dbo.t_demo_regions"));
 				Assert.Equal(0, Count("select count(*) from dbo.sysobjects where name = 't_demo_cities'"));
+			}
+			finally { CloseConnection(); }
+		}
+
+		[Fact]
+		public void ImportWithoutTypesLeavesTargetTypesAsTheyAre()
+		{
+			string package = Export(Setup());
+			Hashtable wizardData = new Hashtable();
+			XmlDataProvider source = null;
+			try
+			{
+				Import(package);
+				CloseConnection();
+				File.WriteAllText(package, File.ReadAllText(package).Replace("Регионы", "Области"));
+				// флажок "Заливать типы документов" снят
+				wizardData["DONT_SAVE_TYPES"] = null;
+				source = new XmlDataProvider(package, false);
+				Transfer(source, new DbDataProvider("target", REGIONS), Regions(source), wizardData);
+
+				Assert.Equal("Регионы", Target("select type_name from dbo.t_types where type_code = 'REGIONS'"));
+				CloseConnection();
+				Import(package);
+				Assert.Equal("Области", Target("select type_name from dbo.t_types where type_code = 'REGIONS'"));
 			}
 			finally { CloseConnection(); }
 		}

@@ -20,9 +20,10 @@ namespace Docman2.Data
 		/// </summary>
 		IdentifyOnly,
 		/// <summary>
-		/// документ не записывается в целевую БД, только учитывается его идентификатор
+		/// документ не записывается в целевую БД, только учитывается его идентификатор: так
+		/// при записи читается IdentifyOnly
 		/// </summary>
-		NotCommited = 4,
+		NotCommited = IdentifyOnly,
 		/// <summary>
 		/// тип ядра из xml дописывается к записываемым
 		/// </summary>
