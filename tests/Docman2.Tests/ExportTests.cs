@@ -17,28 +17,12 @@ namespace Docman2.Tests
 	/// </summary>
 	public class ExportTests
 	{
-		#region Helpers
-		private static object Field(object owner, string name)
-		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-		}
-
-		// Запись из списка поставщика по коду
-		private static DataNode Find(DataNode[] records, string code)
-		{
-			return Array.Find(records, delegate(DataNode record) { return record.Code == code; });
-		}
-		#endregion
-
 		[Fact]
 		public void DataWriterExportsTickedRecordsTheirChildrenAndKernelTypes()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			string package = Path.Combine(folder, "regions.xml");
-			Hashtable wizardData = new Hashtable();
-			Exception failure = null;
 			DbDataProvider source = null;
-			DataWriter writer = null;
 			DataNode[] regions = null;
 			ArrayList selected = new ArrayList();
 
@@ -51,20 +35,13 @@ namespace Docman2.Tests
 				source = new DbDataProvider("source", "REGIONS : DEMO");
 				source.Open();
 				regions = source.GetChildren(null);
-				Find(regions, "MSK").Processing = WriterBehavior.WriteChildren;
-				selected.Add(Find(regions, "MSK"));
-				selected.Add(Find(regions, "NSK"));
-				wizardData["DATA_SOURCE"] = source;
-				wizardData["DATA_TARGET"] = new XmlDataProvider(package, true);
-				wizardData["SELECTED_RECORDS"] = selected;
+				PackageTests.Find(regions, "MSK").Processing = WriterBehavior.WriteChildren;
+				selected.Add(PackageTests.Find(regions, "MSK"));
+				selected.Add(PackageTests.Find(regions, "NSK"));
 
 				File.Delete(Path.Combine(Application.StartupPath, "types.txt"));
 				// как страница прогресса: поток с состоянием, конец - событием
-				writer = new DataWriter(wizardData);
-				writer.Terminated += delegate(object sender, AsyncWorker.TerminatedEventArgs e) { failure = e.Reason; };
-				writer.Run(new ProgressState(new Control()));
-				writer.Wait();
-				Assert.Null(failure);
+				ImportTests.Transfer(source, new XmlDataProvider(package, true), selected);
 			}
 			finally
 			{
@@ -80,7 +57,7 @@ namespace Docman2.Tests
 			Assert.Equal(new string[] { "MSK : BLG", "MSK : PDL" },
 				Array.ConvertAll(read.GetChildren(documents[0]), delegate(DataNode d) { return d.Code; }));
 			Assert.Empty(read.GetChildren(documents[1]));
-			Assert.Equal("Подольск", Find(read.GetChildren(documents[0]), "MSK : PDL").DisplayName);
+			Assert.Equal("Подольск", PackageTests.Find(read.GetChildren(documents[0]), "MSK : PDL").DisplayName);
 
 			XmlRegistry registry = new XmlRegistry(package);
 			Assert.Equal("region_code", registry.Nodes[@"KERNEL\TYPES : ALD_SQL\REGIONS : DEMO\PROPS : ALD_SQL\REGIONS : DEMO : REGION_CODE"].GetString("FIELD_NAME"));
@@ -112,17 +89,17 @@ namespace Docman2.Tests
 				page = logic.Next();
 			}
 			Assert.IsType<PResultView>(page);
-			Hashtable oldData = (Hashtable)Field(logic, "m_wizardData");
+			Hashtable oldData = (Hashtable)PackageTests.Field(logic, "m_wizardData");
 			Assert.NotNull(oldData["DATA_TARGET"]);
 
-			((CheckBox)Field(page, "cbRestart")).Checked = true;
+			((CheckBox)PackageTests.Field(page, "cbRestart")).Checked = true;
 			page.OnShow();
 			page.OnHide(true);
 			IPageLogic restarted = logic.Next();
 
 			Assert.IsType<PWelcome>(restarted);
 			Assert.NotSame(welcome, restarted);
-			Hashtable data = (Hashtable)Field(logic, "m_wizardData");
+			Hashtable data = (Hashtable)PackageTests.Field(logic, "m_wizardData");
 			Assert.NotSame(oldData, data);
 			Assert.False(data.Contains("RESTART_AFTER_FINISHED"));
 			Assert.Null(data["DATA_SOURCE"]);
@@ -144,7 +121,7 @@ namespace Docman2.Tests
 			updates = 0;
 
 			// без выбранного файла дальше идти нельзя, и мастер должен об этом узнать
-			((RadioButton)Field(page, "rbSourceIsPackage")).Checked = true;
+			((RadioButton)PackageTests.Field(page, "rbSourceIsPackage")).Checked = true;
 			Assert.False(page.Next);
 			Assert.True(updates > 0);
 		}

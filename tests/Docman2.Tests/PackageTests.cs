@@ -19,12 +19,12 @@ namespace Docman2.Tests
 	public class PackageTests
 	{
 		#region Helpers
-		private static object Field(object owner, string name)
+		internal static object Field(object owner, string name)
 		{
 			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
-		private static DataNode Find(DataNode[] records, string code)
+		internal static DataNode Find(DataNode[] records, string code)
 		{
 			return Array.Find(records, delegate(DataNode record) { return record.Code == code; });
 		}
@@ -32,24 +32,6 @@ namespace Docman2.Tests
 		private static string[] Codes(DataNode[] records)
 		{
 			return Array.ConvertAll(records, delegate(DataNode record) { return record.Code; });
-		}
-
-		// Перенос отмеченных записей рабочим потоком мастера; его ошибка выбрасывается здесь
-		private static void Transfer(DataProvider source, DataProvider target, ArrayList records)
-		{
-			Hashtable wizardData = new Hashtable();
-			Exception failure = null;
-			DataWriter writer = null;
-
-			wizardData["DATA_SOURCE"] = source;
-			wizardData["DATA_TARGET"] = target;
-			wizardData["SELECTED_RECORDS"] = records;
-			writer = new DataWriter(wizardData);
-			writer.Terminated += delegate(object sender, AsyncWorker.TerminatedEventArgs e) { failure = e.Reason; };
-			writer.Run(new ProgressState(new Control()));
-			writer.Wait();
-			if(null != failure)
-				throw failure;
 		}
 
 		// Отмеченные записи источника: каждая - с подчинёнными (отметка "\*")
@@ -81,7 +63,7 @@ namespace Docman2.Tests
 			try
 			{
 				source = new DbDataProvider("source", "REGIONS : DEMO");
-				Transfer(source, new XmlDataProvider(package, true), Select(source, "MSK", "SPB", "NSK"));
+				ImportTests.Transfer(source, new XmlDataProvider(package, true), Select(source, "MSK", "SPB", "NSK"));
 			}
 			finally
 			{
@@ -101,7 +83,7 @@ namespace Docman2.Tests
 
 			// копия двух регионов в новый пакет
 			XmlDataProvider original = new XmlDataProvider(package, false);
-			Transfer(original, new XmlDataProvider(copy, true), Select(original, "MSK", "SPB"));
+			ImportTests.Transfer(original, new XmlDataProvider(copy, true), Select(original, "MSK", "SPB"));
 			XmlDataProvider read = new XmlDataProvider(copy, false);
 			DataNode[] regions = read.GetChildren(null);
 			Assert.Equal(new string[] { "MSK", "SPB" }, Codes(regions));
@@ -116,7 +98,7 @@ namespace Docman2.Tests
 
 			// слияние с копией (ответ "Нет" - дополнить): МО заменена, ЛО сохранена, НСО добавлена
 			XmlDataProvider from = new XmlDataProvider(merged, false);
-			Transfer(from, new XmlDataProvider(copy, false), Select(from, "MSK", "NSK"));
+			ImportTests.Transfer(from, new XmlDataProvider(copy, false), Select(from, "MSK", "NSK"));
 			read = new XmlDataProvider(copy, false);
 			regions = read.GetChildren(null);
 			Assert.Equal(new string[] { "MSK", "NSK", "SPB" }, Codes(regions));
