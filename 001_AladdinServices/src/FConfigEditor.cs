@@ -1387,24 +1387,7 @@ namespace Aladdin.Services
 		/// </summary>
 		private void HelpReport()
 		{
-			try
-			{
-				// Без программы, открывающей адреса (браузера), Process.Start бросает Win32Exception.
-				try
-				{
-					Process.Start("http://bugtracker.example/mantis/");
-				}
-				catch(Exception ex)
-				{
-					AladdinException failure = new AladdinException("Страница учета ошибок не открыта.", ex);
-					failure.AddParameter("Адрес", "http://bugtracker.example/mantis/");
-					throw failure;
-				}
-			}
-			catch(AladdinException exc)
-			{
-				exc.ShowDialog();
-			}
+			Process.Start("http://bugtracker.example/mantis/");
 		}
 
 		/// <summary>

@@ -2,9 +2,10 @@
 // Пакет делится на операторы (программа не ставит ";"), каждый оператор переводится
 // небольшими правками в диалект SQLite только для тех форм, что посылает программа:
 // dbo.-имена, "псевдоним = выражение" в списке select, convert(varchar, x), insert без into,
-// "+" со строковыми литералами, переменные @x, exec процедур ядра, if @@rowcount > N begin
-// raiserror ... end, if [not] exists (select ...) оператор, begin/commit/rollback transaction,
-// alter table .. alter column, create/drop procedure (процедура хранится текстом).
+// "+" со строковыми литералами, declare @x / exec .. @x out / select @x, exec процедур ядра,
+// if @@rowcount > N begin raiserror ... end, if [not] exists (select ...) оператор,
+// alter table .. alter column, create/drop procedure (процедура хранится текстом);
+// begin/commit/rollback transaction SQLite понимает как есть.
 
 using System;
 using System.Collections;
@@ -64,38 +65,16 @@ namespace Stubs.SqlServer
 					while (i < text.Length && text[i] != '\n') i++;
 					tokens.Add(new Token(Kind.Space, " "));
 				}
-				else if (c == '/' && i + 1 < text.Length && text[i + 1] == '*')
+				else if (c == '\'')
 				{
-					int end = text.IndexOf("*/", i + 2);
-					i = end < 0 ? text.Length : end + 2;
-					tokens.Add(new Token(Kind.Space, " "));
+					// '' внутри литерала - кавычка
+					do i = text.IndexOf('\'', i + 1) + 1; while (i > 0 && i < text.Length && text[i] == '\'');
+					if (i == 0) i = text.Length;
+					tokens.Add(new Token(Kind.String, text.Substring(start, i - start)));
 				}
-				else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < text.Length && text[i + 1] == '\''))
+				else if (char.IsLetter(c) || c == '_' || c == '@')
 				{
-					// N'..' - то же, что '..'
-					if (c != '\'') { i++; start = i; }
-					i++;
-					while (i < text.Length)
-					{
-						if (text[i] == '\'')
-						{
-							if (i + 1 < text.Length && text[i + 1] == '\'') { i += 2; continue; }
-							break;
-						}
-						i++;
-					}
-					i++;
-					tokens.Add(new Token(Kind.String, text.Substring(start, Math.Min(i, text.Length) - start)));
-				}
-				else if (c == '[')
-				{
-					while (i < text.Length && text[i] != ']') i++;
-					i++;
-					tokens.Add(new Token(Kind.Word, text.Substring(start, Math.Min(i, text.Length) - start)));
-				}
-				else if (char.IsLetter(c) || c == '_' || c == '@' || c == '#')
-				{
-					while (i < text.Length && (char.IsLetterOrDigit(text[i]) || text[i] == '_' || text[i] == '@' || text[i] == '#' || text[i] == '$')) i++;
+					while (i < text.Length && (char.IsLetterOrDigit(text[i]) || text[i] == '_' || text[i] == '@')) i++;
 					string word = text.Substring(start, i - start);
 					bool variable = word.StartsWith("@") && !word.StartsWith("@@");
 					tokens.Add(new Token(variable ? Kind.Variable : Kind.Word, word));
@@ -112,12 +91,8 @@ namespace Stubs.SqlServer
 				}
 				else
 				{
-					string two = i + 1 < text.Length ? text.Substring(i, 2) : null;
-					if (two == "<>" || two == ">=" || two == "<=" || two == "!=" || two == "||")
-						i += 2;
-					else
-						i++;
-					tokens.Add(new Token(Kind.Symbol, text.Substring(start, i - start)));
+					i++;
+					tokens.Add(new Token(Kind.Symbol, c.ToString()));
 				}
 			}
 			return tokens;
@@ -145,7 +120,7 @@ namespace Stubs.SqlServer
 		#region Деление на операторы
 
 		private static readonly string[] g_starters =
-			{ "select", "insert", "update", "delete", "exec", "execute", "declare", "if", "begin", "commit", "rollback", "create", "alter", "drop" };
+			{ "select", "insert", "update", "exec", "declare", "if", "begin", "commit", "rollback", "create", "alter", "drop" };
 
 		private static bool IsStarter(ArrayList tokens, int index)
 		{
@@ -154,7 +129,7 @@ namespace Stubs.SqlServer
 				return false;
 			Token next = Next(tokens, index);
 			if (token.Is("begin"))
-				return next != null && (next.Is("tran") || next.Is("transaction"));
+				return next != null && next.Is("transaction");
 			if (token.Is("alter"))
 				return next == null || !next.Is("column");
 			return true;
@@ -166,7 +141,6 @@ namespace Stubs.SqlServer
 			ArrayList statements = new ArrayList();
 			ArrayList current = new ArrayList();
 			int depth = 0;
-			int blocks = 0;
 			bool significant = false;
 			bool conditional = false;
 			bool body = false;
@@ -181,16 +155,9 @@ namespace Stubs.SqlServer
 					current.Add(token);
 					continue;
 				}
-				if (depth == 0 && blocks == 0 && token.IsSymbol(";"))
+				if (depth == 0 && significant && IsStarter(tokens, i))
 				{
-					if (significant) statements.Add(current);
-					current = new ArrayList();
-					significant = conditional = body = false;
-					continue;
-				}
-				if (depth == 0 && blocks == 0 && significant && IsStarter(tokens, i))
-				{
-					// первый оператор после условия if без begin .. end - тело этого if
+					// первый оператор после условия if - тело этого if
 					if (conditional && !body)
 						body = true;
 					else
@@ -203,25 +170,13 @@ namespace Stubs.SqlServer
 				if (!significant && token.Is("create"))
 				{
 					Token next = Next(tokens, i);
-					procedure = next != null && (next.Is("procedure") || next.Is("proc"));
+					procedure = next != null && next.Is("procedure");
 				}
 				if (token.IsSymbol("(")) depth++;
 				if (token.IsSymbol(")")) depth--;
 				if (!significant && token.Is("if")) conditional = true;
-				// блок begin .. end оператора if принадлежит ему целиком
-				if (conditional && token.Is("begin")) blocks++;
-				if (conditional && token.Is("end"))
-				{
-					blocks--;
-					if (blocks == 0)
-					{
-						current.Add(token);
-						statements.Add(current);
-						current = new ArrayList();
-						significant = conditional = body = false;
-						continue;
-					}
-				}
+				// тело if @@rowcount > N - блок begin raiserror .. end
+				if (conditional && token.Is("begin")) body = true;
 				if (token.Kind != Kind.Space) significant = true;
 				current.Add(token);
 			}
@@ -303,7 +258,6 @@ namespace Stubs.SqlServer
 					return;
 
 				case "exec":
-				case "execute":
 					ExecuteProcedure(words);
 					return;
 
@@ -311,20 +265,8 @@ namespace Stubs.SqlServer
 					ExecuteIf(statement, words);
 					return;
 
-				case "begin":
-					Sqlite("begin");
-					return;
-
-				case "commit":
-					Sqlite("commit");
-					return;
-
-				case "rollback":
-					Sqlite("rollback");
-					return;
-
 				case "create":
-					if (words.Count > 1 && (((Token)words[1]).Is("procedure") || ((Token)words[1]).Is("proc")))
+					if (((Token)words[1]).Is("procedure"))
 					{
 						CreateProcedure(statement, words);
 						return;
@@ -332,7 +274,7 @@ namespace Stubs.SqlServer
 					break;
 
 				case "drop":
-					if (words.Count > 1 && (((Token)words[1]).Is("procedure") || ((Token)words[1]).Is("proc")))
+					if (((Token)words[1]).Is("procedure"))
 					{
 						DropProcedure(words);
 						return;
@@ -354,7 +296,7 @@ namespace Stubs.SqlServer
 					break;
 			}
 
-			// обычный оператор: перевод и выполнение в SQLite
+			// обычный оператор (и begin/commit/rollback transaction): перевод и выполнение в SQLite
 			int count = 0;
 			foreach (Token token in statement)
 				if (token.Kind == Kind.Param)
@@ -365,38 +307,17 @@ namespace Stubs.SqlServer
 
 			ResultSet set = Sqlite(Translate(statement), values);
 			if (set != null)
-			{
-				m_sets.Add(set);
-				m_rowCount = set.Rows.Count;
-			}
+				AddSet(set);
 		}
 
-		/// <summary> select @id - значения переменных. </summary>
+		/// <summary> select @id - значение переменной. </summary>
 		private bool SelectVariables(ArrayList words)
 		{
-			ArrayList names = new ArrayList();
-			for (int i = 1; i < words.Count; i++)
-			{
-				Token token = (Token)words[i];
-				if (i % 2 == 1 && token.Kind == Kind.Variable)
-					names.Add(token.Text);
-				else if (i % 2 == 0 && token.IsSymbol(","))
-					continue;
-				else
-					return false;
-			}
-			if (names.Count == 0)
+			if (words.Count != 2 || ((Token)words[1]).Kind != Kind.Variable)
 				return false;
-			ResultSet set = new ResultSet(new string[names.Count]);
-			object[] row = new object[names.Count];
-			for (int i = 0; i < names.Count; i++)
-			{
-				set.Names[i] = string.Empty;
-				row[i] = Variable((string)names[i]);
-			}
-			set.Add(row);
-			m_sets.Add(set);
-			m_rowCount = 1;
+			ResultSet set = new ResultSet(string.Empty);
+			set.Add(Variable(((Token)words[1]).Text));
+			AddSet(set);
 			return true;
 		}
 
@@ -415,32 +336,11 @@ namespace Stubs.SqlServer
 				ExecuteIfExists(statement);
 				return;
 			}
-			if (words.Count < 7 || !((Token)words[1]).Is("@@rowcount") || ((Token)words[4]).Is("begin") == false)
+			// if @@rowcount > N begin raiserror N 'текст' end
+			if (words.Count != 9 || !((Token)words[1]).Is("@@rowcount") || !((Token)words[2]).IsSymbol(">") || !((Token)words[5]).Is("raiserror"))
 				throw new OleDbException("Условный оператор этой формы не поддерживается.");
-			string op = ((Token)words[2]).Text;
-			int value = int.Parse(((Token)words[3]).Text, CultureInfo.InvariantCulture);
-			bool condition;
-			switch (op)
-			{
-				case ">": condition = m_rowCount > value; break;
-				case ">=": condition = m_rowCount >= value; break;
-				case "<": condition = m_rowCount < value; break;
-				case "<=": condition = m_rowCount <= value; break;
-				case "=": condition = m_rowCount == value; break;
-				default: condition = m_rowCount != value; break;
-			}
-			if (!condition)
-				return;
-			if (!((Token)words[5]).Is("raiserror"))
-				throw new OleDbException("В блоке условного оператора поддерживается только raiserror.");
-			string message = null;
-			for (int i = 6; i < words.Count; i++)
-				if (((Token)words[i]).Kind == Kind.String)
-				{
-					message = Unquote(((Token)words[i]).Text);
-					break;
-				}
-			throw new OleDbException(message);
+			if (m_rowCount > int.Parse(((Token)words[3]).Text, CultureInfo.InvariantCulture))
+				throw new OleDbException(Unquote(((Token)words[7]).Text));
 		}
 
 		/// <summary> if [not] exists (select ...) оператор: тело - первый оператор после условия. </summary>
@@ -455,8 +355,6 @@ namespace Stubs.SqlServer
 				else if (start < 0 && token.Is("if")) start = i + 1;
 				else if (start >= 0 && depth == 0 && IsStarter(statement, i)) body = i;
 			}
-			if (body < 0)
-				throw new OleDbException("У условного оператора нет тела.");
 			ResultSet set = Sqlite("select case when " + Translate(statement.GetRange(start, body - start)) + " then 1 else 0 end");
 			if (Convert.ToInt64(((object[])set.Rows[0])[0]) == 1)
 				Execute(statement.GetRange(body, statement.Count - body));
@@ -471,21 +369,14 @@ namespace Stubs.SqlServer
 		{
 			ArrayList tokens = new ArrayList();
 
-			// dbo.имя -> имя; @переменная -> значение
+			// dbo.имя -> имя
 			for (int i = 0; i < source.Count; i++)
 			{
 				Token token = (Token)source[i];
 				if (token.Is("dbo") && i + 1 < source.Count && ((Token)source[i + 1]).IsSymbol("."))
-				{
 					i++;
-					continue;
-				}
-				if (token.Kind == Kind.Variable)
-				{
-					tokens.Add(new Token(Kind.Word, Literal(Variable(token.Text))));
-					continue;
-				}
-				tokens.Add(token);
+				else
+					tokens.Add(token);
 			}
 
 			// insert dbo.t (...) -> insert into t (...)
@@ -544,19 +435,13 @@ namespace Stubs.SqlServer
 				if (comma < 0 || close < 0)
 					continue;
 
-				string type = Join(tokens.GetRange(open + 1, comma - open - 1)).Trim().ToLowerInvariant();
-				string target;
-				if (type.StartsWith("varchar") || type.StartsWith("nvarchar") || type.StartsWith("char") || type.StartsWith("nchar"))
-					target = "text";
-				else if (type == "int" || type == "bigint" || type == "smallint")
-					target = "integer";
-				else
-					target = "numeric";
+				if (!string.Equals(Join(tokens.GetRange(open + 1, comma - open - 1)).Trim(), "varchar", StringComparison.OrdinalIgnoreCase))
+					continue;
 
 				ArrayList replacement = new ArrayList();
 				replacement.Add(new Token(Kind.Word, "cast("));
 				replacement.AddRange(tokens.GetRange(comma + 1, close - comma - 1));
-				replacement.Add(new Token(Kind.Word, " as " + target + ")"));
+				replacement.Add(new Token(Kind.Word, " as text)"));
 				tokens.RemoveRange(i, close - i + 1);
 				tokens.InsertRange(i, replacement);
 			}
@@ -624,20 +509,16 @@ namespace Stubs.SqlServer
 			return result;
 		}
 
-		/// <summary> Значение в виде литерала SQLite. </summary>
-		private static string Literal(object value)
-		{
-			value = Bind(value);
-			if (value is DBNull)
-				return "null";
-			if (value is string)
-				return "'" + ((string)value).Replace("'", "''") + "'";
-			return Convert.ToString(value, CultureInfo.InvariantCulture);
-		}
-
 		internal static string Unquote(string literal)
 		{
 			return literal.Substring(1, literal.Length - 2).Replace("''", "'");
+		}
+
+		/// <summary> Имя объекта [dbo.]имя с позиции index; index переходит за имя. </summary>
+		private static string ObjectName(ArrayList words, ref int index)
+		{
+			if (((Token)words[index]).Is("dbo") && ((Token)words[index + 1]).IsSymbol(".")) index += 2;
+			return ((Token)words[index++]).Text;
 		}
 
 		#endregion
@@ -652,8 +533,7 @@ namespace Stubs.SqlServer
 		{
 			// alter table [dbo.]T alter column F тип...
 			int i = 2;
-			if (((Token)words[i]).Is("dbo") && ((Token)words[i + 1]).IsSymbol(".")) i += 2;
-			string table = ((Token)words[i]).Text;
+			string table = ObjectName(words, ref i);
 			string field = ((Token)words[alterIndex + 2]).Text;
 			StringBuilder type = new StringBuilder();
 			for (int j = alterIndex + 3; j < words.Count; j++)
@@ -663,31 +543,20 @@ namespace Stubs.SqlServer
 				type.Append(token.Text);
 			}
 
-			ResultSet info = Sqlite("pragma table_info(" + Literal(table) + ")");
-			if (info.Rows.Count == 0)
-				throw new OleDbException("Таблица не найдена: " + table);
-
+			// столбцы: cid, name, type, notnull, dflt_value, pk
+			ResultSet info = Sqlite("select * from pragma_table_info(?)", table);
 			StringBuilder columns = new StringBuilder();
 			StringBuilder names = new StringBuilder();
-			bool found = false;
 			foreach (object[] row in info.Rows)
 			{
 				string name = Convert.ToString(row[1]);
-				string decl = Convert.ToString(row[2]);
-				if (string.Equals(name, field, StringComparison.OrdinalIgnoreCase))
-				{
-					decl = type.ToString();
-					found = true;
-				}
+				string decl = string.Equals(name, field, StringComparison.OrdinalIgnoreCase) ? type.ToString() : Convert.ToString(row[2]);
 				if (columns.Length > 0) { columns.Append(", "); names.Append(", "); }
 				columns.Append('"').Append(name).Append("\" ").Append(decl);
 				if (Convert.ToInt64(row[5]) > 0) columns.Append(" not null primary key");
 				else if (Convert.ToInt64(row[3]) != 0) columns.Append(" not null");
-				if (!(row[4] is DBNull)) columns.Append(" default ").Append(row[4]);
 				names.Append('"').Append(name).Append('"');
 			}
-			if (!found)
-				throw new OleDbException("Поле не найдено: " + table + "." + field);
 
 			string temp = table + "__rebuild";
 			Sqlite("savepoint alter_column");
@@ -708,29 +577,16 @@ namespace Stubs.SqlServer
 		/// </summary>
 		private void CreateProcedure(ArrayList statement, ArrayList words)
 		{
-			string name = ProcedureName(words);
-			if (Sqlite("select 1 from sysprocedures where name = ?", name).Rows.Count > 0)
-				throw new OleDbException("В базе уже есть объект с именем '" + name + "'.");
+			int i = 2;
+			string name = ObjectName(words, ref i);
 			Sqlite("insert into sysprocedures (name, proc_text) values (?, ?)", name, Join(statement).Trim());
 		}
 
 		/// <summary> drop procedure [dbo.]имя </summary>
 		private void DropProcedure(ArrayList words)
 		{
-			string name = ProcedureName(words);
-			Sqlite("delete from sysprocedures where name = ?", name);
-			if (m_rowCount == 0)
-				throw new OleDbException("Процедура '" + name + "' не найдена.");
-		}
-
-		/// <summary> Имя процедуры после create|drop procedure, без владельца dbo. </summary>
-		private static string ProcedureName(ArrayList words)
-		{
 			int i = 2;
-			if (i + 2 < words.Count && ((Token)words[i]).Is("dbo") && ((Token)words[i + 1]).IsSymbol(".")) i += 2;
-			if (i >= words.Count)
-				throw new OleDbException("Не задано имя процедуры.");
-			return ((Token)words[i]).Text;
+			Sqlite("delete from sysprocedures where name = ?", ObjectName(words, ref i));
 		}
 
 		#endregion
@@ -741,9 +597,7 @@ namespace Stubs.SqlServer
 		{
 			// exec [dbo.]имя арг, арг ...
 			int i = 1;
-			if (((Token)words[i]).Is("dbo") && ((Token)words[i + 1]).IsSymbol(".")) i += 2;
-			string name = ((Token)words[i]).Text.ToLowerInvariant();
-			i++;
+			string name = ObjectName(words, ref i).ToLowerInvariant();
 
 			ArrayList positional = new ArrayList();
 			Hashtable named = new Hashtable(StringComparer.OrdinalIgnoreCase);
@@ -764,9 +618,7 @@ namespace Stubs.SqlServer
 					case Kind.Number: value = decimal.Parse(token.Text, CultureInfo.InvariantCulture); break;
 					case Kind.Param: value = NextParameter(); break;
 					case Kind.Variable: value = new OutArgument(token.Text); break;
-					default:
-						if (token.Is("null")) { value = DBNull.Value; break; }
-						throw new OleDbException("Аргумент процедуры не разобран: " + token.Text);
+					default: throw new OleDbException("Аргумент процедуры не разобран: " + token.Text);
 				}
 				i++;
 				while (i < words.Count && !((Token)words[i]).IsSymbol(","))
@@ -816,12 +668,6 @@ namespace Stubs.SqlServer
 					return (long)d;
 				return (double)d;
 			}
-			if (value is bool)
-				return (bool)value ? 1L : 0L;
-			if (value is byte || value is sbyte || value is short || value is ushort || value is int || value is uint)
-				return Convert.ToInt64(value);
-			if (value is float)
-				return (double)(float)value;
 			if (value is char || value is Guid)
 				return value.ToString();
 			return value;

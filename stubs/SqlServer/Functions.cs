@@ -10,8 +10,6 @@ namespace Stubs.SqlServer
 {
 	internal static class Functions
 	{
-		private static bool g_registered;
-
 		/// <summary>
 		/// Data Source подключения, которое сейчас открывается: SQLite создаёт функции для каждого
 		/// подключения при его открытии, и serverproperty запоминает папку своего подключения.
@@ -19,16 +17,13 @@ namespace Stubs.SqlServer
 		[ThreadStatic]
 		internal static string g_openingDataSource;
 
-		/// <summary> Регистрирует функции для всех подключений, открываемых после вызова. </summary>
+		/// <summary> Регистрирует функции для всех подключений, открываемых после вызова (один раз). </summary>
 		public static void Register()
 		{
-			if (g_registered)
-				return;
 			SqliteFunction.RegisterFunction(typeof(Upper));
 			SqliteFunction.RegisterFunction(typeof(ObjectId));
 			SqliteFunction.RegisterFunction(typeof(ServerProperty));
 			SqliteFunction.RegisterFunction(typeof(SqlType));
-			g_registered = true;
 		}
 
 		#region Функции
@@ -41,8 +36,6 @@ namespace Stubs.SqlServer
 			{
 				if (args[0] == null || args[0] is DBNull)
 					return DBNull.Value;
-				if (args[0] is string)
-					return ((string)args[0]).ToUpper(CultureInfo.InvariantCulture);
 				return Convert.ToString(args[0], CultureInfo.InvariantCulture).ToUpper(CultureInfo.InvariantCulture);
 			}
 		}
@@ -60,7 +53,7 @@ namespace Stubs.SqlServer
 					return DBNull.Value;
 				string name = Convert.ToString(args[0]);
 				int dot = name.LastIndexOf('.');
-				return name.Substring(dot + 1).Trim('[', ']').ToLowerInvariant();
+				return name.Substring(dot + 1).ToLowerInvariant();
 			}
 		}
 
@@ -76,21 +69,16 @@ namespace Stubs.SqlServer
 
 			public override object Invoke(object[] args)
 			{
-				switch (Convert.ToString(args[0]).ToLowerInvariant())
-				{
-					case "machinename":
-					case "servername":
-						return m_dataSource;
-					default:
-						// экземпляр по умолчанию
-						return DBNull.Value;
-				}
+				// InstanceName - экземпляр по умолчанию
+				if (string.Equals(Convert.ToString(args[0]), "MachineName", StringComparison.OrdinalIgnoreCase))
+					return m_dataSource;
+				return DBNull.Value;
 			}
 		}
 
 		/// <summary>
 		/// sqltype(объявленный тип, часть): разбор объявления типа столбца как в syscolumns
-		/// SQL Server: name, xtype, length (байты хранения), prec, scale.
+		/// SQL Server: name, length (байты хранения), prec, scale.
 		/// </summary>
 		[SqliteFunction(Name = "sqltype", Arguments = 2, FuncType = FunctionType.Scalar)]
 		private sealed class SqlType : SqliteFunction
@@ -103,7 +91,6 @@ namespace Stubs.SqlServer
 				switch (Convert.ToString(args[1]))
 				{
 					case "name": return name;
-					case "xtype": return (long)XType(name);
 					case "length": return (long)length;
 					case "prec": return (long)prec;
 					case "scale": return (long)scale;
@@ -116,16 +103,15 @@ namespace Stubs.SqlServer
 
 		#region Типы SQL Server
 
-		private static readonly Regex g_decl = new Regex(@"^\s*(\w+)\s*(?:\(\s*(\w+)\s*(?:,\s*(\d+)\s*)?\))?", RegexOptions.Compiled);
+		private static readonly Regex g_decl = new Regex(@"^\s*(\w+)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?", RegexOptions.Compiled);
 
 		/// <summary> Разбирает объявление вида numeric(18,0), varchar(30), int. </summary>
 		public static void Parse(string decl, out string name, out int length, out int prec, out int scale)
 		{
-			Match m = g_decl.Match(decl == null ? string.Empty : decl);
-			name = m.Success ? m.Groups[1].Value.ToLowerInvariant() : string.Empty;
+			Match m = g_decl.Match(decl);
+			name = m.Groups[1].Value.ToLowerInvariant();
 			int a = 0, b = 0;
-			bool max = m.Groups[2].Success && string.Equals(m.Groups[2].Value, "max", StringComparison.OrdinalIgnoreCase);
-			if (m.Groups[2].Success && !max)
+			if (m.Groups[2].Success)
 				a = int.Parse(m.Groups[2].Value);
 			if (m.Groups[3].Success)
 				b = int.Parse(m.Groups[3].Value);
@@ -142,13 +128,13 @@ namespace Stubs.SqlServer
 				case "char":
 				case "varbinary":
 				case "binary":
-					prec = m.Groups[2].Success ? (max ? -1 : a) : 1;
+					prec = m.Groups[2].Success ? a : 1;
 					length = prec;
 					break;
 				case "nvarchar":
 				case "nchar":
-					prec = m.Groups[2].Success ? (max ? -1 : a) : 1;
-					length = max ? -1 : prec * 2;
+					prec = m.Groups[2].Success ? a : 1;
+					length = prec * 2;
 					break;
 				case "int": length = 4; prec = 10; break;
 				case "bigint": length = 8; prec = 19; break;
@@ -167,38 +153,6 @@ namespace Stubs.SqlServer
 				case "image": length = 16; prec = 0; break;
 				default: length = 0; prec = 0; break;
 			}
-		}
-
-		private static int XType(string name)
-		{
-			switch (name)
-			{
-				case "image": return 34;
-				case "text": return 35;
-				case "uniqueidentifier": return 36;
-				case "tinyint": return 48;
-				case "smallint": return 52;
-				case "int": return 56;
-				case "smalldatetime": return 58;
-				case "real": return 59;
-				case "money": return 60;
-				case "datetime": return 61;
-				case "float": return 62;
-				case "ntext": return 99;
-				case "bit": return 104;
-				case "decimal": return 106;
-				case "numeric": return 108;
-				case "smallmoney": return 122;
-				case "bigint": return 127;
-				case "varbinary": return 165;
-				case "varchar": return 167;
-				case "binary": return 173;
-				case "char": return 175;
-				case "timestamp": return 189;
-				case "nvarchar": return 231;
-				case "nchar": return 239;
-			}
-			return 0;
 		}
 
 		#endregion

@@ -14,7 +14,6 @@ namespace Stubs.SqlServer
 
 		private string m_text;
 		private OleDbConnection m_connection;
-		private IDbTransaction m_transaction;
 		private OleDbParameterCollection m_parameters = new OleDbParameterCollection();
 
 		#endregion
@@ -38,11 +37,7 @@ namespace Stubs.SqlServer
 		public CommandType CommandType
 		{
 			get { return CommandType.Text; }
-			set
-			{
-				if (value != CommandType.Text)
-					throw new NotSupportedException("Поддерживаются только текстовые команды.");
-			}
+			set { throw new NotSupportedException(); }
 		}
 
 		public IDbConnection Connection
@@ -53,11 +48,7 @@ namespace Stubs.SqlServer
 
 		public IDataParameterCollection Parameters { get { return m_parameters; } }
 
-		public IDbTransaction Transaction
-		{
-			get { return m_transaction; }
-			set { m_transaction = value; }
-		}
+		public IDbTransaction Transaction { get; set; }
 
 		public UpdateRowSource UpdatedRowSource { get; set; }
 
@@ -90,7 +81,7 @@ namespace Stubs.SqlServer
 			if (batch.Sets.Count == 0)
 				return null;
 			ResultSet set = (ResultSet)batch.Sets[0];
-			if (set.Rows.Count == 0 || set.Names.Length == 0)
+			if (set.Rows.Count == 0)
 				return null;
 			return ((object[])set.Rows[0])[0];
 		}
@@ -98,7 +89,7 @@ namespace Stubs.SqlServer
 		public IDataReader ExecuteReader()
 		{
 			Batch batch = Run();
-			return new OleDbDataReader(batch.Sets, batch.RecordsAffected);
+			return new OleDbDataReader(batch.Sets);
 		}
 
 		public IDataReader ExecuteReader(CommandBehavior behavior)
@@ -129,8 +120,6 @@ namespace Stubs.SqlServer
 	/// <summary> Параметр команды (связывается по позиции). </summary>
 	public sealed class OleDbParameter : IDbDataParameter
 	{
-		private object m_value;
-
 		public DbType DbType { get; set; }
 		public ParameterDirection Direction { get; set; }
 		public bool IsNullable { get { return true; } }
@@ -140,19 +129,7 @@ namespace Stubs.SqlServer
 		public byte Precision { get; set; }
 		public byte Scale { get; set; }
 		public int Size { get; set; }
-
-		public object Value
-		{
-			get { return m_value; }
-			set { m_value = value; }
-		}
-
-		public OleDbParameter()
-		{
-			DbType = DbType.Object;
-			Direction = ParameterDirection.Input;
-			SourceVersion = DataRowVersion.Current;
-		}
+		public object Value { get; set; }
 	}
 
 	/// <summary> Параметры команды; по имени находится первый параметр с этим именем. </summary>
@@ -167,14 +144,7 @@ namespace Stubs.SqlServer
 					throw new IndexOutOfRangeException("Параметр не найден: " + parameterName);
 				return this[index];
 			}
-			set
-			{
-				int index = IndexOf(parameterName);
-				if (index < 0)
-					Add(value);
-				else
-					this[index] = value;
-			}
+			set { throw new NotSupportedException(); }
 		}
 
 		public bool Contains(string parameterName)

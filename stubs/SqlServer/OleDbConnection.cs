@@ -96,9 +96,6 @@ namespace Stubs.SqlServer
 
 		public void Open()
 		{
-			if (m_sqlite != null)
-				throw new InvalidOperationException("Подключение уже открыто.");
-
 			string folder = Keyword("Data Source");
 			string database = Keyword("Initial Catalog");
 			if (string.IsNullOrEmpty(folder) || string.IsNullOrEmpty(database))
@@ -158,16 +155,10 @@ namespace Stubs.SqlServer
 			return new OleDbCommand(string.Empty, this);
 		}
 
-		public IDbTransaction BeginTransaction()
-		{
-			return BeginTransaction(IsolationLevel.Unspecified);
-		}
+		// программа открывает транзакции текстом "begin transaction"
+		public IDbTransaction BeginTransaction() { throw new NotSupportedException(); }
 
-		public IDbTransaction BeginTransaction(IsolationLevel il)
-		{
-			new OleDbCommand("begin transaction", this).ExecuteNonQuery();
-			return new OleDbTransaction(this, il);
-		}
+		public IDbTransaction BeginTransaction(IsolationLevel il) { throw new NotSupportedException(); }
 
 		#endregion
 
@@ -178,26 +169,23 @@ namespace Stubs.SqlServer
 		// create procedure, хранятся текстом в sysprocedures (Batch) и видны в sysobjects с типом 'P'.
 		private const string SYSTEM_VIEWS = @"
 create table if not exists main.sysprocedures (name varchar(128) not null primary key collate nocase, proc_text text null);
-create temp view sysobjects as
-	select lower(name) as id, name, case type when 'table' then 'U' when 'view' then 'V' end as type
-	from main.sqlite_master where type in ('table', 'view')
-	union all select lower(name), name, 'P' from main.sysprocedures;
-create temp view syscolumns as
-	select lower(m.name) as id, c.name as name, sqltype(c.type, 'xtype') as xtype,
-		sqltype(c.type, 'length') as length, sqltype(c.type, 'prec') as prec, sqltype(c.type, 'scale') as scale
-	from main.sqlite_master m, pragma_table_info(m.name) c where m.type = 'table';
 create temp table systypes (name varchar(30), xtype int);
 insert into systypes values ('image', 34), ('text', 35), ('uniqueidentifier', 36), ('tinyint', 48),
 	('smallint', 52), ('int', 56), ('smalldatetime', 58), ('real', 59), ('money', 60), ('datetime', 61),
 	('float', 62), ('ntext', 99), ('bit', 104), ('decimal', 106), ('numeric', 108), ('smallmoney', 122),
 	('bigint', 127), ('varbinary', 165), ('varchar', 167), ('binary', 173), ('char', 175),
-	('timestamp', 189), ('nvarchar', 231), ('nchar', 239);";
+	('timestamp', 189), ('nvarchar', 231), ('nchar', 239);
+create temp view sysobjects as
+	select lower(name) as id, name, 'U' as type from main.sqlite_master where type = 'table'
+	union all select lower(name), name, 'P' from main.sysprocedures;
+create temp view syscolumns as
+	select lower(m.name) as id, c.name as name, (select t.xtype from systypes t where t.name = sqltype(c.type, 'name')) as xtype,
+		sqltype(c.type, 'length') as length, sqltype(c.type, 'prec') as prec, sqltype(c.type, 'scale') as scale
+	from main.sqlite_master m, pragma_table_info(m.name) c where m.type = 'table';";
 
 		private static void RunScript(SqliteConnection sqlite, string name)
 		{
 			Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Stubs.SqlServer." + name);
-			if (stream == null)
-				throw new OleDbException("Скрипт создания базы не найден: " + name);
 			using (StreamReader reader = new StreamReader(stream, System.Text.Encoding.UTF8))
 				RunText(sqlite, "begin;\n" + reader.ReadToEnd() + "\ncommit;");
 		}
@@ -212,43 +200,6 @@ insert into systypes values ('image', 34), ('text', 35), ('uniqueidentifier', 36
 		}
 
 		#endregion
-	}
-
-	/// <summary>
-	/// Транзакция, открытая текстом "begin transaction" на подключении.
-	/// </summary>
-	public sealed class OleDbTransaction : IDbTransaction
-	{
-		private OleDbConnection m_connection;
-		private IsolationLevel m_level;
-
-		internal OleDbTransaction(OleDbConnection connection, IsolationLevel level)
-		{
-			m_connection = connection;
-			m_level = level;
-		}
-
-		public IDbConnection Connection { get { return m_connection; } }
-
-		public IsolationLevel IsolationLevel { get { return m_level; } }
-
-		public void Commit()
-		{
-			new OleDbCommand("commit transaction", m_connection).ExecuteNonQuery();
-			m_connection = null;
-		}
-
-		public void Rollback()
-		{
-			new OleDbCommand("rollback transaction", m_connection).ExecuteNonQuery();
-			m_connection = null;
-		}
-
-		public void Dispose()
-		{
-			if (m_connection != null)
-				Rollback();
-		}
 	}
 
 	/// <summary>

@@ -36,15 +36,13 @@ namespace Stubs.SqlServer
 		private ArrayList m_sets;
 		private int m_set;
 		private int m_row = -1;
-		private int m_recordsAffected;
 		private bool m_closed;
 
 		#endregion
 
-		internal OleDbDataReader(ArrayList sets, int recordsAffected)
+		internal OleDbDataReader(ArrayList sets)
 		{
 			m_sets = sets;
-			m_recordsAffected = recordsAffected;
 		}
 
 		#region Навигация
@@ -92,7 +90,7 @@ namespace Stubs.SqlServer
 
 		public int Depth { get { return 0; } }
 
-		public int RecordsAffected { get { return m_recordsAffected; } }
+		public int RecordsAffected { get { throw new NotSupportedException(); } }
 
 		public DataTable GetSchemaTable() { throw new NotSupportedException(); }
 
@@ -129,49 +127,27 @@ namespace Stubs.SqlServer
 
 		public bool IsDBNull(int i) { return Row[i] is DBNull; }
 
-		public Type GetFieldType(int i)
-		{
-			foreach (object[] row in Current.Rows)
-				if (!(row[i] is DBNull))
-					return row[i].GetType();
-			return typeof(string);
-		}
+		public Type GetFieldType(int i) { throw new NotSupportedException(); }
 
-		public string GetDataTypeName(int i) { return GetFieldType(i).Name; }
+		public string GetDataTypeName(int i) { throw new NotSupportedException(); }
 
 		public string GetString(int i) { return (string)Row[i]; }
-		public bool GetBoolean(int i) { return Convert.ToBoolean(Row[i]); }
-		public byte GetByte(int i) { return Convert.ToByte(Row[i]); }
-		public char GetChar(int i) { return Convert.ToChar(Row[i]); }
-		public DateTime GetDateTime(int i) { return Convert.ToDateTime(Row[i]); }
-		public decimal GetDecimal(int i) { return Convert.ToDecimal(Row[i]); }
-		public double GetDouble(int i) { return Convert.ToDouble(Row[i]); }
-		public float GetFloat(int i) { return Convert.ToSingle(Row[i]); }
-		public Guid GetGuid(int i) { return (Guid)Row[i]; }
-		public short GetInt16(int i) { return Convert.ToInt16(Row[i]); }
-		public int GetInt32(int i) { return Convert.ToInt32(Row[i]); }
-		public long GetInt64(int i) { return Convert.ToInt64(Row[i]); }
+		public bool GetBoolean(int i) { throw new NotSupportedException(); }
+		public byte GetByte(int i) { throw new NotSupportedException(); }
+		public char GetChar(int i) { throw new NotSupportedException(); }
+		public DateTime GetDateTime(int i) { throw new NotSupportedException(); }
+		public decimal GetDecimal(int i) { throw new NotSupportedException(); }
+		public double GetDouble(int i) { throw new NotSupportedException(); }
+		public float GetFloat(int i) { throw new NotSupportedException(); }
+		public Guid GetGuid(int i) { throw new NotSupportedException(); }
+		public short GetInt16(int i) { throw new NotSupportedException(); }
+		public int GetInt32(int i) { throw new NotSupportedException(); }
+		public long GetInt64(int i) { throw new NotSupportedException(); }
 		public IDataReader GetData(int i) { throw new NotSupportedException(); }
 
-		public long GetBytes(int i, long offset, byte[] buffer, int bufferOffset, int length)
-		{
-			byte[] data = (byte[])Row[i];
-			if (buffer == null)
-				return data.Length;
-			int n = (int)Math.Min(length, data.Length - offset);
-			Array.Copy(data, offset, buffer, bufferOffset, n);
-			return n;
-		}
+		public long GetBytes(int i, long offset, byte[] buffer, int bufferOffset, int length) { throw new NotSupportedException(); }
 
-		public long GetChars(int i, long offset, char[] buffer, int bufferOffset, int length)
-		{
-			string data = Convert.ToString(Row[i]);
-			if (buffer == null)
-				return data.Length;
-			int n = (int)Math.Min(length, data.Length - offset);
-			data.CopyTo((int)offset, buffer, bufferOffset, n);
-			return n;
-		}
+		public long GetChars(int i, long offset, char[] buffer, int bufferOffset, int length) { throw new NotSupportedException(); }
 
 		#endregion
 	}

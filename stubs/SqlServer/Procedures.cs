@@ -98,10 +98,10 @@ namespace Stubs.SqlServer
 			switch (name)
 			{
 				case "ap_getid":
-					GetId(batch, positional.Count > 0 ? positional[0] : named["@id"]);
+					GetId(batch, positional[0]);
 					break;
 				case "ap_type_load":
-					TypeLoad(batch, positional.Count > 0 ? positional[0] : null);
+					TypeLoad(batch, positional[0]);
 					break;
 				case "ap_products_load":
 					List(batch, "Продукты", "select cast(id as text), '0', 'product', null, product_name, null, product_code, null, " +
@@ -147,9 +147,7 @@ namespace Stubs.SqlServer
 		/// <summary> ap_getid @id out: новый идентификатор из счётчика. </summary>
 		private static void GetId(Batch batch, object argument)
 		{
-			Batch.OutArgument output = argument as Batch.OutArgument;
-			if (output == null)
-				throw new OleDbException("ap_getid: ожидается выходной параметр.");
+			Batch.OutArgument output = (Batch.OutArgument)argument;
 			batch.Sqlite("update t_getid set last_id = last_id + 1");
 			ResultSet set = batch.Sqlite("select cast(last_id as integer) from t_getid");
 			batch.SetVariable(output.Name, Convert.ToDecimal(((object[])set.Rows[0])[0]));
@@ -224,13 +222,7 @@ namespace Stubs.SqlServer
 
 		private static object Date(object value)
 		{
-			if (value is DateTime)
-				return value;
-			DateTime date;
-			if (value is string && DateTime.TryParse((string)value, System.Globalization.CultureInfo.InvariantCulture,
-				System.Globalization.DateTimeStyles.None, out date))
-				return date;
-			return new DateTime(2000, 1, 1);
+			return value is DateTime ? value : new DateTime(2000, 1, 1);
 		}
 
 		#endregion

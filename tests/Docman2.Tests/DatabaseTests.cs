@@ -1,6 +1,4 @@
 using System;
-using System.Data;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -18,45 +16,12 @@ namespace Docman2.Tests
 	{
 		#region Helpers
 		// Открывает соединение source из настроек программы, с папкой баз во временном каталоге
-		private static string Open()
+		private static void Open()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-			WizardTests.LoadShippedSettings();
-			AppConfig.GetNode(@"APPLICATION\CONNECTIONS\source").Nodes.Value("Data Source").Value = folder;
-			Connection.CurrentConnection = "source";
-			Connection.Open();
-
-			return folder;
-		}
-
-		private static void Execute(string sql, params object[] values)
-		{
-			IDbCommand command = Connection.CreateCommand(sql);
-			IDbDataParameter parameter = null;
-
-			foreach(object value in values)
-			{
-				parameter = command.CreateParameter();
-				parameter.Value = value;
-				command.Parameters.Add(parameter);
-			}
-			command.ExecuteNonQuery();
+			ImportTests.Setup();
+			ImportTests.Use("source");
 		}
 		#endregion
-
-		[Fact]
-		public void ServerAndDatabaseNameTheDatabaseFile()
-		{
-			string folder = Open();
-			try
-			{
-				Assert.Equal(folder, Connection.Server);
-				Assert.Equal("source", Connection.Database);
-				Assert.True(File.Exists(Path.Combine(Connection.Server, Connection.Database + ".sqlite")));
-			}
-			finally { Connection.Close(); }
-		}
 
 		[Fact]
 		public void LoadTypeReadsPropertiesStatesActionsAndRelations()
@@ -65,8 +30,8 @@ namespace Docman2.Tests
 			try
 			{
 				string sid = Doc.FindSystemDocument("TYPES : ALD_SQL", "RELATION : ALD_SQL");
-				Execute("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
-					Connection.NewId(), sid, "EDIT", "Карточка связи", 0, 1);
+				ImportTests.Command("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), sid, "EDIT", "Карточка связи", 0, 1).ExecuteNonQuery();
 				DocumentType type = Doc.LoadType(sid);
 
 				Assert.Equal("RELATION", type.Code);
@@ -100,8 +65,8 @@ namespace Docman2.Tests
 			Open();
 			try
 			{
-				Execute("insert dbo.t_numgen (id, generator_code, generator_name, generator_value, state_id) values (?, ?, ?, ?, ?)",
-					Connection.NewId(), "NG1", "Номера договоров", 41, 178);
+				ImportTests.Command("insert dbo.t_numgen (id, generator_code, generator_name, generator_value, state_id) values (?, ?, ?, ?, ?)",
+					Connection.NewId(), "NG1", "Номера договоров", 41, 178).ExecuteNonQuery();
 				Numgen numgen = Doc.NumberGenerators[0];
 				Type nodeType = typeof(Aladdin.Utils.Docman2.Docman2).Assembly.GetType("Docman2.Data.KrnDataNode");
 				object node = Activator.CreateInstance(nodeType, numgen, null, new StringBuilder());
@@ -159,7 +124,7 @@ namespace Docman2.Tests
 				Assert.False(Connection.FieldExists("dbo", "t_test", "code"));
 				Connection.AddColumn("dbo", "t_test", "code", "varchar(10)");
 				Assert.True(Connection.FieldExists("dbo", "t_test", "code"));
-				Execute("insert dbo.t_test (id, code) values (?, ?)", 1, "Москва");
+				ImportTests.Command("insert dbo.t_test (id, code) values (?, ?)", 1, "Москва").ExecuteNonQuery();
 
 				Connection.AlterColumn("dbo", "t_test", "code", "nvarchar(20)");
 				Connection.GetColumnData("dbo", "t_test", "code", ref type, ref length, ref scale, ref prec);

@@ -17,17 +17,6 @@ namespace Docman2.Tests
 
 		private const BindingFlags ANY = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-		private static object Field(object owner, string name)
-		{
-			Type type = owner as Type ?? owner.GetType();
-			return type.GetField(name, ANY).GetValue(owner is Type ? null : owner);
-		}
-
-		private static object Call(object owner, string name, params object[] args)
-		{
-			return owner.GetType().GetMethod(name, ANY).Invoke(owner, args);
-		}
-
 		/// <summary>
 		/// Окно ввода, показанное внутри action, заполняется fill и закрывается кнопкой OK.
 		/// </summary>
@@ -71,12 +60,12 @@ namespace Docman2.Tests
 
 		private static TreeView Tree(FConfigEditor editor)
 		{
-			return (TreeView)Field(editor, "tvNodesView");
+			return (TreeView)PackageTests.Field(editor, "tvNodesView");
 		}
 
 		private static ListView List(FConfigEditor editor)
 		{
-			return (ListView)Field(editor, "lvValuesView");
+			return (ListView)PackageTests.Field(editor, "lvValuesView");
 		}
 
 		/// <summary>
@@ -85,7 +74,7 @@ namespace Docman2.Tests
 		private static void SelectFirstValue(FConfigEditor editor)
 		{
 			Assert.NotEqual(IntPtr.Zero, List(editor).Handle);
-			Call(editor, "DisplayValues");
+			PackageTests.Call(editor, "DisplayValues");
 			List(editor).Items[0].Selected = true;
 			Activate(editor, List(editor));
 		}
@@ -104,9 +93,9 @@ namespace Docman2.Tests
 		{
 			XmlRegistry registry;
 			FConfigEditor editor = Open(out registry);
-			FInputBox box = (FInputBox)Field(typeof(InputBox), "g_dialog");
+			FInputBox box = (FInputBox)PackageTests.Field(typeof(InputBox), "g_dialog");
 
-			Answer(box, delegate { box.Value = "LOG"; }, delegate { Assert.True((bool)Call(editor, "EditAddChild")); });
+			Answer(box, delegate { box.Value = "LOG"; }, delegate { Assert.True((bool)PackageTests.Call(editor, "EditAddChild")); });
 
 			Assert.Equal(ConfigNodeType.Node, registry.Nodes[@"SERVER\LOG"].NodeType);
 			Assert.Equal("LOG", Tree(editor).SelectedNode.Nodes[1].Text);
@@ -119,8 +108,8 @@ namespace Docman2.Tests
 		{
 			XmlRegistry registry;
 			FConfigEditor editor = Open(out registry);
-			FValueBox box = (FValueBox)Field(typeof(ValueBox), "g_dialog");
-			ComboBox names = (ComboBox)Field(box, "cbName");
+			FValueBox box = (FValueBox)PackageTests.Field(typeof(ValueBox), "g_dialog");
+			ComboBox names = (ComboBox)PackageTests.Field(box, "cbName");
 			string[] offered = null;
 
 			Answer(box, delegate
@@ -129,7 +118,7 @@ namespace Docman2.Tests
 				names.Items.CopyTo(offered, 0);
 				box.ValueName = "Host";
 				box.Value = "localhost";
-			}, delegate { Assert.True((bool)Call(editor, "EditAddValue")); });
+			}, delegate { Assert.True((bool)PackageTests.Call(editor, "EditAddValue")); });
 
 			Assert.Equal(new string[] { "User", "Port" }, offered);
 			Assert.Equal("localhost", registry.GetString(@"SERVER\Host"));
@@ -142,7 +131,7 @@ namespace Docman2.Tests
 		{
 			XmlRegistry registry;
 			FConfigEditor editor = Open(out registry);
-			FValueBox box = (FValueBox)Field(typeof(ValueBox), "g_dialog");
+			FValueBox box = (FValueBox)PackageTests.Field(typeof(ValueBox), "g_dialog");
 			SelectFirstValue(editor);
 
 			Answer(box, delegate
@@ -150,7 +139,7 @@ namespace Docman2.Tests
 				Assert.Equal("Port", box.ValueName);
 				box.ValueName = "PortNumber";
 				box.Value = "1500";
-			}, delegate { Call(editor, "EditModify"); });
+			}, delegate { PackageTests.Call(editor, "EditModify"); });
 
 			Assert.Null(registry.Nodes[@"SERVER\Port"]);
 			Assert.Equal("1500", registry.GetString(@"SERVER\PortNumber"));
@@ -166,7 +155,7 @@ namespace Docman2.Tests
 			FConfigEditor editor = Open(out registry);
 			TreeNode db = Tree(editor).SelectedNode.Nodes[0];
 
-			Call(editor, "tvNodesView_AfterLabelEdit", Tree(editor), new NodeLabelEditEventArgs(db, "MAINDB"));
+			PackageTests.Call(editor, "tvNodesView_AfterLabelEdit", Tree(editor), new NodeLabelEditEventArgs(db, "MAINDB"));
 
 			Assert.Null(registry.Nodes[@"SERVER\DB"]);
 			Assert.Equal(ConfigNodeType.Node, registry.Nodes[@"SERVER\MAINDB"].NodeType);
@@ -180,7 +169,7 @@ namespace Docman2.Tests
 			FConfigEditor editor = Open(out registry);
 			SelectFirstValue(editor);
 
-			Call(editor, "EditDelete");
+			PackageTests.Call(editor, "EditDelete");
 
 			Assert.Null(registry.Nodes[@"SERVER\Port"]);
 			Assert.Equal(0, List(editor).Items.Count);
@@ -195,7 +184,7 @@ namespace Docman2.Tests
 			FConfigEditor editor = Open(out registry);
 			Activate(editor, Tree(editor));
 
-			Call(editor, "EditDelete");
+			PackageTests.Call(editor, "EditDelete");
 
 			Assert.Null(registry.Nodes["SERVER"]);
 			Assert.Equal(1, registry.Nodes.Count);
@@ -256,12 +245,12 @@ namespace Docman2.Tests
 		[Fact]
 		public void ErrorDialogStepsThroughCausesAndWritesLog()
 		{
-			FErrorDialog dialog = (FErrorDialog)Field(typeof(FErrorDialog), "g_errDialog");
-			Label message = (Label)Field(dialog, "lbMessage");
-			ListView parameters = (ListView)Field(dialog, "lvParameters");
-			Button reason = (Button)Field(dialog, "btnReason");
-			Button consequence = (Button)Field(dialog, "btnConsequence");
-			Button info = (Button)Field(dialog, "btnShowInfo");
+			FErrorDialog dialog = (FErrorDialog)PackageTests.Field(typeof(FErrorDialog), "g_errDialog");
+			Label message = (Label)PackageTests.Field(dialog, "lbMessage");
+			ListView parameters = (ListView)PackageTests.Field(dialog, "lvParameters");
+			Button reason = (Button)PackageTests.Field(dialog, "btnReason");
+			Button consequence = (Button)PackageTests.Field(dialog, "btnConsequence");
+			Button info = (Button)PackageTests.Field(dialog, "btnShowInfo");
 			string[] seen = new string[6];
 			EventHandler look = delegate
 			{
@@ -281,7 +270,7 @@ namespace Docman2.Tests
 				consequence.PerformClick();
 				seen[4] = message.Text + "|" + reason.Enabled + "|" + consequence.Enabled;
 				seen[5] = parameters.Items.Count.ToString();
-				((Button)Field(dialog, "btnClose")).PerformClick();
+				((Button)PackageTests.Field(dialog, "btnClose")).PerformClick();
 			};
 			dialog.VisibleChanged += look;
 			try

@@ -20,15 +20,11 @@ namespace Docman2.Tests
 		[Fact]
 		public void DataWriterExportsTickedRecordsTheirChildrenAndKernelTypes()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			string package = Path.Combine(folder, "regions.xml");
+			string package = Path.Combine(ImportTests.Setup(), "regions.xml");
 			DbDataProvider source = null;
 			DataNode[] regions = null;
 			ArrayList selected = new ArrayList();
 
-			Directory.CreateDirectory(folder);
-			WizardTests.LoadShippedSettings();
-			AppConfig.GetNode(@"APPLICATION\CONNECTIONS\source").Nodes.Value("Data Source").Value = folder;
 			try
 			{
 				// как после страницы списка: МО отмечена с подчинёнными ("\*"), НСО - одна
@@ -43,19 +39,14 @@ namespace Docman2.Tests
 				// как страница прогресса: поток с состоянием, конец - событием
 				ImportTests.Transfer(source, new XmlDataProvider(package, true), selected);
 			}
-			finally
-			{
-				if(Connection.IsConnected)
-					Connection.Close();
-			}
+			finally { ImportTests.CloseConnection(); }
 
 			// пакет читается программой как источник
 			XmlDataProvider read = new XmlDataProvider(package, false);
 			read.Open();
 			DataNode[] documents = read.GetChildren(null);
-			Assert.Equal(new string[] { "MSK", "NSK" }, Array.ConvertAll(documents, delegate(DataNode d) { return d.Code; }));
-			Assert.Equal(new string[] { "MSK : BLG", "MSK : PDL" },
-				Array.ConvertAll(read.GetChildren(documents[0]), delegate(DataNode d) { return d.Code; }));
+			Assert.Equal(new string[] { "MSK", "NSK" }, PackageTests.Codes(documents));
+			Assert.Equal(new string[] { "MSK : BLG", "MSK : PDL" }, PackageTests.Codes(read.GetChildren(documents[0])));
 			Assert.Empty(read.GetChildren(documents[1]));
 			Assert.Equal("Подольск", PackageTests.Find(read.GetChildren(documents[0]), "MSK : PDL").DisplayName);
 

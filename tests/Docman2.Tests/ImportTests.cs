@@ -73,7 +73,7 @@ namespace Docman2.Tests
 		}
 
 		// Регионы исходной базы с городами - в новый пакет
-		private static string Export(string folder)
+		internal static string Export(string folder)
 		{
 			string package = Path.Combine(folder, "regions.xml");
 			DbDataProvider source = new DbDataProvider("source", REGIONS);
@@ -89,27 +89,38 @@ namespace Docman2.Tests
 			Transfer(source, new DbDataProvider("target", REGIONS), Regions(source));
 		}
 
-		// Значение запроса к целевой базе
-		internal static object Target(string sql, params object[] values)
+		// Соединение name из настроек - открытым текущим
+		internal static void Use(string name)
 		{
-			System.Data.IDbCommand command = null;
-			System.Data.IDbDataParameter parameter = null;
-
-			if(Connection.IsConnected && "target" != Connection.CurrentConnection)
+			if(Connection.IsConnected && name != Connection.CurrentConnection)
 				Connection.Close();
 			if(!Connection.IsConnected)
 			{
-				Connection.CurrentConnection = "target";
+				Connection.CurrentConnection = name;
 				Connection.Open();
 			}
-			command = Connection.CreateCommand(sql);
+		}
+
+		// Запрос к открытой базе со значениями параметров ?
+		internal static System.Data.IDbCommand Command(string sql, params object[] values)
+		{
+			System.Data.IDbCommand command = Connection.CreateCommand(sql);
+			System.Data.IDbDataParameter parameter = null;
+
 			foreach(object value in values)
 			{
 				parameter = command.CreateParameter();
 				parameter.Value = value;
 				command.Parameters.Add(parameter);
 			}
-			return command.ExecuteScalar();
+			return command;
+		}
+
+		// Значение запроса к целевой базе
+		internal static object Target(string sql, params object[] values)
+		{
+			Use("target");
+			return Command(sql, values).ExecuteScalar();
 		}
 
 		internal static int Count(string sql, params object[] values)
@@ -136,6 +147,10 @@ namespace Docman2.Tests
 				Assert.Equal(2, Count("select count(*) from dbo.t_demo_cities where region_id = ?", moscow));
 				Assert.Equal(1, Count("select count(*) from dbo.t_types where type_code = 'REGIONS'"));
 				Assert.True(Count("select count(*) from dbo.t_segments where sid = convert(varchar, (select id from dbo.t_actions where proc_name = 'ap_demo_regions_edit'))") > 0);
+				// скрипты до и после записи - у каждого города, с его значениями
+				Assert.Equal(5, Count("select count(*) from dbo.t_demo_cities_log where event_name = 'before'"));
+				Assert.Equal(5, Count("select count(*) from dbo.t_demo_cities_log where event_name = 'after'"));
+				Assert.Equal(2, Count("select count(*) from dbo.t_demo_cities_log where city_code = 'BLG' and city_name = 'Балашиха' and population = 521"));
 				CloseConnection();
 
 				File.WriteAllText(package, File.ReadAllText(package).Replace("Московская область", "Подмосковье"));
@@ -156,8 +171,7 @@ namespace Docman2.Tests
 			try
 			{
 				// в исходной базе регионы - записи оглавления (t_items) в новом статусе "Архивный"
-				Connection.CurrentConnection = "source";
-				Connection.Open();
+				Use("source");
 				Connection.ExecuteNonQuery("insert dbo.t_states_list (id, state_name) values (20001, 'Архивный')");
 				Connection.ExecuteNonQuery("insert dbo.t_states (id, type_id, state_code, state_name, state_id, class_id) values (20002, 10002, 'ARCHIVE', 'Архивный', 20001, 0)");
 				Connection.ExecuteNonQuery("insert dbo.t_items (id, type_id, item_name, state_id, item_remark) values (10014, 10002, 'Московская область', 20002, 'MSK')");
@@ -205,7 +219,7 @@ namespace Docman2.Tests
 				CloseConnection();
 				Import(package);
 
-				Target("select 1");
+				Use("target");
 				Connection.GetColumnData("dbo", "t_demo_regions", "region_name", ref type, ref length, ref scale, ref prec);
 				Assert.Equal("varchar", type);
 				Assert.Equal(100, length);
@@ -254,21 +268,6 @@ namespace Docman2.Tests
 				CloseConnection();
 				Import(package);
 				Assert.Equal("Области", Target("select type_name from dbo.t_types where type_code = 'REGIONS'"));
-			}
-			finally { CloseConnection(); }
-		}
-
-		[Fact]
-		public void CityScriptsRunBeforeAndAfterEachCityWithItsPropertyValues()
-		{
-			string package = Export(Setup());
-			try
-			{
-				Import(package);
-
-				Assert.Equal(5, Count("select count(*) from dbo.t_demo_cities_log where event_name = 'before'"));
-				Assert.Equal(5, Count("select count(*) from dbo.t_demo_cities_log where event_name = 'after'"));
-				Assert.Equal(2, Count("select count(*) from dbo.t_demo_cities_log where city_code = 'BLG' and city_name = 'Балашиха' and population = 521"));
 			}
 			finally { CloseConnection(); }
 		}

@@ -17,11 +17,9 @@ namespace Docman2.Tests
 		// Папка теста с копией поставляемой библиотеки docman.pbl; резервные копии - в её папке backup
 		private static string PrepareLibraries()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			string folder = ImportTests.Setup();
 
-			Directory.CreateDirectory(folder);
 			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "docman.pbl"), Path.Combine(folder, "docman.pbl"));
-			WizardTests.LoadShippedSettings();
 			AppConfig.GetNode(@"DOCMAN\DATAWINDOW").Nodes.Value("BackupPath").Value = Path.Combine(folder, "backup");
 			return folder;
 		}

@@ -19,9 +19,18 @@ namespace Docman2.Tests
 	public class PackageTests
 	{
 		#region Helpers
+		private const BindingFlags ANY = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+		// Закрытое поле объекта; для типа (owner - Type) - его статическое поле
 		internal static object Field(object owner, string name)
 		{
-			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+			Type type = owner as Type ?? owner.GetType();
+			return type.GetField(name, ANY).GetValue(owner is Type ? null : owner);
+		}
+
+		internal static object Call(object owner, string name, params object[] args)
+		{
+			return owner.GetType().GetMethod(name, ANY).Invoke(owner, args);
 		}
 
 		internal static DataNode Find(DataNode[] records, string code)
@@ -29,7 +38,7 @@ namespace Docman2.Tests
 			return Array.Find(records, delegate(DataNode record) { return record.Code == code; });
 		}
 
-		private static string[] Codes(DataNode[] records)
+		internal static string[] Codes(DataNode[] records)
 		{
 			return Array.ConvertAll(records, delegate(DataNode record) { return record.Code; });
 		}
@@ -53,24 +62,11 @@ namespace Docman2.Tests
 		// Все регионы исходной базы с городами - в новый пакет во временной папке
 		private static string Package()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			string package = Path.Combine(folder, "regions.xml");
-			DbDataProvider source = null;
-
-			Directory.CreateDirectory(folder);
-			WizardTests.LoadShippedSettings();
-			AppConfig.GetNode(@"APPLICATION\CONNECTIONS\source").Nodes.Value("Data Source").Value = folder;
 			try
 			{
-				source = new DbDataProvider("source", "REGIONS : DEMO");
-				ImportTests.Transfer(source, new XmlDataProvider(package, true), Select(source, "MSK", "SPB", "NSK"));
+				return ImportTests.Export(ImportTests.Setup());
 			}
-			finally
-			{
-				if(Connection.IsConnected)
-					Connection.Close();
-			}
-			return package;
+			finally { ImportTests.CloseConnection(); }
 		}
 		#endregion
 
@@ -122,8 +118,6 @@ namespace Docman2.Tests
 			wizardData["CURRENT_TASK_ID"] = @"DOCMAN\TASKS\REGIONS_IMPORT";
 			PDataList page = new PDataList(wizardData);
 			ListView list = (ListView)Field(page, "lvData");
-			MethodInfo listFolders = typeof(PDataList).GetMethod("ListFolders", BindingFlags.NonPublic | BindingFlags.Instance);
-			MethodInfo listDocuments = typeof(PDataList).GetMethod("ListDocuments", BindingFlags.NonPublic | BindingFlags.Instance);
 			DataNode[] roots = null;
 
 			page.OnShow();
@@ -135,9 +129,9 @@ namespace Docman2.Tests
 			Assert.Equal("MSK", ((DataNode)list.Items[0].Tag).Code);
 			Assert.True(page.Next);
 			// в НСО открыта папка городов, отмечен Бердск; у города подчинённых нет
-			listFolders.Invoke(page, new object[] { Find(roots, "NSK") });
+			Call(page, "ListFolders", Find(roots, "NSK"));
 			Assert.False(((XmlDataProvider)wizardData["DATA_SOURCE"]).HasChildren(((DataNode[])((Hashtable)Field(page, "m_treeData"))[Find(roots, "NSK")])[0]));
-			listDocuments.Invoke(page, new object[] { Find(roots, "NSK"), "CITIES : DEMO" });
+			Call(page, "ListDocuments", Find(roots, "NSK"), "CITIES : DEMO");
 			Assert.Equal("..", list.Items[0].Text);
 			list.Items[1].Checked = true;
 			Assert.Equal(new string[] { @"MSK\*", @"NSK\CITIES : DEMO\NSK : BRD\*" }, ((ArrayList)Field(page, "m_selected")).ToArray(typeof(string)));
@@ -149,7 +143,7 @@ namespace Docman2.Tests
 			Assert.Equal(WriterBehavior.None, ((DataNode)selection[1]).Processing);
 
 			// раскрытая после отметки МО: "\*" заменяется путями её городов
-			listFolders.Invoke(page, new object[] { Find(roots, "MSK") });
+			Call(page, "ListFolders", Find(roots, "MSK"));
 			Assert.Equal(new string[] { "MSK", @"MSK\CITIES : DEMO\MSK : BLG", @"MSK\CITIES : DEMO\MSK : PDL", @"NSK\CITIES : DEMO\NSK : BRD\*" },
 				((ArrayList)Field(page, "m_selected")).ToArray(typeof(string)));
 			Assert.True(list.Items[1].Checked);
@@ -159,7 +153,7 @@ namespace Docman2.Tests
 			Assert.Equal(WriterBehavior.None, ((DataNode)selection[0]).Processing);
 
 			// Обновить список: корневой уровень заново, с флажками по сохранённой выборке
-			typeof(PDataList).GetMethod("RefreshList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+			Call(page, "RefreshList");
 			Assert.Equal("MSK", ((DataNode)list.Items[0].Tag).Code);
 			Assert.True(list.Items[0].Checked);
 			Assert.False(list.Items[1].Checked);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Aladdin.Services;
 using Aladdin.Utils.Docman2.Pages;
 using Aladdin.Wizard;
@@ -13,7 +12,7 @@ namespace Docman2.Tests
 {
 	public class WizardTests
 	{
-		public static void LoadShippedSettings()
+		internal static void LoadShippedSettings()
 		{
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "docman2.xml"), path);
@@ -26,7 +25,7 @@ namespace Docman2.Tests
 			LoadShippedSettings();
 			Aladdin.Utils.Docman2.Docman2 logic = new Aladdin.Utils.Docman2.Docman2();
 			FWizard wizard = new FWizard(logic);
-			object first = typeof(FWizard).GetField("m_currentPage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+			object first = PackageTests.Field(wizard, "m_currentPage");
 
 			Assert.IsType<PWelcome>(first);
 			Assert.IsType<PDataSource>(logic.Next());

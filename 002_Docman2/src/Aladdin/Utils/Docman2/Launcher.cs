@@ -39,18 +39,18 @@ namespace Aladdin.Utils.Docman2
 			// Необработанные ошибки потока окон, и в редакторе тоже, показывает окно ошибки.
 			Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
 			AladdinException.ApplicationName = Const.TXT_WIZARD_CAPTION;
+			// Edit mode opens the configuration editor and returns. It never loads AppConfig or
+			// starts the wizard.
+			if(edit)
+			{
+				registry = new XmlRegistry(cfgname);
+				registry.Edit(true);
+				return;
+			}
+			// The configuration has to be loaded before the wizard is built, because the pages and
+			// workers are created from it.
 			try
 			{
-				// Edit mode opens the configuration editor and returns. It never loads AppConfig or
-				// starts the wizard.
-				if(edit)
-				{
-					registry = new XmlRegistry(cfgname);
-					registry.Edit(true);
-					return;
-				}
-				// The configuration has to be loaded before the wizard is built, because the pages and
-				// workers are created from it.
 				AppConfig.Load(cfgname);
 			}
 			catch(AladdinException exc)
