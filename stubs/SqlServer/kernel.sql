@@ -223,3 +223,32 @@ insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, r
 insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (219, 19, 10, 'REL_ACTION_ID', 4, 161, 1);
 insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (220, 21, 4, 'REL_PRODUCT_ID', 4, 180, 1);
 insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (221, 22, 21, 'REL_PAT_ID', 4, 187, 1);
+-- части типа документа (как DocumentType.Children, Action.Children, ActionRelation.Children,
+-- Pattern.Children): связи класса 1 по полю части, ссылающемуся на владельца; допуски к свойствам
+-- и методам ссылаются на статус, а не на тип, поэтому они - части статуса
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (222, 7, 8, 'PROPS', 1, 'type_id_s', 2);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (223, 7, 9, 'STATES', 1, 'type_id_s', 3);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (224, 7, 10, 'ACTIONS', 1, 'type_id_s', 4);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (225, 7, 11, 'RELATION', 1, 's_type_id_s', 5);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (226, 7, 12, 'ALIASES', 1, 'doc_type_id_s', 6);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (227, 9, 13, 'STATE2PROP', 1, 'state_id_s', 2);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (228, 9, 14, 'STATE2ACTION', 1, 'state_id_s', 3);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (229, 10, 18, 'CALCPROP', 1, 'action_id_s', 2);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (230, 10, 15, 'ACTION2RELATION', 1, 'action_id_s', 3);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (231, 10, 19, 'FILTER2ACTION', 1, 'action_id_s', 4);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (232, 15, 16, 'ACTION2RELATION2PROPS', 1, 'action2rel_id_s', 3);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, sid_asname, rel_order) values (233, 21, 22, 'PATTERN_ARGS', 1, 'pat_id_s', 2);
+-- ссылки частей типа на другие документы (поля numeric(18,0)), без которых ссылочное значение
+-- записи не находит документ по ссылке
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (234, 9, 6, 'REL_STATE_ID', 4, 76, 2);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (235, 11, 10, 'REL_ACTION_ID', 4, 106, 3);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (236, 11, 8, 'REL_PROP_ID', 4, 107, 4);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (237, 10, 10, 'REL_VACTION_ID', 4, 83, 5);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (238, 10, 10, 'REL_FACTION_ID', 4, 84, 6);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (239, 10, 9, 'REL_STATE_ID', 4, 89, 7);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (240, 10, 21, 'REL_PAT_ID', 4, 90, 8);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (241, 10, 10, 'REL_NACTION_ID', 4, 100, 9);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (242, 8, 20, 'REL_DEFAULT_GEN_ID', 4, 65, 2);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (243, 8, 7, 'REL_IMPORT_TYPE_ID', 4, 70, 3);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (244, 19, 8, 'REL_PROP_ID', 4, 173, 2);
+insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (245, 22, 7, 'REL_CHOOSE_TYPE_ID', 4, 193, 2);

@@ -40,8 +40,8 @@ namespace Docman2.Tests
 				Assert.Equal("ACTIVE", type.DefaulState.Code);
 				Assert.Equal("Действует", type.DefaulState.StateName.Name);
 				Assert.Equal("EDIT", Assert.Single(type.Actions.Cast<Aladdin.Kernel.Reflection.Action>()).Code);
-				Assert.Equal(new[] { "REL_S_TYPE_ID", "REL_T_TYPE_ID" }, type.Relations.Cast<Relation>().Select(r => r.Code));
-				Assert.All(type.Relations.Cast<Relation>(), r => Assert.Equal("TYPES", r.Target.Code));
+				Assert.Equal(new[] { "REL_S_TYPE_ID", "REL_T_TYPE_ID", "REL_ACTION_ID", "REL_PROP_ID" }, type.Relations.Cast<Relation>().Select(r => r.Code));
+				Assert.Equal(new[] { "TYPES", "TYPES", "ACTIONS", "PROPS" }, type.Relations.Cast<Relation>().Select(r => r.Target.Code));
 			}
 			finally { Connection.Close(); }
 		}

@@ -193,16 +193,36 @@ namespace Docman2.Tests
 		}
 
 		[Fact]
-		public void DatabaseToDatabaseMovesRegionsWithTheirCities()
+		public void TypesWithTheirPartsGoThroughPackageIntoFreshDatabaseAndTakeRegions()
 		{
-			Setup();
+			string package = Path.Combine(Setup(), "types.xml");
+			DbDataProvider source = new DbDataProvider("source", "TYPES : ALD_SQL");
+			XmlDataProvider file = null;
+			Hashtable wizardData = new Hashtable();
 			try
 			{
-				DbDataProvider source = new DbDataProvider("source", REGIONS);
-				Transfer(source, new DbDataProvider("target", REGIONS), Regions(source));
+				// отмечены типы "Регионы" и "Города" (продукт DEMO), с частями
+				ArrayList types = new ArrayList();
+				foreach(DataNode type in Regions(source))
+					if(type.Code.EndsWith(" : DEMO"))
+						types.Add(type);
+				Transfer(source, new XmlDataProvider(package, true), types);
+				file = new XmlDataProvider(package, false);
+				Transfer(file, new DbDataProvider("target", "TYPES : ALD_SQL"), Regions(file));
 
-				Assert.Equal(3, Count("select count(*) from dbo.t_demo_regions"));
-				Assert.Equal(2, Count("select count(*) from dbo.t_demo_cities c, dbo.t_demo_regions r where r.id = c.region_id and r.region_code = 'NSK'"));
+				Assert.Equal(6, Count("select count(*) from dbo.t_props p, dbo.t_types t where t.id = p.type_id and t.type_code in ('REGIONS', 'CITIES')"));
+				Assert.Equal(2, Count("select count(*) from dbo.t_states s, dbo.t_types t where t.id = s.type_id and s.state_code = 'ACTIVE' and t.type_code in ('REGIONS', 'CITIES')"));
+				Assert.Equal(2, Count("select count(*) from dbo.t_actions a, dbo.t_types t where t.id = a.type_id and a.action_code = 'EDIT' and t.type_code in ('REGIONS', 'CITIES')"));
+				Assert.Equal(1, Count("select count(*) from dbo.t_relation r, dbo.t_props p where p.id = r.prop_id and r.rel_code = 'REL_REGION_ID' and p.prop_code = 'REGION_ID'"));
+				Assert.True(Count("select count(*) from dbo.t_segments where sid = convert(varchar, (select id from dbo.t_actions where proc_name = 'ap_demo_regions_edit'))") > 0);
+				Assert.Equal(1, Count(Aladdin.Services.Const.QUERY_FIELD_EXISTS, "dbo", "t_demo_cities", "population"));
+				CloseConnection();
+
+				// затем регионы с городами из исходной базы (БД в БД) - без заливки типов
+				wizardData["DONT_SAVE_TYPES"] = null;
+				source = new DbDataProvider("source", REGIONS);
+				Transfer(source, new DbDataProvider("target", REGIONS), Regions(source), wizardData);
+				Assert.Equal(5, Count("select count(*) from dbo.t_demo_cities c, dbo.t_demo_regions r where r.id = c.region_id"));
 			}
 			finally { CloseConnection(); }
 		}
