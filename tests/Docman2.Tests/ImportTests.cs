@@ -197,7 +197,6 @@ namespace Docman2.Tests
 		{
 			string package = Path.Combine(Setup(), "types.xml");
 			DbDataProvider source = new DbDataProvider("source", "TYPES : ALD_SQL");
-			XmlDataProvider file = null;
 			Hashtable wizardData = new Hashtable();
 			try
 			{
@@ -207,7 +206,7 @@ namespace Docman2.Tests
 					if(type.Code.EndsWith(" : DEMO"))
 						types.Add(type);
 				Transfer(source, new XmlDataProvider(package, true), types);
-				file = new XmlDataProvider(package, false);
+				XmlDataProvider file = new XmlDataProvider(package, false);
 				Transfer(file, new DbDataProvider("target", "TYPES : ALD_SQL"), Regions(file));
 
 				Assert.Equal(6, Count("select count(*) from dbo.t_props p, dbo.t_types t where t.id = p.type_id and t.type_code in ('REGIONS', 'CITIES')"));
