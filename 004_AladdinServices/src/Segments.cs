@@ -63,6 +63,9 @@ namespace Aladdin.Services
 						text += r.GetString( 1 ) + Environment.NewLine;
 					}
 				}
+				// перевод строки после последнего сегмента не относится к тексту
+				if( text.Length > 0 )
+					text = text.Substring( 0, text.Length - Environment.NewLine.Length );
 			}
 			catch( Exception e )
 			{
@@ -77,11 +80,18 @@ namespace Aladdin.Services
 		{
 			string	batch = string.Empty;
 			string[] segments = null;
+			bool	own = false;
 
 			try
 			{
 				// проверка состояния
 				CheckConnectionState();
+
+				// удаление и вставка - в одной транзакции; открытую вызывающим транзакцию
+				// завершает (и откатывает при ошибке) он сам
+				own = Convert.ToInt32( Connection.ExecuteScalar( "select @@trancount" ) ) == 0;
+				if( own )
+					Connection.ExecuteNonQuery( "begin transaction" );
 
 				// удаление имеющихся блоков
 				Delete( sid );
@@ -106,9 +116,14 @@ namespace Aladdin.Services
 
 				// вставка сегментов
 				Connection.ExecuteNonQuery( batch );
+				if( own )
+					Connection.ExecuteNonQuery( "commit transaction" );
 			}
 			catch( Exception e )
 			{
+				// откат своей транзакции: прежние сегменты остаются
+				if( own )
+					Connection.ExecuteNonQuery( "rollback transaction" );
 				throw new ApplicationException( "Невозможно сохранить строку в БД.", e );
 			}
 		}

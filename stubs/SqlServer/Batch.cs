@@ -5,7 +5,7 @@
 // "+" со строковыми литералами, declare @x / exec .. @x out / select @x, exec процедур ядра,
 // if @@rowcount > N begin raiserror ... end, if [not] exists (select ...) оператор,
 // alter table .. alter column, create/drop procedure (процедура хранится текстом);
-// begin/commit/rollback transaction SQLite понимает как есть.
+// begin/commit/rollback transaction SQLite понимает как есть (их число даёт select @@trancount).
 
 using System;
 using System.Collections;
@@ -189,6 +189,7 @@ namespace Stubs.SqlServer
 
 		#region Поля и свойства
 
+		private OleDbConnection m_connection;
 		private SqliteConnection m_sqlite;
 		private object[] m_parameters;
 		private int m_parameter;
@@ -197,9 +198,10 @@ namespace Stubs.SqlServer
 		private int m_rowCount;
 		private int m_affected = -1;
 
-		public Batch(SqliteConnection sqlite, object[] parameters)
+		public Batch(OleDbConnection connection, object[] parameters)
 		{
-			m_sqlite = sqlite;
+			m_connection = connection;
+			m_sqlite = connection.Sqlite;
 			m_parameters = parameters;
 		}
 
@@ -294,6 +296,14 @@ namespace Stubs.SqlServer
 					if (SelectVariables(words))
 						return;
 					break;
+
+				case "begin":
+				case "commit":
+				case "rollback":
+					// SQLite не вкладывает транзакции: открыта одна или ни одной
+					Sqlite(Translate(statement));
+					m_connection.TranCount = keyword == "begin" ? 1 : 0;
+					return;
 			}
 
 			// обычный оператор (и begin/commit/rollback transaction): перевод и выполнение в SQLite
@@ -310,13 +320,14 @@ namespace Stubs.SqlServer
 				AddSet(set);
 		}
 
-		/// <summary> select @id - значение переменной. </summary>
+		/// <summary> select @id - значение переменной; select @@trancount - число открытых транзакций. </summary>
 		private bool SelectVariables(ArrayList words)
 		{
-			if (words.Count != 2 || ((Token)words[1]).Kind != Kind.Variable)
+			bool count = words.Count == 2 && ((Token)words[1]).Is("@@trancount");
+			if (!count && (words.Count != 2 || ((Token)words[1]).Kind != Kind.Variable))
 				return false;
 			ResultSet set = new ResultSet(string.Empty);
-			set.Add(Variable(((Token)words[1]).Text));
+			set.Add(count ? (object)m_connection.TranCount : Variable(((Token)words[1]).Text));
 			AddSet(set);
 			return true;
 		}

@@ -65,7 +65,7 @@ namespace Stubs.SqlServer
 			for (int i = 0; i < values.Length; i++)
 				values[i] = ((IDataParameter)m_parameters[i]).Value;
 
-			Batch batch = new Batch(m_connection.Sqlite, values);
+			Batch batch = new Batch(m_connection, values);
 			batch.Run(m_text);
 			return batch;
 		}

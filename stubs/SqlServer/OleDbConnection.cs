@@ -34,6 +34,9 @@ namespace Stubs.SqlServer
 		private SqliteConnection m_sqlite;
 		private Hashtable m_keywords = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
+		/// <summary> Число открытых транзакций (@@trancount). </summary>
+		internal int TranCount;
+
 		#endregion
 
 		#region Конструкторы
@@ -137,6 +140,7 @@ namespace Stubs.SqlServer
 			{
 				m_sqlite.Dispose();
 				m_sqlite = null;
+				TranCount = 0;
 			}
 		}
 

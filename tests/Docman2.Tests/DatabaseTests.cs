@@ -86,7 +86,10 @@ namespace Docman2.Tests
 				Segments.Save("12345", "select 'a'" + Environment.NewLine + "from t_types");
 				Segments.Save("12345", "select 'O''Neil'" + Environment.NewLine + "from t_props");
 
-				Assert.Equal("select 'O''Neil'" + Environment.NewLine + "from t_props" + Environment.NewLine, Segments.Load("12345"));
+				Assert.Equal("select 'O''Neil'" + Environment.NewLine + "from t_props", Segments.Load("12345"));
+				// повторное сохранение загруженного текста его не меняет
+				Segments.Save("12345", Segments.Load("12345"));
+				Assert.Equal("select 'O''Neil'" + Environment.NewLine + "from t_props", Segments.Load("12345"));
 				Assert.Equal(string.Empty, Segments.Load("54321"));
 			}
 			finally { Connection.Close(); }
