@@ -350,6 +350,10 @@ public void OnShow()
     // Start time is taken before the timer starts, so the first tick shows about one second.
     try
         {
+        // новый запуск: прежнее выполнение страницы не в счет
+        //
+        m_isCompleted = m_isTerminated = false;
+
         // запоминаем время начала
         //
         m_startTime = DateTime.Now;

@@ -386,6 +386,8 @@ namespace Aladdin.Wizard
 			{
 				Controls[i].Font = this.Font;
 			}
+			// выполняемая задача остается выделенной своим шрифтом
+			SetItemState(m_activeItem);
 		}
 
 		protected override void Dispose( bool disposing )
@@ -396,6 +398,8 @@ namespace Aladdin.Wizard
 				{
 					components.Dispose();
 				}
+				m_activeFont.Dispose();
+				m_errorFont.Dispose();
 			}
 			base.Dispose(disposing);
 		}

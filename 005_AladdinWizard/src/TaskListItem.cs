@@ -59,6 +59,8 @@ namespace Aladdin.Wizard
 			lTaskName.Left   = height;
 			lTaskName.Height = height;
 			lTaskName.Width  = width;
+
+			base.OnSizeChanged(e);
 		}
 
 		/// <summary>

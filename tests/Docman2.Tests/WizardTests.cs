@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Aladdin.Services;
 using Aladdin.Utils.Docman2.Pages;
 using Aladdin.Wizard;
@@ -35,6 +36,37 @@ namespace Docman2.Tests
 			logic.Back();
 			Assert.IsType<PDataList>(logic.Next());
 			wizard.Dispose();
+		}
+
+		// Работа, которая заканчивается по знаку теста
+		private class GatedWorker : AsyncWorker
+		{
+			internal readonly ManualResetEvent Gate = new ManualResetEvent(false);
+
+			protected override void Execute()
+			{
+				Gate.WaitOne();
+				OnCompleted(EventArgs.Empty);
+			}
+		}
+
+		[Fact]
+		public void ProgressPageGoesOnOnlyWhenItsCurrentWorkerCompletes()
+		{
+			PProgress page = new PProgress("", "", null);
+
+			// страница снова показана с новой работой после завершения прежней
+			foreach(GatedWorker worker in new GatedWorker[] { new GatedWorker(), new GatedWorker() })
+			{
+				page.SetWorker(worker);
+				page.OnShow();
+				Assert.False(page.Next);
+				worker.Gate.Set();
+				worker.Wait();
+				Assert.True(page.Next);
+				page.OnHide(true);
+			}
+			page.Dispose();
 		}
 	}
 }
