@@ -165,6 +165,40 @@ namespace Docman2.Tests
 		}
 
 		[Fact]
+		public void TypeStoredInTwoTablesIsListedOnceAndCopiedIntoBothTables()
+		{
+			DbDataProvider source = null;
+			ArrayList regions = null;
+
+			Setup();
+			try
+			{
+				// код ОКАТО регионов - в своей таблице
+				Use("source");
+				Connection.ExecuteNonQuery("create table dbo.t_demo_regions_okato (id numeric(18,0) not null primary key, okato varchar(10) null)");
+				Connection.ExecuteNonQuery("insert dbo.t_demo_regions_okato (id, okato) values (10014, '46'), (10017, '41'), (10019, '50')");
+				Connection.ExecuteNonQuery("insert dbo.t_props (id, type_id, prop_code, prop_name, table_name, field_name, field_type, field_length, field_prec, field_scale, is_unique, page_no, prop_order) " +
+					"values (10030, 10002, 'OKATO', 'Код ОКАТО', 't_demo_regions_okato', 'okato', 'varchar', 10, 10, 0, 0, 1, 3)");
+				Connection.Close();
+
+				source = new DbDataProvider("source", REGIONS);
+				regions = Regions(source);
+				Assert.Equal(3, regions.Count);
+				Transfer(source, new DbDataProvider("target", REGIONS), regions);
+				Assert.Equal("46", Target("select okato from dbo.t_demo_regions_okato o, dbo.t_demo_regions r where o.id = r.id and r.region_code = 'MSK'"));
+
+				// повторный перенос обновляет обе таблицы
+				Use("source");
+				Connection.ExecuteNonQuery("update dbo.t_demo_regions_okato set okato = '46000' where id = 10014");
+				Connection.Close();
+				Transfer(source, new DbDataProvider("target", REGIONS), Regions(source));
+				Assert.Equal(3, Count("select count(*) from dbo.t_demo_regions_okato"));
+				Assert.Equal("46000", Target("select okato from dbo.t_demo_regions_okato o, dbo.t_demo_regions r where o.id = r.id and r.region_code = 'MSK'"));
+			}
+			finally { CloseConnection(); }
+		}
+
+		[Fact]
 		public void ImportWritesItemRowsInTheirNewlyNamedState()
 		{
 			string folder = Setup();

@@ -683,7 +683,10 @@ namespace Docman2.Data
 					CheckProperty(record);
 				}
 
-				((IDataParameter)cmdSql.Parameters["id"]).Value = id;
+				// у запроса каждой таблицы документа свой параметр id
+				foreach (IDataParameter idParam in cmdSql.Parameters)
+					if ("id" == idParam.ParameterName)
+						idParam.Value = id;
 				
 				// The before script runs and then the main command, then the after script, all
 				// inside the open transaction. Scripts are looked up by record type, and a type

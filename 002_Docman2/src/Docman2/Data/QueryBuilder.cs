@@ -178,9 +178,8 @@ namespace Docman2.Data
 					select.Append(itemType.Properties[i].FieldName);
 				}
 
-				// The joins between these tables are not written here. Without a WHERE clause the
-				// list query is a cross product, and BuildQueryForRelated adds the id equalities
-				// itself.
+				// The joins between these tables are not written here: BuildQueryForList and
+				// BuildQueryForRelated add the id equalities to the WHERE clause themselves.
 				for (int i = 1; i < tables.Length; i++)
 				{
 					from.Append(", dbo.");
@@ -252,6 +251,10 @@ namespace Docman2.Data
 
 			// build query from table and aliases
 			query = BuildQueryForListInternal(itemType, tables, aliases, isItem);
+
+			// каждая следующая таблица типа связывается с предыдущей по id
+			for (int i = 1; i < tables.Length; i++)
+				query += Environment.NewLine + ((isItem || i > 1) ? "	and" : "where") + aliases[tables[i]] + ".id = " + aliases[tables[i - 1]] + ".id";
 			
 			return query;
 		}
@@ -721,6 +724,8 @@ namespace Docman2.Data
 			// - в запрос вносить параметры в том порядке, в котором определены таблицы
 			// - не вносить в один запрос параметры из разных таблиц
 			Queue queue = new Queue();
+			// таблицы, запрос для которых уже собран
+			ArrayList done = new ArrayList();
 			string table = string.Empty;
 			int i;
 
@@ -735,6 +740,7 @@ namespace Docman2.Data
 				{
 					// таблица для очередного параметра
 					table = (string) queue.Dequeue();
+					done.Add(table);
 
 					// очистить StringBuilder под очередной запрос
 					values.Remove(0, values.Length);
@@ -776,7 +782,7 @@ namespace Docman2.Data
 							command.Parameters.Add(parameter);
 						}
 						// следующая таблица, в которую необходимо добавить документ
-						else if (!queue.Contains(record.Values[i].Table))
+						else if (!queue.Contains(record.Values[i].Table) && !done.Contains(record.Values[i].Table))
 							queue.Enqueue(record.Values[i].Table);
 
 					if (query.Length > 0)
@@ -867,6 +873,7 @@ namespace Docman2.Data
 			StringBuilder fields = null;
 
 			Queue queue = null;
+			ArrayList done = null;
 			string table;
 			int i;
 
@@ -876,6 +883,7 @@ namespace Docman2.Data
 				query = new StringBuilder();
 				fields = new StringBuilder();
 				queue = new Queue();
+				done = new ArrayList();
 				table = string.Empty;
 
 				queue.Enqueue(record.Values[0].Table);
@@ -883,6 +891,7 @@ namespace Docman2.Data
 				while (queue.Count > 0)
 				{
 					table = (string) queue.Dequeue();
+					done.Add(table);
 					// Each table's statement takes its set-parameters first and then its own id
 					// parameter, matching the order of the ? marks in "set ... where id = ?".
 					fields.Remove(0, fields.Length);
@@ -909,7 +918,7 @@ namespace Docman2.Data
 							parameter.DbType = DataHelper.GetDbType(record.Values[i].Type);
 							command.Parameters.Add(parameter);
 						}
-						else if (! queue.Contains(record.Values[i].Table))
+						else if (! queue.Contains(record.Values[i].Table) && ! done.Contains(record.Values[i].Table))
 							queue.Enqueue(record.Values[i].Table);
 
 					parameter = command.CreateParameter();
