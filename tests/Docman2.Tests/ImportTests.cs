@@ -184,6 +184,7 @@ namespace Docman2.Tests
 				source = new DbDataProvider("source", REGIONS);
 				regions = Regions(source);
 				Assert.Equal(3, regions.Count);
+				Assert.True(source.HasChildren(null));
 				Transfer(source, new DbDataProvider("target", REGIONS), regions);
 				Assert.Equal("46", Target("select okato from dbo.t_demo_regions_okato o, dbo.t_demo_regions r where o.id = r.id and r.region_code = 'MSK'"));
 

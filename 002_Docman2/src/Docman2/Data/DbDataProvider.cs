@@ -1296,7 +1296,8 @@ namespace Docman2.Data
 				if (parent != null)
 					documentType = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", parent.Type));
 				else
-					documentType = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", m_rootTypeCode));
+					// подчинённые корня - документы корневого типа, как их даёт GetChildren
+					return 0 < GetChildren(null).Length;
 				
                 foreach (Relation rel in documentType.Relations)
                 {
