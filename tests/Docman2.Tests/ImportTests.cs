@@ -165,6 +165,23 @@ namespace Docman2.Tests
 		}
 
 		[Fact]
+		public void ScriptsTakeMissingValuesAsNull()
+		{
+			string folder = Setup();
+			try
+			{
+				// у Искитима не заданы наименование и население
+				Use("source");
+				Connection.ExecuteNonQuery("update dbo.t_demo_cities set city_name = null, population = null where city_code = 'ISK'");
+				Connection.Close();
+				Import(Export(folder));
+
+				Assert.Equal(2, Count("select count(*) from dbo.t_demo_cities_log where city_code = 'ISK' and city_name is null and population is null"));
+			}
+			finally { CloseConnection(); }
+		}
+
+		[Fact]
 		public void TypeStoredInTwoTablesIsListedOnceAndCopiedIntoBothTables()
 		{
 			DbDataProvider source = null;

@@ -1625,10 +1625,12 @@ namespace Docman2.Data
 
                 for (int i = 0; i < document.Values.Length; i++)
                 {
-                    // Only varchar and char values are quoted, and their embedded quotes are
-                    // doubled. For example O'Neil becomes 'O''Neil'. Every other value is inserted
-                    // using its ToString form.
-                    if ("varchar".Equals(document.Values[i].Type) || "char".Equals(document.Values[i].Type))
+                    // A null value is inserted as the word null. Only varchar and char values are
+                    // quoted, and their embedded quotes are doubled. For example O'Neil becomes
+                    // 'O''Neil'. Every other value is inserted using its ToString form.
+                    if (document.Values[i].Value == null || document.Values[i].Value is DBNull)
+                        v = "null";
+                    else if ("varchar".Equals(document.Values[i].Type) || "char".Equals(document.Values[i].Type))
                     {
                         v = "'"+(document.Values[i].Value as string).Replace("'","''")+"'";
                     }
