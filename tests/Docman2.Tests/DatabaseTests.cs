@@ -60,7 +60,7 @@ namespace Docman2.Tests
 		}
 
 		[Fact]
-		public void NumberGeneratorBecomesDataNodeOfNumgenType()
+		public void NumberGeneratorAndBindBecomeDataNodesOfTheirTypes()
 		{
 			Open();
 			try
@@ -73,6 +73,15 @@ namespace Docman2.Tests
 
 				Assert.Equal("NG1", nodeType.GetProperty("Code").GetValue(node));
 				Assert.Equal("NUMGEN : ALD_SQL", nodeType.GetProperty("Type").GetValue(node));
+
+				// привязка карточки города к карточке региона - со всеми шестью свойствами типа
+				ImportTests.Command("insert dbo.t_binds (id, s_action_id, t_action_id, bind_code, bind_order, class_id, sid_asname) values (?, ?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), 10023, 10022, "REGION", 1, 0, "region_id_s").ExecuteNonQuery();
+				Bind bind = Doc.LoadType(Doc.FindSystemDocument("TYPES : ALD_SQL", "CITIES : DEMO")).Actions[0].Binds[0];
+				node = Activator.CreateInstance(nodeType, bind, null, new StringBuilder());
+
+				Docman2.Data.ValueData[] values = (Docman2.Data.ValueData[])nodeType.GetProperty("Values").GetValue(node);
+				Assert.Equal(new object[] { 10022m, "region_id_s" }, new object[] { values.Single(v => v.Property == "T_ACTION_ID").Value, values.Single(v => v.Property == "SID_ASNAME").Value });
 			}
 			finally { Connection.Close(); }
 		}

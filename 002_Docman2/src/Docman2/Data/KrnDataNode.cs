@@ -561,7 +561,7 @@ namespace Docman2.Data
         m_state = type.States[0].SID;
         m_type = type.Code + " : " + type.Product.Code;
         m_typeName = type.Name;
-        m_values = new ValueData[4];
+        m_values = new ValueData[6];
         for (int i = 0; i < type.Properties.Count; index++, i++)
           switch (type.Properties[i].Code)
           {
