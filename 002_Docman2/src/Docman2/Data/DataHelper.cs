@@ -107,9 +107,7 @@ namespace Docman2.Data
 				case "nvarchar":
 					return DbType.String;
 				case "nchar":
-					// nchar maps to UInt16, unlike nvarchar and sysname which map to String;
-					// callers passing text to an nchar field get this type as shown.
-					return DbType.UInt16;
+					return DbType.StringFixedLength;
 				case "sysname":
 					return DbType.String;
 			}
