@@ -197,6 +197,12 @@ namespace Docman2.Data
 				ad_ex.AddParameter( "Тип документа", typeCode );
 				throw ad_ex;
 			}
+			finally
+			{
+				// Освобождение запроса
+				if( command != null )
+					command.Dispose();
+			}
 
 			// Возврат
 			return result;
