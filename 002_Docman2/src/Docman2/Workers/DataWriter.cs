@@ -194,6 +194,8 @@ namespace Docman2.Workers
 			}
 			catch(Exception ex)
 			{
+				// источник закрывается и при неудаче: приёмник тогда не открывается
+				m_source.Close();
 				throw new AladdinException("Данные из источника не загружены.", ex);
 			}
 		}
@@ -261,6 +263,8 @@ namespace Docman2.Workers
 			}
 			catch(Exception ex)
 			{
+				// приёмник закрывается и при неудачной записи
+				m_target.Close();
 				throw new AladdinException("Данные в приёмник не записаны.", ex);
 			}
 		}
@@ -306,7 +310,7 @@ namespace Docman2.Workers
 			catch(Exception ex)
 			{
 				// Any failure is reported through OnTerminated rather than thrown out of the
-				// worker thread; the target is then left unclosed.
+				// worker thread.
 				OnTerminated(ex);
 			}
 		}
