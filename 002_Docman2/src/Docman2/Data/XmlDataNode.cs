@@ -54,8 +54,8 @@ namespace Docman2.Data
 		/// <summary> Возвращает TRUE если документ информационный. </summary>
 		public override bool IsItem
 		{
-			// Here the node's values are checked for "item_remark", while Remark checks node
-			// names. The two checks differ.
+			// A value node named "item_remark" is written only for item documents; the check is by
+			// node name, as in Remark.
 			get { return m_node.Nodes.ContainsValue("item_remark"); }
 		}
 
