@@ -107,9 +107,7 @@ namespace Docman2.Data
 				case "nvarchar":
 					return DbType.String;
 				case "nchar":
-					// nchar maps to UInt16, unlike nvarchar and sysname which map to String;
-					// callers passing text to an nchar field get this type as shown.
-					return DbType.UInt16;
+					return DbType.StringFixedLength;
 				case "sysname":
 					return DbType.String;
 			}
@@ -198,6 +196,12 @@ namespace Docman2.Data
 				ad_ex.AddParameter( "Идентификатор", sid );
 				ad_ex.AddParameter( "Тип документа", typeCode );
 				throw ad_ex;
+			}
+			finally
+			{
+				// Освобождение запроса
+				if( command != null )
+					command.Dispose();
 			}
 
 			// Возврат

@@ -683,7 +683,10 @@ namespace Docman2.Data
 					CheckProperty(record);
 				}
 
-				((IDataParameter)cmdSql.Parameters["id"]).Value = id;
+				// у запроса каждой таблицы документа свой параметр id
+				foreach (IDataParameter idParam in cmdSql.Parameters)
+					if ("id" == idParam.ParameterName)
+						idParam.Value = id;
 				
 				// The before script runs and then the main command, then the after script, all
 				// inside the open transaction. Scripts are looked up by record type, and a type
@@ -1293,7 +1296,8 @@ namespace Docman2.Data
 				if (parent != null)
 					documentType = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", parent.Type));
 				else
-					documentType = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", m_rootTypeCode));
+					// подчинённые корня - документы корневого типа, как их даёт GetChildren
+					return 0 < GetChildren(null).Length;
 				
                 foreach (Relation rel in documentType.Relations)
                 {
@@ -1621,10 +1625,12 @@ namespace Docman2.Data
 
                 for (int i = 0; i < document.Values.Length; i++)
                 {
-                    // Only varchar and char values are quoted, and their embedded quotes are
-                    // doubled. For example O'Neil becomes 'O''Neil'. Every other value is inserted
-                    // using its ToString form.
-                    if ("varchar".Equals(document.Values[i].Type) || "char".Equals(document.Values[i].Type))
+                    // A null value is inserted as the word null. Only varchar and char values are
+                    // quoted, and their embedded quotes are doubled. For example O'Neil becomes
+                    // 'O''Neil'. Every other value is inserted using its ToString form.
+                    if (document.Values[i].Value == null || document.Values[i].Value is DBNull)
+                        v = "null";
+                    else if ("varchar".Equals(document.Values[i].Type) || "char".Equals(document.Values[i].Type))
                     {
                         v = "'"+(document.Values[i].Value as string).Replace("'","''")+"'";
                     }
