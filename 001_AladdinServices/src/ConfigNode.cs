@@ -15,8 +15,9 @@ namespace Aladdin.Services
 		protected ConfigNodeCollection m_nodes;
 
 		/// <summary>
-		/// Letters, digits, '_' and '-' pass through; any other char becomes '.' plus its hex code,
-		/// e.g. "a b" gives "a.20b". Shares g_nameBuilder, so calls from several threads at once
+		/// Letters, digits, '_' and '-' pass through; any other char becomes '.' plus two hex
+		/// digits of its code, e.g. "a b" gives "a.20b", or ".." plus four for a code above 0xFF,
+		/// e.g. "№" gives "..2116". Shares g_nameBuilder, so calls from several threads at once
 		/// can corrupt the result.
 		/// </summary>
 		internal static string EncodeName( string name)
@@ -36,10 +37,8 @@ namespace Aladdin.Services
 				}
 				else
 				{
-					g_nameBuilder.Append('.');
-					// Hex has no fixed width: a code below 0x10 gives one digit and one above 0xFF
-					// gives three or four, and DecodeName only reads two back.
-					g_nameBuilder.Append( Convert.ToString( (int)name[i], 16));
+					g_nameBuilder.Append( 0xFF < name[i] ? ".." : ".");
+					g_nameBuilder.Append( ((int)name[i]).ToString( 0xFF < name[i] ? "x4" : "x2"));
 				}
 			}
 
@@ -47,13 +46,14 @@ namespace Aladdin.Services
 		}
 
 		/// <summary>
-		/// Reverses EncodeName by reading exactly two hex digits after each '.'. For ".20" that
-		/// gives a space.
+		/// Reverses EncodeName by reading two hex digits after '.' and four after "..". For ".20"
+		/// that gives a space.
 		/// </summary>
 		internal static string DecodeName( string name)
 		{
 			string eNumber = String.Empty;
 			short number = 0x0;
+			int width = 0;
 
 			g_nameBuilder.Remove(0, g_nameBuilder.Length);
 
@@ -61,14 +61,21 @@ namespace Aladdin.Services
 			{
 				if ( '.' == name[i])
 				{
-					// Substring throws if fewer than two chars follow the '.', so the length check
+					// После ".." код символа записан четырьмя цифрами.
+					width = 2;
+					if ( i + 1 < name.Length && '.' == name[i+1])
+					{
+						width = 4;
+						i++;
+					}
+					// Substring throws if fewer than width chars follow, so the length check
 					// below never sees a short string.
-					eNumber= name.Substring(i+1, 2);
-					if ( 2 == eNumber.Length) 
+					eNumber= name.Substring(i+1, width);
+					if ( width == eNumber.Length) 
 					{
 						number = Int16.Parse( eNumber, System.Globalization.NumberStyles.HexNumber);
 						g_nameBuilder.Append( (char)number);
-						i+=2;
+						i+=width;
 					}
 				}
 				else

@@ -16,6 +16,8 @@ namespace Docman2.Tests
 			new ConfigValue("1", view, "Код");
 			new ConfigValue("имя с пробелом", view, "a < b & \"c\"");
 			new ConfigValue("пусто", view, null);
+			// код "№" больше 0xFF
+			new ConfigValue("№ 1", view, "Номер");
 			registry.Save(path);
 
 			AppConfig.Load(path);
@@ -26,7 +28,8 @@ namespace Docman2.Tests
 			Assert.Equal("Код", loaded.GetString("1"));
 			Assert.Equal("a < b & \"c\"", loaded.GetString("имя с пробелом"));
 			Assert.True(loaded.IsNull("пусто"));
-			Assert.Equal(3, loaded.Nodes.Count);
+			Assert.Equal("Номер", loaded.GetString("№ 1"));
+			Assert.Equal(4, loaded.Nodes.Count);
 			File.Delete(path);
 		}
 
