@@ -177,17 +177,31 @@ namespace Aladdin.Services
 
 		/// <summary>
 		/// Removes the node under its old name and re-adds it so the parent's sorted order and
-		/// uniqueness hold. Re-adding throws if a sibling already has the new name.
+		/// uniqueness hold. Re-adding throws if a sibling already has the new name; the node then
+		/// goes back under its old name.
 		/// </summary>
 		protected virtual void SetName(string name)
 		{
+			string oldName = m_name;
+
 			if ( m_parent != null)
 				m_parent.Nodes.Remove(m_name);
 			
 			m_name = name;
 
 			if ( m_parent != null)
-				m_parent.Nodes.Add(this);
+			{
+				try
+				{
+					m_parent.Nodes.Add(this);
+				}
+				catch
+				{
+					m_name = oldName;
+					m_parent.Nodes.Add(this);
+					throw;
+				}
+			}
 		}
 
 		/// <summary>
