@@ -35,7 +35,7 @@ namespace Aladdin.Services
 
 		public ConfigValue(string name, ConfigNode parent, object value) : base( name, parent)
 		{
-			m_value = (null == value) ? null : value.ToString();
+			m_value = (null == value || System.DBNull.Value == value) ? null : value.ToString();
 		}
 
 		public ConfigValue(string name, ConfigNode parent) : base( name, parent)
@@ -46,7 +46,7 @@ namespace Aladdin.Services
 
 		public ConfigValue(string name, object value) : base(name)
 		{
-			m_value = ( null == value) ? null : value.ToString();
+			m_value = ( null == value || System.DBNull.Value == value) ? null : value.ToString();
 		}
 
 		/// <summary>
