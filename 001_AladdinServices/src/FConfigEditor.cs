@@ -912,8 +912,9 @@ namespace Aladdin.Services
 		{
 			//Приостанавливаем перерисовку окна.
 			tvNodesView.BeginUpdate();
-			//Очищаем панель и отображаем узлы.
+			//Очищаем панель и отображаем узлы; значения прежнего выбора убираем.
 			tvNodesView.Nodes.Clear();
+			lvValuesView.Items.Clear();
 			DisplayConfigRecursive(tvNodesView.Nodes, m_registry.Nodes);
 			//Возобновляем перерисовку окна.
 			tvNodesView.EndUpdate();
@@ -1592,8 +1593,8 @@ namespace Aladdin.Services
 			int textIndent = 23;
 
 			menuItem = (MenuItem)sender;
-			// A new brush is created on every draw in the item's current foreground colour; it is
-			// not disposed here.
+			// A new brush is created on every draw in the item's current foreground colour and is
+			// disposed when the item is drawn.
 			brush = new SolidBrush(e.ForeColor);
 			//Рисуем фон элемента и полосу для иконки.
 			e.Graphics.FillRectangle(Brushes.WhiteSmoke, e.Bounds);
@@ -1619,10 +1620,12 @@ namespace Aladdin.Services
 				// Separators are recognised only by the text "-", the same test OnMeasureItem
 				// uses, so renaming a separator's Text would size and draw it as a normal item.
 				e.Graphics.DrawLine(Pens.LightGray, 22, e.Bounds.Y + 2, e.Bounds.Width, e.Bounds.Y + 2);
+				brush.Dispose();
 				return;
 			}
 			// Задаем текст.
 			e.Graphics.DrawString(menuItem.Text, e.Font, brush, textIndent, (float)e.Bounds.Y + 4);
+			brush.Dispose();
 		}
 
 		private void Control_EnterLeave(object sender, System.EventArgs e)
