@@ -43,6 +43,20 @@ namespace Docman2.Tests
 			return Array.ConvertAll(records, delegate(DataNode record) { return record.Code; });
 		}
 
+		// Пункт страницы списка с записью code
+		private static ListViewItem Item(ListView list, string code)
+		{
+			foreach(ListViewItem item in list.Items)
+				if(item.Tag is DataNode && ((DataNode)item.Tag).Code == code)
+					return item;
+			return null;
+		}
+
+		private static string[] Selected(PDataList page)
+		{
+			return (string[])((ArrayList)Field(page, "m_selected")).ToArray(typeof(string));
+		}
+
 		// Отмеченные записи источника: каждая - с подчинёнными (отметка "\*")
 		private static ArrayList Select(DataProvider source, params string[] codes)
 		{
@@ -158,6 +172,48 @@ namespace Docman2.Tests
 			Assert.True(list.Items[0].Checked);
 			Assert.False(list.Items[1].Checked);
 			Assert.Equal(4, ((ArrayList)Field(page, "m_selected")).Count);
+		}
+
+		[Fact]
+		public void DataListTicksWholeRecordKeepsSiblingsAndStartsAfreshForAnotherSource()
+		{
+			string package = Package();
+			string other = Path.Combine(Path.GetDirectoryName(package), "other.xml");
+			Hashtable wizardData = new Hashtable();
+			ListView list = null;
+			DataNode[] roots = null;
+
+			// у Ленинградской области код, который начинается кодом Московской
+			File.WriteAllText(package, File.ReadAllText(package).Replace("SPB", "MSKA"));
+			File.Copy(package, other);
+			wizardData["DATA_SOURCE"] = new XmlDataProvider(package, false);
+			wizardData["CURRENT_TASK_ID"] = @"DOCMAN\TASKS\REGIONS_IMPORT";
+			PDataList page = new PDataList(wizardData);
+			list = (ListView)Field(page, "lvData");
+			page.OnShow();
+			roots = (DataNode[])Field(page, "m_rootDocuments");
+
+			// в раскрытой МО отмечена Балашиха; отметка всей МО добавляет Подольск
+			Call(page, "ListFolders", Find(roots, "MSK"));
+			Call(page, "ListDocuments", Find(roots, "MSK"), "CITIES : DEMO");
+			Item(list, "MSK : BLG").Checked = true;
+			Call(page, "ListDocuments", null, "REGIONS : DEMO");
+			Item(list, "MSK").Checked = true;
+			Assert.Equal(new string[] { "MSK", @"MSK\CITIES : DEMO\MSK : BLG\*", @"MSK\CITIES : DEMO\MSK : PDL\*" }, Selected(page));
+
+			Item(list, "MSKA").Checked = true;
+			// снятая с МО отметка не снимает отметку области с кодом MSKA
+			Item(list, "MSK").Checked = false;
+			Assert.Equal(new string[] { @"MSKA\*" }, Selected(page));
+			Assert.True(page.Next);
+
+			// другой источник: выборка, раскрытые уровни и виды прежнего к нему не переходят
+			wizardData["DATA_SOURCE"] = new XmlDataProvider(other, false);
+			page.OnShow();
+			Assert.Empty(Selected(page));
+			Assert.False(page.Next);
+			Assert.False(Item(list, "MSK").Checked);
+			Assert.Empty((Hashtable)Field(page, "m_treeData"));
 		}
 
 		[Fact]

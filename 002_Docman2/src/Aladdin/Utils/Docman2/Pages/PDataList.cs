@@ -387,6 +387,10 @@ namespace Aladdin.Utils.Docman2.Pages
 				if (prevProvider.Opened == false)
 					prevProvider.Open();
 				m_provider			= prevProvider;
+				// Выборка, загруженные уровни и виды прежнего источника к новому не относятся.
+				m_selected.Clear();
+				m_treeData.Clear();
+				m_documentViews.Clear();
 				m_rootDocuments		= m_provider.GetChildren(null);
 				ListDocuments(null, rootType);
 			}
@@ -865,6 +869,7 @@ namespace Aladdin.Utils.Docman2.Pages
 				width = (int) (GObj.MeasureString(LCurr.Text, Font).Width + 4);
 				maxWidth = (width > maxWidth) ? width : maxWidth;
 			}
+			GObj.Dispose();
 			// 4-pixel margins around the label column and field; the field never gets narrower
 			// than 64, so a narrow panel lets it overflow.
 			fieldWidth = pFilter.Width - 4 - maxWidth - 4 - 4;
@@ -1000,12 +1005,12 @@ namespace Aladdin.Utils.Docman2.Pages
 			path	= GetDocumentPath(parent);
 			result	= (m_selected.BinarySearch(path + "\\*") > -1);
 			// No exact entry for path\typeCode means the search returns a negative index; ~index
-			// is the first entry sorting after that key, and when it starts with path\typeCode at
+			// is the first entry sorting after that key, and when it starts with path\typeCode\ at
 			// least one document of the type is selected.
 			index	= m_selected.BinarySearch(path + "\\" + typeCode);
 			if (index < 0)
 				if (~index < m_selected.Count)
-					result	= result || (m_selected[~index] as string).StartsWith(path + "\\" + typeCode);
+					result	= result || (m_selected[~index] as string).StartsWith(path + "\\" + typeCode + "\\");
 			return result;
 		}
 
@@ -1046,13 +1051,12 @@ namespace Aladdin.Utils.Docman2.Pages
 			DataNode [] docs	= null;
 			int i				= 0;
 
-			if (!IsFolderSelected(parent, typeCode))
-			{
-				docs = m_treeData[parent] as DataNode [];
-				for (i = 0; i < docs.Length; i++)
-					if (typeCode == docs[i].Type)
-						SelectDocument(docs[i]);
-			}
+			// Уже отмеченные документы SelectDocument пропускает, поэтому частично отмеченная папка
+			// дополняется остальными документами типа.
+			docs = m_treeData[parent] as DataNode [];
+			for (i = 0; i < docs.Length; i++)
+				if (typeCode == docs[i].Type)
+					SelectDocument(docs[i]);
 		}
 
 		/// Снимает выделение элементов, путь к которым начинается с path.
@@ -1062,11 +1066,14 @@ namespace Aladdin.Utils.Docman2.Pages
 
 			begin = m_selected.BinarySearch(path);
 			begin = begin < 0 ? ~begin : begin;
-			// Removes the path itself and every entry beginning with it, so a document's
-			// descendants are dropped with it. A path that is a prefix of a sibling's code (for
-			// example "A\1" and "A\10") also matches.
+			// Removes the path itself and every entry below it ("path\..."), so a document's
+			// descendants are dropped with it. An entry that only begins with the same characters
+			// (for example "A\10" for "A\1") is a sibling and stays.
 			while (begin < m_selected.Count && (m_selected[begin] as string).StartsWith(path))
-				m_selected.RemoveAt(begin);
+				if (((m_selected[begin] as string) + "\\").StartsWith(path + "\\"))
+					m_selected.RemoveAt(begin);
+				else
+					begin++;
 		}
 		
 		/// Убирает флажок с документа.
@@ -1167,7 +1174,7 @@ namespace Aladdin.Utils.Docman2.Pages
 				// there begins with this path only if a descendant path is selected; that forces a
 				// load of the children so the walk can reach them.
 				if (!isExpanded && ~index > -1 && ~index < m_selected.Count
-					&& (m_selected[~index] as string).StartsWith(path))
+					&& (m_selected[~index] as string).StartsWith(path + "\\"))
 				{
 					m_treeData.Add(documents[i], m_provider.GetChildren(documents[i]));
 					isExpanded = true;
