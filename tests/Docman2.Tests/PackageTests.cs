@@ -52,6 +52,16 @@ namespace Docman2.Tests
 			return null;
 		}
 
+		// Двойной щелчок по пункту, как его передаёт Mono: нажатия - в область пунктов списка
+		private static void DoubleClick(ListView list, ListViewItem item)
+		{
+			Control items = (Control)typeof(ListView).GetField("item_control", ANY).GetValue(list);
+			IntPtr point = (IntPtr)(((item.Bounds.Y + 2) << 16) | (item.Bounds.X + 40));
+
+			foreach(int message in new int[] { 0x0201, 0x0202, 0x0203, 0x0202 })
+				Call(items, "WndProc", Message.Create(items.Handle, message, (IntPtr)(message == 0x0202 ? 0 : 1), point));
+		}
+
 		private static string[] Selected(PDataList page)
 		{
 			return (string[])((ArrayList)Field(page, "m_selected")).ToArray(typeof(string));
@@ -201,11 +211,22 @@ namespace Docman2.Tests
 			Item(list, "MSK").Checked = true;
 			Assert.Equal(new string[] { "MSK", @"MSK\CITIES : DEMO\MSK : BLG\*", @"MSK\CITIES : DEMO\MSK : PDL\*" }, Selected(page));
 
+			// двойной щелчок мимо пунктов, как его получает список в Windows (ни один пункт не выбран),
+			// следующую отметку не отменяет
+			list.SelectedItems.Clear();
+			Call(list, "WndProc", Message.Create(list.Handle, 0x0203, IntPtr.Zero, IntPtr.Zero));
 			Item(list, "MSKA").Checked = true;
 			// снятая с МО отметка не снимает отметку области с кодом MSKA
 			Item(list, "MSK").Checked = false;
 			Assert.Equal(new string[] { @"MSKA\*" }, Selected(page));
 			Assert.True(page.Next);
+			// двойной щелчок по МО с отмеченной Балашихой открывает МО, не меняя отметок
+			Call(page, "ListDocuments", Find(roots, "MSK"), "CITIES : DEMO");
+			Item(list, "MSK : BLG").Checked = true;
+			Call(page, "ListDocuments", null, "REGIONS : DEMO");
+			DoubleClick(list, Item(list, "MSK"));
+			Assert.Equal("..", list.Items[0].Text);
+			Assert.Equal(new string[] { @"MSK\CITIES : DEMO\MSK : BLG\*", @"MSKA\*" }, Selected(page));
 
 			// другой источник: выборка, раскрытые уровни и виды прежнего к нему не переходят
 			wizardData["DATA_SOURCE"] = new XmlDataProvider(other, false);

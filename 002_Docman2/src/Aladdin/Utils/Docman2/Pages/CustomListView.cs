@@ -59,16 +59,29 @@ namespace Aladdin.Utils.Docman2.Pages
 		/// Свойство NewValue задает новое состояние флажка.
 		/// </param>
 		protected override void OnItemCheck(ItemCheckEventArgs ice){
-			// A double click also toggles the check box. The change is undone by keeping the
-			// current state, and the flag is reset so that only the next check change is
-			// suppressed.
+			// A double click also toggles the check box. Every check change made while the double
+			// click is handled is undone by keeping the current state.
 			if(m_doubleClick){
 				ice.NewValue = ice.CurrentValue;
-				m_doubleClick=false;
 			}
 			else{
 				base.OnItemCheck (ice);
 			}
+		}
+
+		/// <summary>
+		/// Под Mono двойной щелчок приходит из области пунктов списка, минуя WndProc: второе
+		/// нажатие (Clicks > 1) включает тот же признак, и до отпускания кнопки флажки не меняются -
+		/// ни самим Mono, ни обработчиком DoubleClick.
+		/// </summary>
+		protected override void OnMouseDown(MouseEventArgs e){
+			m_doubleClick = e.Clicks > 1;
+			base.OnMouseDown (e);
+		}
+
+		protected override void OnMouseUp(MouseEventArgs e){
+			m_doubleClick = false;
+			base.OnMouseUp (e);
 		}
 
 		/// <summary>
@@ -83,6 +96,7 @@ namespace Aladdin.Utils.Docman2.Pages
 				case WM_MBUTTONDBLCLK :
 					m_doubleClick = true;
 					OnDoubleClick(EventArgs.Empty);
+					m_doubleClick = false;
 					break;
 				default :
 					base.WndProc (ref m);
