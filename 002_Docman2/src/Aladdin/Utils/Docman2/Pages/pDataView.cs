@@ -154,6 +154,8 @@ namespace Aladdin.Utils.Docman2.Pages
 				FindForm().Cursor = Cursors.WaitCursor;
 				tvDataTree.BeginUpdate();
 
+				// отмеченный фиктивный узел уходит из дерева без AfterCheck - снимаем его со счётчика
+				if ( node != null) foreach( TreeNode old in nodes) if ( old.Checked) m_selectedCount--;
 				nodes.Clear();
 
 				// получаем дочерние записи
@@ -485,6 +487,9 @@ namespace Aladdin.Utils.Docman2.Pages
 
 					// сохраняем ссылку
 					m_provider = provider;
+
+					// дерево строится заново, отметки прежнего уходят без AfterCheck
+					m_selectedCount = 0;
 
 					// загружаем дочерние записи верхнего уровня
 					LoadChildren( null);
