@@ -122,8 +122,8 @@ namespace Aladdin.Utils.Docman2.Pages
 		public void OnShow()
 		{
 			// Preselects the first task so Next is enabled on first show; with no configured tasks
-			// there is no index 0 to select.
-			if(this.lbTasks.SelectedIndex == -1)
+			// there is no index 0 to select, and the list stays without a selection.
+			if(this.lbTasks.SelectedIndex == -1 && this.lbTasks.Items.Count > 0)
 			{
 				this.lbTasks.SelectedIndex = 0;
 			}
