@@ -104,6 +104,25 @@ namespace Docman2.Tests
 		}
 
 		[Fact]
+		public void SetLibraryListFailsWithoutFixedLibraryFolder()
+		{
+			string folder = PrepareLibraries();
+
+			// в рабочей папке нет папки c:\aladdin\304\
+			Environment.CurrentDirectory = folder;
+			ORCA.OpenSession();
+			try
+			{
+				Assert.Throws<AladdinException>(() => ORCA.SetLibraryList(new StringBuilder(), Path.Combine(folder, "docman.pbl")));
+			}
+			finally
+			{
+				ORCA.CloseSession();
+				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			}
+		}
+
+		[Fact]
 		public void PerformanceTimerMeasuresIntervalInSeconds()
 		{
 			PerformanceTimer.Start();

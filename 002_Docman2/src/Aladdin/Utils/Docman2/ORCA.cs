@@ -262,10 +262,11 @@ namespace Aladdin.Utils.Docman2
                     throw new Exception(GetErrorMessage());
                 }
             }
-            catch (Exception)
+            catch (Exception xx)
             {
-                exx = new AladdinException("Список библиотек не установлен.");
+                exx = new AladdinException("Список библиотек не установлен.", xx);
                 exx.AddParameter("Список библиотек", libraryList);
+                throw exx;
             }
         }
 
