@@ -7,10 +7,10 @@
  *   затем ровно <длина текста> байт текста и "\n".
  * Имя не содержит пробелов, комментарий — до 255 байт в одну строку.
  *
- * Имена библиотек и записей ORCA.cs передаёт как byte[] в 1251 без завершающего нуля (ORCA.stb).
+ * Имена библиотек и записей ORCA.cs передаёт как byte[] в 1251 с завершающим нулём (ORCA.stb).
  * Mono передаёт указатель прямо на данные закреплённого массива, а длина массива лежит перед
  * данными (поле max_length объекта MonoArray, 8 байт до данных на 64-битной платформе):
- * по ней и берётся длина имени.
+ * столько байт имени и копируется, имя кончается нулём.
  * Список библиотек (SetLibraryList) приходит строками char* (CharSet.Ansi — в Mono это UTF-8).
  * Сообщения об ошибках (GetErrorMessage) — в 1251; строки структуры CompileErrorInfo
  * Mono читает как UTF-8.
@@ -92,7 +92,7 @@ static void set_error(const char *message, const char *name)
 	if (g_errorLength >= (int)sizeof(g_error)) g_errorLength = sizeof(g_error) - 1;
 }
 
-/* Копирует имя из byte[] без завершающего нуля; длину даёт заголовок массива Mono */
+/* Копирует имя из byte[] с завершающим нулём; длину даёт заголовок массива Mono */
 static int copy_name(char *target, const char *source)
 {
 	size_t length = source ? *(const uint32_t *)(source - 8) : 0;

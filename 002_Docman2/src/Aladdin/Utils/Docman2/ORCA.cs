@@ -115,15 +115,15 @@ namespace Aladdin.Utils.Docman2
         }
 
         /// <summary>
-        /// Code page 1251 is a single-byte encoding, so the output has exactly one byte per char,
-        /// for example "ab" gives 2 bytes. No terminating zero is appended. A null string gives an
-        /// empty array.
+        /// Code page 1251 is a single-byte encoding, so the output has exactly one byte per char
+        /// and a terminating zero for the native code, for example "ab" gives 3 bytes. A null
+        /// string gives the zero alone.
         /// </summary>
         private static byte[] stb(string data)
         {
-            if (data == null) return (new byte[] { });
+            if (data == null) return (new byte[] { 0 });
 
-            byte[] res = new byte[data.Length];
+            byte[] res = new byte[data.Length + 1];
             char[] source = data.ToCharArray();
 
             g_1251Encoder.GetBytes(source, 0, source.Length, res, 0, true);
@@ -321,7 +321,7 @@ namespace Aladdin.Utils.Docman2
                     throw new Exception("Библиотека pbl, содержащая указанный datawindow, не найдена.");
                 }
                 if (0 < I) libraryArray = g_libraryList[I - 1];
-                library = Path.GetFileName(bts(libraryArray));
+                library = Path.GetFileName(bts(libraryArray).TrimEnd('\0'));
                 // The length comes from GetEntryInfo for whichever library matched, so the buffer
                 // fits that library's entry.
                 buffer = new byte[length];
@@ -358,7 +358,7 @@ namespace Aladdin.Utils.Docman2
                 // The backup runs before the native save, so a failed backup throws and nothing is
                 // written to the library.
                 BackupLibrary(library);
-                if (!ORCA_SaveEntry(libraryArray, entryArray, textArray.Length, textArray, commentArray, g_compileErrorCallback))
+                if (!ORCA_SaveEntry(libraryArray, entryArray, textArray.Length - 1, textArray, commentArray, g_compileErrorCallback))
                 {
                     throw new Exception(GetErrorMessage());
                 }
