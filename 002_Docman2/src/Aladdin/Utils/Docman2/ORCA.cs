@@ -174,11 +174,10 @@ namespace Aladdin.Utils.Docman2
                 // The map is cleared on every session open, so libraries must be listed again
                 // after each OpenSession.
                 g_library2fullpath.Clear();
-                // The folder name joins day, month, year, hour, minute and second without padding
-                // or separators. For example, 1 Feb 2023 12:03:04 becomes "122023123 4"-style
-                // digits, "1220231234", so different moments can produce the same folder name.
+                // The folder name joins day, month, year, hour, minute and second, each padded to its
+                // full width. For example, 1 Feb 2023 12:03:04 becomes "01022023120304".
                 g_backupPath = AppConfig.GetNode(@"DOCMAN\DATAWINDOW").GetString("BackupPath")
-                    + Path.DirectorySeparatorChar + now.Day + now.Month + now.Year + now.Hour + now.Minute + now.Second + Path.DirectorySeparatorChar;
+                    + Path.DirectorySeparatorChar + now.ToString("ddMMyyyyHHmmss") + Path.DirectorySeparatorChar;
             }
             catch (Exception)
             {
