@@ -43,6 +43,30 @@ namespace Docman2.Tests
 			return Array.ConvertAll(records, delegate(DataNode record) { return record.Code; });
 		}
 
+		// Пункт страницы списка с записью code
+		private static ListViewItem Item(ListView list, string code)
+		{
+			foreach(ListViewItem item in list.Items)
+				if(item.Tag is DataNode && ((DataNode)item.Tag).Code == code)
+					return item;
+			return null;
+		}
+
+		// Двойной щелчок по пункту, как его передаёт Mono: нажатия - в область пунктов списка
+		private static void DoubleClick(ListView list, ListViewItem item)
+		{
+			Control items = (Control)typeof(ListView).GetField("item_control", ANY).GetValue(list);
+			IntPtr point = (IntPtr)(((item.Bounds.Y + 2) << 16) | (item.Bounds.X + 40));
+
+			foreach(int message in new int[] { 0x0201, 0x0202, 0x0203, 0x0202 })
+				Call(items, "WndProc", Message.Create(items.Handle, message, (IntPtr)(message == 0x0202 ? 0 : 1), point));
+		}
+
+		private static string[] Selected(PDataList page)
+		{
+			return (string[])((ArrayList)Field(page, "m_selected")).ToArray(typeof(string));
+		}
+
 		// Отмеченные записи источника: каждая - с подчинёнными (отметка "\*")
 		private static ArrayList Select(DataProvider source, params string[] codes)
 		{
@@ -158,6 +182,59 @@ namespace Docman2.Tests
 			Assert.True(list.Items[0].Checked);
 			Assert.False(list.Items[1].Checked);
 			Assert.Equal(4, ((ArrayList)Field(page, "m_selected")).Count);
+		}
+
+		[Fact]
+		public void DataListTicksWholeRecordKeepsSiblingsAndStartsAfreshForAnotherSource()
+		{
+			string package = Package();
+			string other = Path.Combine(Path.GetDirectoryName(package), "other.xml");
+			Hashtable wizardData = new Hashtable();
+			ListView list = null;
+			DataNode[] roots = null;
+
+			// у Ленинградской области код, который начинается кодом Московской
+			File.WriteAllText(package, File.ReadAllText(package).Replace("SPB", "MSKA"));
+			File.Copy(package, other);
+			wizardData["DATA_SOURCE"] = new XmlDataProvider(package, false);
+			wizardData["CURRENT_TASK_ID"] = @"DOCMAN\TASKS\REGIONS_IMPORT";
+			PDataList page = new PDataList(wizardData);
+			list = (ListView)Field(page, "lvData");
+			page.OnShow();
+			roots = (DataNode[])Field(page, "m_rootDocuments");
+
+			// в раскрытой МО отмечена Балашиха; отметка всей МО добавляет Подольск
+			Call(page, "ListFolders", Find(roots, "MSK"));
+			Call(page, "ListDocuments", Find(roots, "MSK"), "CITIES : DEMO");
+			Item(list, "MSK : BLG").Checked = true;
+			Call(page, "ListDocuments", null, "REGIONS : DEMO");
+			Item(list, "MSK").Checked = true;
+			Assert.Equal(new string[] { "MSK", @"MSK\CITIES : DEMO\MSK : BLG\*", @"MSK\CITIES : DEMO\MSK : PDL\*" }, Selected(page));
+
+			// двойной щелчок мимо пунктов, как его получает список в Windows (ни один пункт не выбран),
+			// следующую отметку не отменяет
+			list.SelectedItems.Clear();
+			Call(list, "WndProc", Message.Create(list.Handle, 0x0203, IntPtr.Zero, IntPtr.Zero));
+			Item(list, "MSKA").Checked = true;
+			// снятая с МО отметка не снимает отметку области с кодом MSKA
+			Item(list, "MSK").Checked = false;
+			Assert.Equal(new string[] { @"MSKA\*" }, Selected(page));
+			Assert.True(page.Next);
+			// двойной щелчок по МО с отмеченной Балашихой открывает МО, не меняя отметок
+			Call(page, "ListDocuments", Find(roots, "MSK"), "CITIES : DEMO");
+			Item(list, "MSK : BLG").Checked = true;
+			Call(page, "ListDocuments", null, "REGIONS : DEMO");
+			DoubleClick(list, Item(list, "MSK"));
+			Assert.Equal("..", list.Items[0].Text);
+			Assert.Equal(new string[] { @"MSK\CITIES : DEMO\MSK : BLG\*", @"MSKA\*" }, Selected(page));
+
+			// другой источник: выборка, раскрытые уровни и виды прежнего к нему не переходят
+			wizardData["DATA_SOURCE"] = new XmlDataProvider(other, false);
+			page.OnShow();
+			Assert.Empty(Selected(page));
+			Assert.False(page.Next);
+			Assert.False(Item(list, "MSK").Checked);
+			Assert.Empty((Hashtable)Field(page, "m_treeData"));
 		}
 
 		[Fact]
