@@ -1051,12 +1051,16 @@ namespace Aladdin.Utils.Docman2.Pages
 			DataNode [] docs	= null;
 			int i				= 0;
 
-			// Уже отмеченные документы SelectDocument пропускает, поэтому частично отмеченная папка
-			// дополняется остальными документами типа.
-			docs = m_treeData[parent] as DataNode [];
-			for (i = 0; i < docs.Length; i++)
-				if (typeCode == docs[i].Type)
-					SelectDocument(docs[i]);
+			// Частично отмеченная папка дополняется остальными документами типа (уже отмеченные
+			// SelectDocument пропускает); пропускается только папка документа, отмеченного со всем
+			// нижележащим.
+			if (m_selected.BinarySearch(GetDocumentPath(parent) + "\\*") < 0)
+			{
+				docs = m_treeData[parent] as DataNode [];
+				for (i = 0; i < docs.Length; i++)
+					if (typeCode == docs[i].Type)
+						SelectDocument(docs[i]);
+			}
 		}
 
 		/// Снимает выделение элементов, путь к которым начинается с path.
