@@ -10,11 +10,9 @@ namespace Aladdin.Kernel.Reflection
 		public const string QUERY_FIND_ACTION = "select t_actions.id from dbo.t_actions" + ", dbo.t_types, dbo.t_aladdin_products where t_aladdin_products.id = t_types.product_id and t_types.id = t_actions.type_id and upper(t_types.type_code) = upper(?) and upper(t_aladdin_products.product_code) = upper(?) and upper(t_actions.action_code) = upper(?)";
 		/// <summary>
 		/// Parameters bind by position in this order: source type code and product, target type
-		/// code and product, relation code, method type code and product, method code. Unlike the
-		/// other joins, rel_code is compared without upper() on the column, so only relation codes
-		/// stored in upper case can match.
+		/// code and product, relation code, method type code and product, method code.
 		/// </summary>
-		public const string QUERY_FIND_ACTIONRELATION = "select ar.id from dbo.t_action2relation ar, dbo.t_relation r" + ", dbo.t_actions a, dbo.t_types t1, dbo.t_types t2, dbo.t_types t3, dbo.t_aladdin_products ap1, dbo.t_aladdin_products ap2, dbo.t_aladdin_products ap3 where r.id = ar.rel_id and a.id = ar.action_id and t1.id = r.s_type_id and t2.id = r.t_type_id and t3.id = a.type_id and ap1.id = t1.product_id and ap2.id = t2.product_id and ap3.id = t3.product_id and upper(t1.type_code) = upper(?) and upper(ap1.product_code) = upper(?) and upper(t2.type_code) = upper(?) and upper(ap2.product_code) = upper(?) and r.rel_code = upper(?) and upper(t3.type_code) = upper(?) and upper(ap3.product_code) = upper(?) and upper(a.action_code) = upper(?)";
+		public const string QUERY_FIND_ACTIONRELATION = "select ar.id from dbo.t_action2relation ar, dbo.t_relation r" + ", dbo.t_actions a, dbo.t_types t1, dbo.t_types t2, dbo.t_types t3, dbo.t_aladdin_products ap1, dbo.t_aladdin_products ap2, dbo.t_aladdin_products ap3 where r.id = ar.rel_id and a.id = ar.action_id and t1.id = r.s_type_id and t2.id = r.t_type_id and t3.id = a.type_id and ap1.id = t1.product_id and ap2.id = t2.product_id and ap3.id = t3.product_id and upper(t1.type_code) = upper(?) and upper(ap1.product_code) = upper(?) and upper(t2.type_code) = upper(?) and upper(ap2.product_code) = upper(?) and upper(r.rel_code) = upper(?) and upper(t3.type_code) = upper(?) and upper(ap3.product_code) = upper(?) and upper(a.action_code) = upper(?)";
 		/// <summary>
 		/// Eleven positional parameters: source type and product, target type and product, relation
 		/// code, method type and product, method code, then the field's type, product and field

@@ -55,6 +55,13 @@ namespace Docman2.Tests
 				Assert.Equal(Doc.FindSystemDocument("TYPES : ALD_SQL", "REGIONS : DEMO"), Doc.FindSystemDocument("TYPES : ALD_SQL", "regions : demo"));
 				Assert.NotNull(Doc.FindSystemDocument("TYPES : ALD_SQL", "REGIONS : DEMO"));
 				Assert.Null(Doc.FindSystemDocument("TYPES : ALD_SQL", "NO_SUCH_TYPE : DEMO"));
+				// части кода свойства, связи и допуска к свойству - тоже в любом регистре
+				Assert.Equal("102", Doc.FindSystemDocument("PROPS : ALD_SQL", "RELATION : ald_sql : S_TYPE_ID"));
+				Assert.Equal("205", Doc.FindSystemDocument("RELATION : ALD_SQL", "RELATION : ALD_SQL : types : ALD_SQL : REL_S_TYPE_ID"));
+				string access = Connection.NewId();
+				ImportTests.Command("insert dbo.t_state2prop (id, state_id, prop_id, is_visible, is_enable, is_mandatory) values (?, ?, ?, ?, ?, ?)",
+					access, 110, 102, 1, 1, 0).ExecuteNonQuery();
+				Assert.Equal(access, Doc.FindSystemDocument("STATE2PROP : ALD_SQL", "RELATION : ALD_SQL : active : RELATION : ALD_SQL : S_TYPE_ID"));
 			}
 			finally { Connection.Close(); }
 		}

@@ -113,7 +113,7 @@ where
 	upper(ap1.product_code)=upper(?) and
 	upper(t2.type_code   )=upper(?) and 
 	upper(ap2.product_code)=upper(?) and
-	r.rel_code           =upper(?) and
+	upper(r.rel_code     )=upper(?) and
 	upper(t3.type_code   )=upper(?) and
 	upper(ap3.product_code)=upper(?) and
 	upper(a.action_code  )=upper(?) 
@@ -324,7 +324,7 @@ where
 	t_aladdin_products.id=t_types.product_id              
 	and  t_types.id=t_props.type_id     
 	and upper(t_types.type_code)=upper(?)           
-	and upper(t_aladdin_products.product_code)=(?) 
+	and upper(t_aladdin_products.product_code)=upper(?) 
 	and upper(t_props.prop_code)=upper(?)
 " ); 
 			oParameter0=oCommand.CreateParameter();
@@ -343,7 +343,7 @@ select t_relation.id
 from dbo.t_relation, dbo.t_types t1, dbo.t_aladdin_products p1, dbo.t_types t2, dbo.t_aladdin_products p2
 where p1.id=t1.product_id and t1.id=t_relation.s_type_id and p2.id=t2.product_id and t2.id=t_relation.t_type_id
 and upper(t1.type_code)=upper(?) and upper(p1.product_code)=upper(?) 
-and upper(t2.type_code)=(?) and upper(p2.product_code)=upper(?) 
+and upper(t2.type_code)=upper(?) and upper(p2.product_code)=upper(?) 
 and upper(t_relation.rel_code)=upper(?)
 " );
 			oParameter0=oCommand.CreateParameter();
@@ -428,7 +428,7 @@ where t_props.id=t_state2prop.prop_id and t1.id=t_props.type_id and p1.id=t1.pro
 and t_states.id=t_state2prop.state_id and t2.id=t_states.type_id and p2.id=t2.product_id
 	and upper(t2.type_code)=upper(?) 
 	and upper(p2.product_code)=upper(?) 
-	and upper(t_states.state_code)=(?) 
+	and upper(t_states.state_code)=upper(?) 
 	and upper(t1.type_code)=upper(?)
 	and upper(p1.product_code)=upper(?) 
 	and upper(t_props.prop_code)=upper(?)
