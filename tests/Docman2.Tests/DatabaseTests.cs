@@ -80,6 +80,13 @@ namespace Docman2.Tests
 
 				Assert.Equal("NG1", nodeType.GetProperty("Code").GetValue(node));
 				Assert.Equal("NUMGEN : ALD_SQL", nodeType.GetProperty("Type").GetValue(node));
+				Connection.Close();
+
+				// после переподключения к другой базе - её генераторы, а не прежние
+				Open();
+				ImportTests.Command("insert dbo.t_numgen (id, generator_code, generator_name, generator_value, state_id) values (?, ?, ?, ?, ?)",
+					Connection.NewId(), "NG2", "Номера счетов", 7, 178).ExecuteNonQuery();
+				Assert.Equal("NG2", Doc.NumberGenerators[0].Code);
 			}
 			finally { Connection.Close(); }
 		}

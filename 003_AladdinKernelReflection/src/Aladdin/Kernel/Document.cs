@@ -835,6 +835,11 @@ where p.id=pa.pat_id and ap.id=p.product_id
 					_stateNames.Dispose();
 					_stateNames=null;
 				}
+                if(g_numgens!=null)
+                {
+                    g_numgens.Dispose();
+                    g_numgens=null;
+                }
                 if(g_sysDocuments!=null)
                 {
                     g_sysDocuments.Clear();
