@@ -1009,7 +1009,7 @@ where p.id=pa.pat_id and ap.id=p.product_id
             catch(Exception e)
             {
                 AladdinException ae=new AladdinException("Отложенный вызов не обработан.",e);
-                                 ae.AddParameter("Делегат вызова",request.Target.GetType());
+                                 ae.AddParameter("Делегат вызова",request.Method.DeclaringType);
                 throw ae;
             }
         }
