@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 
 using Aladdin.Services;
@@ -258,18 +259,22 @@ namespace Aladdin.Kernel.Reflection
 			// Returns null rather than an empty array when the action has no states.
 			StateAction[] stateActions;
 			State[]       states = null;
+			ArrayList     available = null;
 
 			stateActions = _type.StateActions[this];
 			
 			if(stateActions != null)
 			{
 				// The result keeps the order of the StateAction entries.
-				states = new State[stateActions.Length];
+				available = new ArrayList(stateActions.Length);
 
 				for(int i = 0; i < stateActions.Length; i++)
 				{
-					states[i] = stateActions[i].State;
+					// Записи с запретом (Available false) в список не попадают
+					if(stateActions[i].Available)
+						available.Add(stateActions[i].State);
 				}
+				states = (State[])available.ToArray(typeof(State));
 			}
 
 			return states;

@@ -194,18 +194,22 @@ namespace Aladdin.Kernel.Reflection
 		{
 			StateAction[] list;
 			Action[] actions = null;
+			ArrayList available = null;
 			list = _type.StateActions[this];
 			// Returns null, not an empty array, when the state has no action records; callers must
 			// check for null.
 			if (list != null)
 			{
-				actions = new Action[list.Length];
+				available = new ArrayList(list.Length);
 				for (int i = 0; i < list.Length; i++)
 				{
-					// The list holds every access record for the state, including those with
-					// Available false, so the result is not filtered by permission.
-					actions[i] = list[i].Action;
+					// Записи с запретом (Available false) в список не попадают
+					if (list[i].Available)
+					{
+						available.Add(list[i].Action);
+					}
 				}
+				actions = (Action[])available.ToArray(typeof(Action));
 			}
 			return actions;
 		}

@@ -30,8 +30,12 @@ namespace Docman2.Tests
 			try
 			{
 				string sid = Doc.FindSystemDocument("TYPES : ALD_SQL", "RELATION : ALD_SQL");
+				string action = Connection.NewId();
 				ImportTests.Command("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
-					Connection.NewId(), sid, "EDIT", "Карточка связи", 0, 1).ExecuteNonQuery();
+					action, sid, "EDIT", "Карточка связи", 0, 1).ExecuteNonQuery();
+				// метод запрещён в статусе "Действует"
+				ImportTests.Command("insert dbo.t_state2action (id, state_id, action_id, is_available) values (?, ?, ?, ?)",
+					Connection.NewId(), 110, action, 0).ExecuteNonQuery();
 				DocumentType type = Doc.LoadType(sid);
 
 				Assert.Equal("RELATION", type.Code);
@@ -40,6 +44,8 @@ namespace Docman2.Tests
 				Assert.Equal("ACTIVE", type.DefaulState.Code);
 				Assert.Equal("Действует", type.DefaulState.StateName.Name);
 				Assert.Equal("EDIT", Assert.Single(type.Actions.Cast<Aladdin.Kernel.Reflection.Action>()).Code);
+				Assert.Empty(type.DefaulState.GetAvaliableActions());
+				Assert.Empty(type.Actions[0].GetStatesAvailable());
 				Assert.Equal(new[] { "REL_S_TYPE_ID", "REL_T_TYPE_ID", "REL_ACTION_ID", "REL_PROP_ID" }, type.Relations.Cast<Relation>().Select(r => r.Code));
 				Assert.Equal(new[] { "TYPES", "TYPES", "ACTIONS", "PROPS" }, type.Relations.Cast<Relation>().Select(r => r.Target.Code));
 			}
