@@ -81,6 +81,9 @@ namespace Aladdin.Kernel.Reflection
 			string sDoc = Document.FindSystemDocument(
 				"TYPES : ALD_SQL",
 				"PATTERN_ARGS : ALD_SQL");
+			// Метод списка выбора ищется среди методов типа выбора
+			_chooseType = (_chooseTypeId == null) ? null : Document.LoadType(_chooseTypeId);
+			_chooseAction = (_chooseActionId == null) ? null : _chooseType.Actions[_chooseActionId];
 			m_typeof = Document.LoadType(sDoc);
 		}
 		
@@ -97,8 +100,8 @@ namespace Aladdin.Kernel.Reflection
 			_defaultValue = data.GetString(PATTERNARG.DEFVAL);
 
 			_chooseFieldName = data.GetString(PATTERNARG.TYPE_CHOOSE_FIELD_NAME);
-			// Only the ids are stored; nothing here resolves ChooseType or ActionChooseList, so
-			// they read as null.
+			// ChooseType и ActionChooseList разрешаются по этим идентификаторам в отложенной
+			// инициализации.
 			_chooseTypeId = data.GetString(PATTERNARG.TYPE_CHOOSE_ID);
 			_chooseActionId = data.GetString(PATTERNARG.ACTION_CHOOSE_ID);
 

@@ -125,7 +125,8 @@ namespace Stubs.SqlServer
 					// PATTERNARG.*
 					AddSet(batch, batch.Sqlite("select cast(x.id as text), cast(x.pat_id as text), 'patternarg', null, x.arg_name, " +
 						"x.arg_comment, x.arg_id, x.arg_label, x.is_needed, x.default_value, x.choose_field_name, " +
-						"cast(x.choose_type_id as text), x.choose_action_code" + V + " from t_patternarg x " +
+						"cast(x.choose_type_id as text), (select cast(a.id as text) from t_actions a where a.type_id = x.choose_type_id " +
+						"and a.action_code = x.choose_action_code)" + V + " from t_patternarg x " +
 						"order by x.pat_id, x.arg_id, x.id"), true);
 					break;
 				case "apt_segments_view":

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text;
 using Aladdin.Kernel.Reflection;
 using Aladdin.Services;
+using Docman2.Data;
 using Xunit;
 using Doc = Aladdin.Kernel.Document;
 
@@ -93,6 +94,30 @@ namespace Docman2.Tests
 				ImportTests.Command("insert dbo.t_numgen (id, generator_code, generator_name, generator_value, state_id) values (?, ?, ?, ?, ?)",
 					Connection.NewId(), "NG2", "Номера счетов", 7, 178).ExecuteNonQuery();
 				Assert.Equal("NG2", Doc.NumberGenerators[0].Code);
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void PatternArgumentBecomesDataNodeWithChooseTypeAndMethod()
+		{
+			Open();
+			try
+			{
+				string type = Doc.FindSystemDocument("TYPES : ALD_SQL", "RELATION : ALD_SQL");
+				string pattern = Connection.NewId();
+				ImportTests.Command("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), type, "CHOOSE", "Выбор связи", 0, 1).ExecuteNonQuery();
+				ImportTests.Command("insert dbo.t_patterns (id, pat_name, product_id, class_id) values (?, ?, ?, ?)",
+					pattern, "Выбор", 1, 0).ExecuteNonQuery();
+				ImportTests.Command("insert dbo.t_patternarg (id, arg_name, pat_id, arg_id, arg_label, choose_type_id, choose_action_code) values (?, ?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), "REL", pattern, 1, "Связь", type, "CHOOSE").ExecuteNonQuery();
+				PatternArgument argument = Doc.Patterns[0].Arguments[0];
+				Type nodeType = typeof(Aladdin.Utils.Docman2.Docman2).Assembly.GetType("Docman2.Data.KrnDataNode");
+				DataNode node = (DataNode)Activator.CreateInstance(nodeType, argument, null, new StringBuilder());
+
+				Assert.Equal(decimal.Parse(type), node.Values.Single(v => v.Property == "CHOOSE_TYPE_ID").Value);
+				Assert.Equal("CHOOSE", node.Values.Single(v => v.Property == "CHOOSE_ACTION_CODE").Value);
 			}
 			finally { Connection.Close(); }
 		}
