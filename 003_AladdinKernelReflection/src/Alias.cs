@@ -115,7 +115,7 @@ namespace Aladdin.Kernel.Reflection
 		/// <summary>
 		/// Краткая информация о документе.
 		/// </summary>
-		public string Remark { get { return string.Empty; } }
+		public string Remark { get { return m_remark; } }
 
 		/// <summary>
 		/// Первоначальный стадия документа.

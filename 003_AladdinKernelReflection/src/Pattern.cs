@@ -99,7 +99,7 @@ namespace Aladdin.Kernel.Reflection
 
 		public string Remark
 		{
-			get { return String.Empty; }
+			get { return _remark; }
 		}
 
 		public State DocState
