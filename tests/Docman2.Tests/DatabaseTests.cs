@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text;
 using Aladdin.Kernel.Reflection;
 using Aladdin.Services;
+using Docman2.Data;
 using Xunit;
 using Doc = Aladdin.Kernel.Document;
 
@@ -30,8 +31,12 @@ namespace Docman2.Tests
 			try
 			{
 				string sid = Doc.FindSystemDocument("TYPES : ALD_SQL", "RELATION : ALD_SQL");
+				string action = Connection.NewId();
 				ImportTests.Command("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
-					Connection.NewId(), sid, "EDIT", "Карточка связи", 0, 1).ExecuteNonQuery();
+					action, sid, "EDIT", "Карточка связи", 0, 1).ExecuteNonQuery();
+				// метод запрещён в статусе "Действует"
+				ImportTests.Command("insert dbo.t_state2action (id, state_id, action_id, is_available) values (?, ?, ?, ?)",
+					Connection.NewId(), 110, action, 0).ExecuteNonQuery();
 				DocumentType type = Doc.LoadType(sid);
 
 				Assert.Equal("RELATION", type.Code);
@@ -40,6 +45,8 @@ namespace Docman2.Tests
 				Assert.Equal("ACTIVE", type.DefaulState.Code);
 				Assert.Equal("Действует", type.DefaulState.StateName.Name);
 				Assert.Equal("EDIT", Assert.Single(type.Actions.Cast<Aladdin.Kernel.Reflection.Action>()).Code);
+				Assert.Empty(type.DefaulState.GetAvaliableActions());
+				Assert.Empty(type.Actions[0].GetStatesAvailable());
 				Assert.Equal(new[] { "REL_S_TYPE_ID", "REL_T_TYPE_ID", "REL_ACTION_ID", "REL_PROP_ID" }, type.Relations.Cast<Relation>().Select(r => r.Code));
 				Assert.Equal(new[] { "TYPES", "TYPES", "ACTIONS", "PROPS" }, type.Relations.Cast<Relation>().Select(r => r.Target.Code));
 			}
@@ -55,6 +62,13 @@ namespace Docman2.Tests
 				Assert.Equal(Doc.FindSystemDocument("TYPES : ALD_SQL", "REGIONS : DEMO"), Doc.FindSystemDocument("TYPES : ALD_SQL", "regions : demo"));
 				Assert.NotNull(Doc.FindSystemDocument("TYPES : ALD_SQL", "REGIONS : DEMO"));
 				Assert.Null(Doc.FindSystemDocument("TYPES : ALD_SQL", "NO_SUCH_TYPE : DEMO"));
+				// части кода свойства, связи и допуска к свойству - тоже в любом регистре
+				Assert.Equal("102", Doc.FindSystemDocument("PROPS : ALD_SQL", "RELATION : ald_sql : S_TYPE_ID"));
+				Assert.Equal("205", Doc.FindSystemDocument("RELATION : ALD_SQL", "RELATION : ALD_SQL : types : ALD_SQL : REL_S_TYPE_ID"));
+				string access = Connection.NewId();
+				ImportTests.Command("insert dbo.t_state2prop (id, state_id, prop_id, is_visible, is_enable, is_mandatory) values (?, ?, ?, ?, ?, ?)",
+					access, 110, 102, 1, 1, 0).ExecuteNonQuery();
+				Assert.Equal(access, Doc.FindSystemDocument("STATE2PROP : ALD_SQL", "RELATION : ALD_SQL : active : RELATION : ALD_SQL : S_TYPE_ID"));
 			}
 			finally { Connection.Close(); }
 		}
@@ -82,6 +96,38 @@ namespace Docman2.Tests
 
 				Docman2.Data.ValueData[] values = (Docman2.Data.ValueData[])nodeType.GetProperty("Values").GetValue(node);
 				Assert.Equal(new object[] { 10022m, "region_id_s" }, new object[] { values.Single(v => v.Property == "T_ACTION_ID").Value, values.Single(v => v.Property == "SID_ASNAME").Value });
+
+				Connection.Close();
+
+				// после переподключения к другой базе - её генераторы, а не прежние
+				Open();
+				ImportTests.Command("insert dbo.t_numgen (id, generator_code, generator_name, generator_value, state_id) values (?, ?, ?, ?, ?)",
+					Connection.NewId(), "NG2", "Номера счетов", 7, 178).ExecuteNonQuery();
+				Assert.Equal("NG2", Doc.NumberGenerators[0].Code);
+			}
+			finally { Connection.Close(); }
+		}
+
+		[Fact]
+		public void PatternArgumentBecomesDataNodeWithChooseTypeAndMethod()
+		{
+			Open();
+			try
+			{
+				string type = Doc.FindSystemDocument("TYPES : ALD_SQL", "RELATION : ALD_SQL");
+				string pattern = Connection.NewId();
+				ImportTests.Command("insert dbo.t_actions (id, type_id, action_code, action_name, class_id, isvisible) values (?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), type, "CHOOSE", "Выбор связи", 0, 1).ExecuteNonQuery();
+				ImportTests.Command("insert dbo.t_patterns (id, pat_name, product_id, class_id) values (?, ?, ?, ?)",
+					pattern, "Выбор", 1, 0).ExecuteNonQuery();
+				ImportTests.Command("insert dbo.t_patternarg (id, arg_name, pat_id, arg_id, arg_label, choose_type_id, choose_action_code) values (?, ?, ?, ?, ?, ?, ?)",
+					Connection.NewId(), "REL", pattern, 1, "Связь", type, "CHOOSE").ExecuteNonQuery();
+				PatternArgument argument = Doc.Patterns[0].Arguments[0];
+				Type nodeType = typeof(Aladdin.Utils.Docman2.Docman2).Assembly.GetType("Docman2.Data.KrnDataNode");
+				DataNode node = (DataNode)Activator.CreateInstance(nodeType, argument, null, new StringBuilder());
+
+				Assert.Equal(decimal.Parse(type), node.Values.Single(v => v.Property == "CHOOSE_TYPE_ID").Value);
+				Assert.Equal("CHOOSE", node.Values.Single(v => v.Property == "CHOOSE_ACTION_CODE").Value);
 			}
 			finally { Connection.Close(); }
 		}
