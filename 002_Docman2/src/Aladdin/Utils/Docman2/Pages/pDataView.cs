@@ -155,7 +155,13 @@ namespace Aladdin.Utils.Docman2.Pages
 				tvDataTree.BeginUpdate();
 
 				// отмеченный фиктивный узел уходит из дерева без AfterCheck - снимаем его со счётчика
-				if ( node != null) foreach( TreeNode old in nodes) if ( old.Checked) m_selectedCount--;
+				if ( node != null)
+				{
+					foreach( TreeNode old in nodes)
+					{
+						if ( old.Checked) m_selectedCount--;
+					}
+				}
 				nodes.Clear();
 
 				// получаем дочерние записи
