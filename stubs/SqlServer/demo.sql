@@ -12,7 +12,7 @@ insert into t_props (id, type_id, prop_code, prop_name, table_name, field_name, 
 insert into t_states (id, type_id, state_code, state_name, state_id, class_id) values (10011, 10003, 'ACTIVE', 'Действует', 3, 0);
 insert into t_relation (t_type_id, rel_code, class_id, sid_asname, rel_order, id, s_type_id) values (10003, 'CITIES', 1, 'region_id_s', 1, 10012, 10002);
 insert into t_relation (id, s_type_id, t_type_id, rel_code, class_id, prop_id, rel_order) values (10013, 10003, 10002, 'REL_REGION_ID', 4, 10007, 1);
--- методы с окнами отчётов (datawindow) из библиотеки docman.pbl (002_Docman2/docman.pbl)
+-- методы с окнами отчётов (datawindow) из библиотеки docman.pbl (Docman2/docman.pbl)
 insert into t_actions (id, type_id, action_code, action_name, class_id, dw_name, dw_lib_0, proc_name, user_define, isvisible, x, y, width, height, is_tab) values (10022, 10002, 'EDIT', 'Карточка региона', 0, 'd_regions_edit', 'docman.pbl', 'ap_demo_regions_edit', 0, 1, 0, 0, 1200, 800, 0);
 insert into t_actions (id, type_id, action_code, action_name, class_id, dw_name, dw_lib_0, proc_name, user_define, isvisible, x, y, width, height, is_tab) values (10023, 10003, 'EDIT', 'Карточка города', 0, 'd_cities_edit', 'docman.pbl', 'ap_demo_cities_edit', 0, 1, 0, 0, 1200, 800, 0);
 
