@@ -95,10 +95,6 @@ namespace Aladdin.Services
 		public const string ERR_LISTENER_NOT_DETACHED = "Метод от события обозревателя не отсоединён.";
 		public const string ERR_NOTIFY_FAILED = "Нотификация подписчиков прошла с ошибками.";
 		public const string ERR_OBSERVER_NOT_CREATED = "Обозреватель не инициализирован.";
-		/// <summary>
-		/// The name TIMEOT is spelt this way in the code, and any rename has to cover every
-		/// reference to it.
-		/// </summary>
 		public const string ERR_TIMEOT_EXPIRED = "Время ожидания операции вышло.";
 		public const string ERR_WORKER_NOT_TERMINATED = "Рабочий поток не прерван.";
 		public const string ERR_WORKER_TERMINATED = "Событие прерывания рабочего потока не обработано.";
