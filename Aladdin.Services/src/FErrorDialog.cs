@@ -287,7 +287,7 @@ namespace Aladdin.Services
             this.btnShowInfo.Size = new System.Drawing.Size(96, 24);
             this.btnShowInfo.TabIndex = 5;
             this.btnShowInfo.Text = "Параметры" + " <<";
-            this.btnShowInfo.Click += new System.EventHandler(this.button3_Click);
+            this.btnShowInfo.Click += new System.EventHandler(this.btnShowInfo_Click);
             // 
             // lbInfo
             // 
@@ -375,7 +375,7 @@ namespace Aladdin.Services
 
 		#endregion
 
-		private void button3_Click(object sender, System.EventArgs e)
+		private void btnShowInfo_Click(object sender, System.EventArgs e)
 		{
 			m_infoVisible = !m_infoVisible;
 			this.ShowParameters();
