@@ -877,7 +877,7 @@ namespace Aladdin.Services
 			ConfigNodeCollection	what
 		)
 		{
-			TreeNode TreeNode = null;
+			TreeNode treeNode = null;
 
 			foreach(ConfigNode node in what)
 			{
@@ -887,19 +887,19 @@ namespace Aladdin.Services
 					continue;
 				}
 				//Создаем новый <see cref="TreeNode"/> на основе данного <see cref="ConfigNode"/>.
-				TreeNode = CreateNodeView(node);
+				treeNode = CreateNodeView(node);
 				//Отображаем вложенные узлы.
 				if(node.Nodes.Count > 0)
 				{
 					// Children are filled in before the node is added to the tree, so
 					// UpdateNodeView afterwards sees the real child count when it picks the icon.
-					DisplayConfigRecursive(TreeNode.Nodes, node.Nodes);
+					DisplayConfigRecursive(treeNode.Nodes, node.Nodes);
 				}
 				//Добавляем группу в TreeView.
-				where.Add(TreeNode);
+				where.Add(treeNode);
 				// A node that is not yet expanded always gets the closed-folder icon when it has
 				// children.
-				UpdateNodeView(TreeNode);
+				UpdateNodeView(treeNode);
 			}
 
 			return;
@@ -1490,14 +1490,14 @@ namespace Aladdin.Services
 
 		private void toolBar_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)
 		{
-			int ToolBarButton = 0;
+			int buttonTag = 0;
 
 			if(e.Button.Tag != null)
 			{
 				// Button tags are numeric strings set in the designer ("10" to "70"); a button
 				// with a Tag that is not an integer string would throw here, and separators with
 				// no Tag return early.
-				ToolBarButton = int.Parse(e.Button.Tag as String);
+				buttonTag = int.Parse(e.Button.Tag as String);
 			}
 			else
 			{
@@ -1505,7 +1505,7 @@ namespace Aladdin.Services
 			}
 
 			//Обрабатываем нажатие кнопок согласно тегам, определенным для каждой кнопки в конструкторе.
-			switch(ToolBarButton)
+			switch(buttonTag)
 			{
 				//Новый.
 				case 10:
