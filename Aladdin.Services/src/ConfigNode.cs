@@ -500,12 +500,12 @@ namespace Aladdin.Services
 
 		public bool ContainsNode( string name)
 		{
-			return this.Contains(name) && ( ConfigNodeType.Node == (this[name] as ConfigNode).NodeType);
+			return this.Contains(name) && ( ConfigNodeType.Node == this[name].NodeType);
 		}
 
 		public bool ContainsValue( string name)
 		{
-			return this.Contains(name) && ( ConfigNodeType.Value == (this[name] as ConfigNode).NodeType);
+			return this.Contains(name) && ( ConfigNodeType.Value == this[name].NodeType);
 		}
 
 		public void Remove( string name)
