@@ -26,9 +26,9 @@ namespace Aladdin.Services
 		{
 			// Null becomes an empty string, so null sorts like "" instead of throwing; the
 			// comparison follows the current culture.
-			string	xx = Convert.ToString( x );
-			string	yy = Convert.ToString( y );
-			return xx.CompareTo( yy );
+			string	xText = Convert.ToString( x );
+			string	yText = Convert.ToString( y );
+			return xText.CompareTo( yText );
 		}
 	} 
 }
