@@ -7,39 +7,39 @@ namespace Aladdin.Services
 	internal sealed class Const
 	{
 		// запросы
-		public const string QUERY_FIELD_EXISTS = 
-			"select 1 from syscolumns where id = object_id( ? + '.' + ? ) and name = ?";
 		/// <summary>
 		/// Owner and name are joined into "owner.name" before object_id, so both must be passed
 		/// without brackets or dots of their own; an unknown object yields null and the query
 		/// returns no row.
 		/// </summary>
-		public const string QUERY_TABLE_EXISTS = 
-			"select 1 from sysobjects where id = object_id( ? + '.' + ? ) and type = 'U'";
+		public const string QUERY_FIELD_EXISTS = 
+			"select 1 from syscolumns where id = object_id( ? + '.' + ? ) and name = ?";
 		/// <summary>
 		/// Type 'U' limits the match to user tables, so a view or procedure of the same name gives
 		/// no row.
 		/// </summary>
-		public const string QUERY_PROC_EXISTS = 
-			"select 1 from sysobjects where id = object_id( ? + '.' + ? ) and type = 'P'";
+		public const string QUERY_TABLE_EXISTS = 
+			"select 1 from sysobjects where id = object_id( ? + '.' + ? ) and type = 'U'";
 		/// <summary>
 		/// Type 'P' matches stored procedures only; other routine kinds of the same name give no
 		/// row.
 		/// </summary>
-		public const string QUERY_FIELD_TYPE =
-			"select t.name, c.length, c.prec, c.scale from syscolumns c, systypes t where " +
-			"t.xtype = c.xtype and c.id = object_id( ? + '.' + ? ) and c.name = ?";
+		public const string QUERY_PROC_EXISTS = 
+			"select 1 from sysobjects where id = object_id( ? + '.' + ? ) and type = 'P'";
 		/// <summary>
 		/// Joining on xtype can return more than one row for a column whose type shares an xtype
 		/// with another type, such as a user-defined type; length is the storage size in bytes, so
 		/// nvarchar(10) reports 20.
 		/// </summary>
-		public const string QUERY_NEW_ID =
-			"declare @id numeric(18,0) exec dbo.ap_getid @id out select @id";
+		public const string QUERY_FIELD_TYPE =
+			"select t.name, c.length, c.prec, c.scale from syscolumns c, systypes t where " +
+			"t.xtype = c.xtype and c.id = object_id( ? + '.' + ? ) and c.name = ?";
 		/// <summary>
 		/// The procedure fills the output parameter, and the trailing select returns it as a single
 		/// scalar.
 		/// </summary>
+		public const string QUERY_NEW_ID =
+			"declare @id numeric(18,0) exec dbo.ap_getid @id out select @id";
 		public const string QUERY_MACHINENAME =
 			"select serverproperty('MachineName')";
 		/// <summary>
