@@ -99,17 +99,17 @@ namespace Aladdin.Utils.Docman2
         private static string bts(byte[] data)
         {
             char[] msg = null;
-            int I = 0;
+            int i = 0;
 
             // Only 256-byte buffers, such as the comment header, are treated as zero-terminated
             // and cut at the first 0. Any other length is decoded in full, so entry text and error
             // messages keep any trailing bytes.
             if(data.Length == 256)
-            for (; I < data.Length && data[I] != 0; I++);
-            else I = data.Length;
+            for (; i < data.Length && data[i] != 0; i++);
+            else i = data.Length;
 
-            msg = new char[I];
-            g_1251Decoder.GetChars(data, 0, I, msg, 0);
+            msg = new char[i];
+            g_1251Decoder.GetChars(data, 0, i, msg, 0);
 
             return new string(msg);
         }
@@ -203,8 +203,8 @@ namespace Aladdin.Utils.Docman2
             string [] result = null;
             string fileName = string.Empty;
             string errors = string.Empty;
-            int I = 0;
-            int IG = 0;
+            int i = 0;
+            int j = 0;
             AladdinException exx = null;
  
             try
@@ -212,10 +212,10 @@ namespace Aladdin.Utils.Docman2
                 AppConfig.GetNode(@"DOCMAN\DATAWINDOW").GetString("Aladdin");
                 result = libraryList.Split(new char[] { ',' });
 
-                for (I = 0; I < result.Length; I++)
+                for (i = 0; i < result.Length; i++)
                 {
-                    if (File.Exists(result[I]))
-                                files.Add(result[I]);
+                    if (File.Exists(result[i]))
+                                files.Add(result[i]);
                     else
                     {
                         log.Append("===================================================");
@@ -223,10 +223,10 @@ namespace Aladdin.Utils.Docman2
                         log.Append("Библиотека из списка не найдена по указанному пути.");
                         log.Append(Environment.NewLine);
                         log.Append("Библиотека: ");
-                        log.Append(Path.GetFileNameWithoutExtension(result[I]));
+                        log.Append(Path.GetFileNameWithoutExtension(result[i]));
                         log.Append(Environment.NewLine);
                         log.Append("Путь: ");
-                        log.Append(result[I]);
+                        log.Append(result[i]);
                         log.Append(Environment.NewLine);
                     }
                 }
@@ -241,16 +241,16 @@ namespace Aladdin.Utils.Docman2
                 // Поскольку среди библиотек могут быть библиотеки с одинаковыми именами, 
                 // при формировании списка убираем повторения и берем только первую библиотеку из списка,
                 // чтобы не удивляться впоследствии, что ссылка указывает на неперврую библиотеку и ее не найти.
-                for (IG = 0; IG < result.Length; IG++)
+                for (j = 0; j < result.Length; j++)
                 {
-                    fileName = Path.GetFileName(result[IG]);
+                    fileName = Path.GetFileName(result[j]);
                     // Only the first library with a given file name gets a slot in g_libraryList.
                     // Later duplicates leave their slot null, so the array can hold null gaps
                     // while its length still equals result.Length.
                     if (!g_library2fullpath.Contains(fileName))
                     {
-                        g_library2fullpath.Add(fileName, result[IG]);
-                        g_libraryList[IG] = stb(result[IG]);
+                        g_library2fullpath.Add(fileName, result[j]);
+                        g_libraryList[j] = stb(result[j]);
                     }
                 }
 
@@ -305,7 +305,7 @@ namespace Aladdin.Utils.Docman2
         public static void LoadEntry(ref string library, string entry, out string text, out string comment)
         {
             byte[] buffer = null, header = null, libraryArray = null, entryArray = null;
-            int length = 0, I = 0;
+            int length = 0, i = 0;
             bool ok = false;
 
             try
@@ -314,12 +314,12 @@ namespace Aladdin.Utils.Docman2
                 libraryArray = stb(library);
                 header = new byte[256];
                 ok = ORCA_GetEntryInfo(libraryArray, entryArray, out length, header);
-                for (; I < g_libraryList.Length && !ok; I++) ok = ORCA_GetEntryInfo(g_libraryList[I], entryArray, out length, header);    
+                for (; i < g_libraryList.Length && !ok; i++) ok = ORCA_GetEntryInfo(g_libraryList[i], entryArray, out length, header);    
                 if (!ok ) 
                 {
                     throw new Exception("Библиотека pbl, содержащая указанный datawindow, не найдена.");
                 }
-                if (0 < I) libraryArray = g_libraryList[I - 1];
+                if (0 < i) libraryArray = g_libraryList[i - 1];
                 library = Path.GetFileName(bts(libraryArray).TrimEnd('\0'));
                 // The length comes from GetEntryInfo for whichever library matched, so the buffer
                 // fits that library's entry.
