@@ -205,7 +205,7 @@ namespace Aladdin.Utils.Docman2
             string errors = string.Empty;
             int i = 0;
             int j = 0;
-            AladdinException exx = null;
+            AladdinException exception = null;
  
             try
             {
@@ -261,11 +261,11 @@ namespace Aladdin.Utils.Docman2
                     throw new Exception(GetErrorMessage());
                 }
             }
-            catch (Exception xx)
+            catch (Exception exc)
             {
-                exx = new AladdinException("Список библиотек не установлен.", xx);
-                exx.AddParameter("Список библиотек", libraryList);
-                throw exx;
+                exception = new AladdinException("Список библиотек не установлен.", exc);
+                exception.AddParameter("Список библиотек", libraryList);
+                throw exception;
             }
         }
 
@@ -332,12 +332,12 @@ namespace Aladdin.Utils.Docman2
                 // The comment is decoded up to its first zero byte, then trimmed of spaces.
                 comment = bts(header).Trim();
             }
-            catch (Exception xx)
+            catch (Exception exc)
             {
-                AladdinException exx = new AladdinException("Данные datawindow не загружены.", xx);
-                exx.AddParameter("Библиотека", library);
-                exx.AddParameter("Запись", entry);
-                throw exx;
+                AladdinException exception = new AladdinException("Данные datawindow не загружены.", exc);
+                exception.AddParameter("Библиотека", library);
+                exception.AddParameter("Запись", entry);
+                throw exception;
             }
         }
 
@@ -362,12 +362,12 @@ namespace Aladdin.Utils.Docman2
                     throw new Exception(GetErrorMessage());
                 }
             }
-            catch (Exception xx)
+            catch (Exception exc)
             {
-                AladdinException exx = new AladdinException("Данные datawindow не загружены.", xx);
-                exx.AddParameter("Библиотека", library);
-                exx.AddParameter("Запись", entry);
-                throw exx;
+                AladdinException exception = new AladdinException("Данные datawindow не загружены.", exc);
+                exception.AddParameter("Библиотека", library);
+                exception.AddParameter("Запись", entry);
+                throw exception;
             }
         }
     }
