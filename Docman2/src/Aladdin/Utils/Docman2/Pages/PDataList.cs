@@ -1034,7 +1034,7 @@ namespace Aladdin.Utils.Docman2.Pages
 				index = m_selected.BinarySearch(path);
 				// Insert at ~index keeps the list sorted; IsDocumentSelected having returned false
 				// means the path is absent, so index is negative here.
-				m_selected.Insert(~index, (string) path);
+				m_selected.Insert(~index, path);
 			}
 			if (isExpanded)
 			{
