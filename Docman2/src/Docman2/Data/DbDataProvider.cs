@@ -1246,7 +1246,7 @@ namespace Docman2.Data
                     {
                         case 0:	// сложное свойство
                         case 2:	// простое ссылочное
-                        case 4:	// сложное ссылочное
+                        case ClassID.Link:	// сложное ссылочное
                             // Each simples relation is loaded only once per record, because the
                             // loader already returns the whole list.
                             if ("SIMPLES".Equals(rel.Target.Code))

@@ -298,7 +298,7 @@ namespace Docman2.Data
 					case 2:
 					// These relation classes point from the parent to the child: the parent's own
 					// field holds the child id, so the child is matched by its id column.
-					case 4://link_id
+					case ClassID.Link://link_id
 					case 8://link_s
 						// ref_id_s or ref_s
 						// take value offs parent record
