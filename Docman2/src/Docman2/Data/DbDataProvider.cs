@@ -586,7 +586,7 @@ namespace Docman2.Data
 			if(doc.Tag == null)
 				return;
 			
-			data = (DataNode.ExternalData)doc.Tag;
+			data = doc.Tag;
 			
 			// The target id for the action text is looked up through m_sid2sid, so AppendInternal
 			// must have registered this record before this point.
