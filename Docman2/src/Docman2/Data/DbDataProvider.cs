@@ -863,7 +863,7 @@ namespace Docman2.Data
 				selQuery = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", record.Type));
 				isItem = IsItem(selQuery.Code + " : " + selQuery.Product.Code);
 				
-				using(cmd = cmd = QueryBuilder.BuildExistsQuery(selQuery, isItem))
+				using(cmd = QueryBuilder.BuildExistsQuery(selQuery, isItem))
 				{
 	                // A composite code such as "A : B" is split on ':' and each trimmed part is
 	                // bound in order. The exists query must expect the same number of parameters.
