@@ -851,7 +851,7 @@ namespace Docman2.Data
 		
 		private string FindDocument(DataNode record)
 		{
-			DocumentType selQuery = null;
+			DocumentType documentType = null;
 			string []codes = null;
 			IDbCommand cmd = null;
 			string id = string.Empty;
@@ -860,10 +860,10 @@ namespace Docman2.Data
 			
 			try
 			{
-				selQuery = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", record.Type));
-				isItem = IsItem(selQuery.Code + " : " + selQuery.Product.Code);
+				documentType = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", record.Type));
+				isItem = IsItem(documentType.Code + " : " + documentType.Product.Code);
 				
-				using(cmd = QueryBuilder.BuildExistsQuery(selQuery, isItem))
+				using(cmd = QueryBuilder.BuildExistsQuery(documentType, isItem))
 				{
 	                // A composite code such as "A : B" is split on ':' and each trimmed part is
 	                // bound in order. The exists query must expect the same number of parameters.
