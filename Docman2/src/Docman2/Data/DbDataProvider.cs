@@ -614,7 +614,7 @@ namespace Docman2.Data
 			IDbCommand cmdSql = null;
 			IDbCommand cmdSqlItem = null;
 			IDataParameter param = null;
-			string queryText = string.Empty;
+			string paramName = string.Empty;
 			ValueData valData = null;
 			AladdinException error = null;
 			
@@ -653,9 +653,9 @@ namespace Docman2.Data
 				for (int i = 0; i < record.Values.Length; i++)
 				{
 					valData = record.Values[i];
-					queryText = valData.Table + "_" + record.Values[i].Field;
+					paramName = valData.Table + "_" + record.Values[i].Field;
 
-					param = (IDataParameter)cmdSql.Parameters[queryText];
+					param = (IDataParameter)cmdSql.Parameters[paramName];
 
 					// A reference value holds a source id and must be mapped to its target id. The
 					// referenced document must already be mapped, either as written, found, or a
