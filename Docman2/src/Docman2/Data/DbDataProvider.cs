@@ -1471,7 +1471,7 @@ namespace Docman2.Data
 		/// <summary> Записывает отдельный документ с его зависимостями в БД. </summary>
 		public override void Append(DataNode record, DataNode[] required)
 		{
-			string queryType = string.Empty;
+			string typeId = string.Empty;
 			string foundId = string.Empty;
 			string newId = string.Empty;
 			bool exists = false;
@@ -1521,8 +1521,8 @@ namespace Docman2.Data
 					// Проверяет документы остальных обычных типов
 					if (!m_sid2sid.Contains(required[i].Id))
 					{
-						queryType = Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", required[i].Type);
-						if (queryType == null)
+						typeId = Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", required[i].Type);
+						if (typeId == null)
 						{
 							AladdinException error = new AladdinException("Не найден тип требуемого документа.");
 							error.AddParameter("Документ", required[i]);
