@@ -1584,30 +1584,30 @@ namespace Docman2.Data
 		/// <summary>Загружает скрипты, выполняемые до и после записи документов.</summary>
 		private void InitEventScripts()
 		{
-            ConfigNode m_befList = AppConfig.GetNode("DOCMAN\\SCRIPT\\BEFORE");   // скрипты до обновления документа
-            ConfigNode m_aftList = AppConfig.GetNode("DOCMAN\\SCRIPT\\AFTER");    // скрипты после обновления документа
+            ConfigNode beforeList = AppConfig.GetNode("DOCMAN\\SCRIPT\\BEFORE");  // скрипты до обновления документа
+            ConfigNode afterList = AppConfig.GetNode("DOCMAN\\SCRIPT\\AFTER");    // скрипты после обновления документа
 
             string script=String.Empty;
 
             m_beforeScript.Clear();
-            for (int i = 0; i < m_befList.Nodes.Count; i++)
+            for (int i = 0; i < beforeList.Nodes.Count; i++)
             {
                 // Scripts are keyed by configuration node name, which must equal the record type
                 // text, for example "PROPS : ALD_SQL". A file that returns null is skipped.
-                script = Foo.ReadFile((m_befList.Nodes[i] as ConfigValue).GetString());
+                script = Foo.ReadFile((beforeList.Nodes[i] as ConfigValue).GetString());
                 if (script != null)
                 {
-                    m_beforeScript.Add(m_befList.Nodes[i].Name, script);
+                    m_beforeScript.Add(beforeList.Nodes[i].Name, script);
                 }
             }
 
             m_afterScript.Clear();
-            for (int i = 0; i < m_aftList.Nodes.Count; i++)
+            for (int i = 0; i < afterList.Nodes.Count; i++)
             {
-                script = Foo.ReadFile((m_aftList.Nodes[i] as ConfigValue).GetString());
+                script = Foo.ReadFile((afterList.Nodes[i] as ConfigValue).GetString());
                 if (script != null)
                 {
-                    m_afterScript.Add(m_aftList.Nodes[i].Name, script);
+                    m_afterScript.Add(afterList.Nodes[i].Name, script);
                 }
             }
             
