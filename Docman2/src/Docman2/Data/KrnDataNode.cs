@@ -297,20 +297,20 @@ namespace Docman2.Data
 
         string dwname = doc.DatawindowName;
         string dblink = doc.Library;
-        string lib = null;
-        string syntax = null;
+        string text = null;
+        string comment = null;
         if (dwname != null && dwname != string.Empty)
         {
           try
           {
-            ORCA.LoadEntry(ref dblink, dwname, out lib, out syntax);
+            ORCA.LoadEntry(ref dblink, dwname, out text, out comment);
           }
           catch (Exception e)
           {
             DataHelper.LogDWError(log, dblink, dwname, e);
           }
         }
-        m_tag = new ExternalData(Segments.Load(doc.SID), dblink, dwname, syntax, lib);
+        m_tag = new ExternalData(Segments.Load(doc.SID), dblink, dwname, comment, text);
         m_values = new ValueData[21];
         for (int i = 0; i < type.Properties.Count; index++, i++)
           switch (type.Properties[i].Code)
