@@ -296,21 +296,21 @@ namespace Docman2.Data
         m_typeName = type.Name;
 
         string dwname = doc.DatawindowName;
-        string dblink = doc.Library;
+        string library = doc.Library;
         string text = null;
         string comment = null;
         if (dwname != null && dwname != string.Empty)
         {
           try
           {
-            ORCA.LoadEntry(ref dblink, dwname, out text, out comment);
+            ORCA.LoadEntry(ref library, dwname, out text, out comment);
           }
           catch (Exception e)
           {
-            DataHelper.LogDWError(log, dblink, dwname, e);
+            DataHelper.LogDWError(log, library, dwname, e);
           }
         }
-        m_tag = new ExternalData(Segments.Load(doc.SID), dblink, dwname, comment, text);
+        m_tag = new ExternalData(Segments.Load(doc.SID), library, dwname, comment, text);
         m_values = new ValueData[21];
         for (int i = 0; i < type.Properties.Count; index++, i++)
           switch (type.Properties[i].Code)
