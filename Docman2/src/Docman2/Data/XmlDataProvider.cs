@@ -400,12 +400,12 @@ internal class XmlDataProvider : DataProvider {
 		ConfigNode item							= null;
 		ConfigNode reference						= null;
 		ConfigNode type							= null;
-		ConfigNode simple1						= null;
-		ConfigNode simple2						= null;
+		ConfigNode simples						= null;
+		ConfigNode simplesTyped						= null;
 		ConfigValue value						= null;
 		DataNode require						= null;
-		bool caseA							= false;
-		bool caseB							= false;
+		bool hasSimples							= false;
+		bool hasSimplesTyped						= false;
 
 		try {
 			list							= new ArrayList();
@@ -424,15 +424,15 @@ internal class XmlDataProvider : DataProvider {
 							throw error;
 						}
 						type				= m_types.Nodes["TYPES : ALD_SQL"].Nodes[reference.Parent.Name];
-						// case A
+						// простые справочники
 						if(type.Name == "SIMPLES : ALD_SQL") {
-							caseA			= true;
-							simple1			= type;
+							hasSimples		= true;
+							simples			= type;
 						}
-						// case B
+						// простые справочники настроек проводок
 						else if(type.Name == "SIMPLES_BLOCK1 : ALD_CUSTOM") {
-							caseB			= true;
-							simple2			= type;
+							hasSimplesTyped		= true;
+							simplesTyped		= type;
 						}
 						// case else - document
 						else {
@@ -442,11 +442,11 @@ internal class XmlDataProvider : DataProvider {
 					}
 				}
 			}
-			if(caseA) {
-				LoadSimples(simple1, list);
+			if(hasSimples) {
+				LoadSimples(simples, list);
 			}
-			if(caseB) {
-				LoadSimples(simple2, list);
+			if(hasSimplesTyped) {
+				LoadSimples(simplesTyped, list);
 			}
 			return (DataNode[])list.ToArray(typeof(DataNode));
 		}
