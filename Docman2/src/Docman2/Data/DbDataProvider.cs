@@ -586,7 +586,7 @@ namespace Docman2.Data
 			if(doc.Tag == null)
 				return;
 			
-			data = (DataNode.ExternalData)doc.Tag;
+			data = doc.Tag;
 			
 			// The target id for the action text is looked up through m_sid2sid, so AppendInternal
 			// must have registered this record before this point.
@@ -614,7 +614,7 @@ namespace Docman2.Data
 			IDbCommand cmdSql = null;
 			IDbCommand cmdSqlItem = null;
 			IDataParameter param = null;
-			string queryText = string.Empty;
+			string paramName = string.Empty;
 			ValueData valData = null;
 			AladdinException error = null;
 			
@@ -653,9 +653,9 @@ namespace Docman2.Data
 				for (int i = 0; i < record.Values.Length; i++)
 				{
 					valData = record.Values[i];
-					queryText = valData.Table + "_" + record.Values[i].Field;
+					paramName = valData.Table + "_" + record.Values[i].Field;
 
-					param = (IDataParameter)cmdSql.Parameters[queryText];
+					param = (IDataParameter)cmdSql.Parameters[paramName];
 
 					// A reference value holds a source id and must be mapped to its target id. The
 					// referenced document must already be mapped, either as written, found, or a
@@ -851,7 +851,7 @@ namespace Docman2.Data
 		
 		private string FindDocument(DataNode record)
 		{
-			DocumentType selQuery = null;
+			DocumentType documentType = null;
 			string []codes = null;
 			IDbCommand cmd = null;
 			string id = string.Empty;
@@ -860,10 +860,10 @@ namespace Docman2.Data
 			
 			try
 			{
-				selQuery = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", record.Type));
-				isItem = IsItem(selQuery.Code + " : " + selQuery.Product.Code);
+				documentType = Kernel.Document.LoadType(Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", record.Type));
+				isItem = IsItem(documentType.Code + " : " + documentType.Product.Code);
 				
-				using(cmd = cmd = QueryBuilder.BuildExistsQuery(selQuery, isItem))
+				using(cmd = QueryBuilder.BuildExistsQuery(documentType, isItem))
 				{
 	                // A composite code such as "A : B" is split on ':' and each trimmed part is
 	                // bound in order. The exists query must expect the same number of parameters.
@@ -1246,7 +1246,7 @@ namespace Docman2.Data
                     {
                         case 0:	// сложное свойство
                         case 2:	// простое ссылочное
-                        case 4:	// сложное ссылочное
+                        case ClassID.Link:	// сложное ссылочное
                             // Each simples relation is loaded only once per record, because the
                             // loader already returns the whole list.
                             if ("SIMPLES".Equals(rel.Target.Code))
@@ -1471,7 +1471,7 @@ namespace Docman2.Data
 		/// <summary> Записывает отдельный документ с его зависимостями в БД. </summary>
 		public override void Append(DataNode record, DataNode[] required)
 		{
-			string queryType = string.Empty;
+			string typeId = string.Empty;
 			string foundId = string.Empty;
 			string newId = string.Empty;
 			bool exists = false;
@@ -1521,8 +1521,8 @@ namespace Docman2.Data
 					// Проверяет документы остальных обычных типов
 					if (!m_sid2sid.Contains(required[i].Id))
 					{
-						queryType = Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", required[i].Type);
-						if (queryType == null)
+						typeId = Kernel.Document.FindSystemDocument("TYPES : ALD_SQL", required[i].Type);
+						if (typeId == null)
 						{
 							AladdinException error = new AladdinException("Не найден тип требуемого документа.");
 							error.AddParameter("Документ", required[i]);
@@ -1584,30 +1584,30 @@ namespace Docman2.Data
 		/// <summary>Загружает скрипты, выполняемые до и после записи документов.</summary>
 		private void InitEventScripts()
 		{
-            ConfigNode m_befList = AppConfig.GetNode("DOCMAN\\SCRIPT\\BEFORE");   // скрипты до обновления документа
-            ConfigNode m_aftList = AppConfig.GetNode("DOCMAN\\SCRIPT\\AFTER");    // скрипты после обновления документа
+            ConfigNode beforeList = AppConfig.GetNode("DOCMAN\\SCRIPT\\BEFORE");  // скрипты до обновления документа
+            ConfigNode afterList = AppConfig.GetNode("DOCMAN\\SCRIPT\\AFTER");    // скрипты после обновления документа
 
             string script=String.Empty;
 
             m_beforeScript.Clear();
-            for (int i = 0; i < m_befList.Nodes.Count; i++)
+            for (int i = 0; i < beforeList.Nodes.Count; i++)
             {
                 // Scripts are keyed by configuration node name, which must equal the record type
                 // text, for example "PROPS : ALD_SQL". A file that returns null is skipped.
-                script = Foo.ReadFile((m_befList.Nodes[i] as ConfigValue).GetString());
+                script = Foo.ReadFile((beforeList.Nodes[i] as ConfigValue).GetString());
                 if (script != null)
                 {
-                    m_beforeScript.Add(m_befList.Nodes[i].Name, script);
+                    m_beforeScript.Add(beforeList.Nodes[i].Name, script);
                 }
             }
 
             m_afterScript.Clear();
-            for (int i = 0; i < m_aftList.Nodes.Count; i++)
+            for (int i = 0; i < afterList.Nodes.Count; i++)
             {
-                script = Foo.ReadFile((m_aftList.Nodes[i] as ConfigValue).GetString());
+                script = Foo.ReadFile((afterList.Nodes[i] as ConfigValue).GetString());
                 if (script != null)
                 {
-                    m_afterScript.Add(m_aftList.Nodes[i].Name, script);
+                    m_afterScript.Add(afterList.Nodes[i].Name, script);
                 }
             }
             
