@@ -170,7 +170,7 @@ namespace Aladdin.Kernel.Reflection
 		{
 			// The system type that describes actions is found by its type and document codes;
 			// TypeOf and DocState depend on it.
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTIONS : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTIONS : ALD_SQL");
 
 			// A null id means no reference: the lookup is skipped, the field stays null and
 			// Related leaves it out.
@@ -183,7 +183,7 @@ namespace Aladdin.Kernel.Reflection
 			// The method text is loaded by the action SID.
 			m_methodText = Segments.Load(_sid);
 
-			m_typeof = Document.LoadType(sql);
+			m_typeof = Document.LoadType(sDoc);
 		}
 
 		private void Initialize(DocumentType type, Tuple data)

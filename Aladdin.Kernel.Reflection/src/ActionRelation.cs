@@ -58,13 +58,13 @@ namespace Aladdin.Kernel.Reflection
 		private void DefferedInitialize()
 		{
 			// The system type describing action relations; TypeOf and DocState depend on it.
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTION2RELATION : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTION2RELATION : ALD_SQL");
 			
 			// The relation id is read in Initialize; an unknown id is handled by the Relations
 			// indexer.
 			_relation = _action.Type.Relations[_relationId];
 			
-			m_typeof = Document.LoadType(sql);
+			m_typeof = Document.LoadType(sDoc);
 		}
 
 		private void Initialize(Action action, Tuple data)

@@ -54,11 +54,11 @@ namespace Aladdin.Kernel.Reflection
 		private void DefferedInitialize()
 		{
 			// The system type describing relation properties; TypeOf and DocState depend on it.
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTION2RELATION2PROPS : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTION2RELATION2PROPS : ALD_SQL");
 			
 			m_property	 = m_actionRelation.Relation.Target.Properties[m_propertyId];
 
-			m_typeof	 = Document.LoadType(sql);
+			m_typeof	 = Document.LoadType(sDoc);
 		}
 
 		private void Initialize(ActionRelation actionRelation, Tuple data)

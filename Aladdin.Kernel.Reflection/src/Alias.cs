@@ -71,9 +71,9 @@ namespace Aladdin.Kernel.Reflection
 		/// </summary>
 		private void DefferedInitialize()
 		{
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "ALIASES : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "ALIASES : ALD_SQL");
 
-			m_typeof = Document.LoadType(sql);
+			m_typeof = Document.LoadType(sDoc);
 		}
 
 		private void Initialize(DocumentType type, Tuple data)

@@ -74,9 +74,9 @@ namespace Aladdin.Kernel.Reflection
 		/// </summary>
 		private void DefferedInitialize()
 		{
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "CALCPROP : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "CALCPROP : ALD_SQL");
 
-			m_typeof = Document.LoadType(sql);
+			m_typeof = Document.LoadType(sDoc);
 		}
 		
 		private void Initialize(Action action, Tuple data)
