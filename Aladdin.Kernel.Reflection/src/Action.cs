@@ -190,7 +190,7 @@ namespace Aladdin.Kernel.Reflection
 		{
 			// One counter is passed by reference to every collection in turn, so keep the order of
 			// the collection constructors below unchanged.
-			int r = 0;
+			int index = 0;
 
 			_sid                   = data.SID;
 			_code                  = data.GetString(7);
@@ -227,10 +227,10 @@ namespace Aladdin.Kernel.Reflection
 
 			// The child collections receive this action, whose Type is already set, so their own
 			// deferred steps can resolve through it.
-			_actionRelations       = new ActionRelationCollection	(this, data, ref r);
-			_binds                 = new BindCollection				(this, data, ref r);
-			_calculatedProperties  = new CalculatedPropertyCollection	(this, data, ref r);
-			_filterArguments       = new FilterArgumentCollection	(this, data, ref r);
+			_actionRelations       = new ActionRelationCollection	(this, data, ref index);
+			_binds                 = new BindCollection				(this, data, ref index);
+			_calculatedProperties  = new CalculatedPropertyCollection	(this, data, ref index);
+			_filterArguments       = new FilterArgumentCollection	(this, data, ref index);
 
 			_version               = new VersionInfo(data);
 		}

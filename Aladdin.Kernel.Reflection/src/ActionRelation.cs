@@ -70,7 +70,7 @@ namespace Aladdin.Kernel.Reflection
 		private void Initialize(Action action, Tuple data)
 		{
 			// The property collection starts reading at position 0.
-			int r = 0;
+			int index = 0;
 
 			_sid            = data.SID;
 			_action         = action;
@@ -82,7 +82,7 @@ namespace Aladdin.Kernel.Reflection
 			// requests run in queue order Relation is set when theirs run.
 			Document.DefferRequest(new DefferedRequestDelegate(DefferedInitialize));
 
-			m_actionRelationProperties = new ActionRelationPropertyCollection(this, data, ref r);
+			m_actionRelationProperties = new ActionRelationPropertyCollection(this, data, ref index);
 			_version               = new VersionInfo(data);
 		}
 		
