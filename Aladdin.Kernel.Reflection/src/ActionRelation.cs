@@ -130,11 +130,11 @@ namespace Aladdin.Kernel.Reflection
 			{
 				// A fresh array is built on every call, so callers cannot change the inner
 				// collection through it.
-				var voids = new IDocumentInfo[m_actionRelationProperties.Count];
+				IDocumentInfo[] items = new IDocumentInfo[m_actionRelationProperties.Count];
 
-				m_actionRelationProperties.CopyTo(voids);
+				m_actionRelationProperties.CopyTo(items);
 
-				return voids;
+				return items;
 			}
 		}
 		/// <summary>
