@@ -402,10 +402,10 @@ namespace Aladdin.Kernel.Reflection
         /// </summary>
         public void Dispose()
         {
-            foreach (CalculatedProperty _calcProp in InnerList)
+            foreach (CalculatedProperty calcProp in InnerList)
             {
-                if (_calcProp != null)
-                    _calcProp.Dispose();
+                if (calcProp != null)
+                    calcProp.Dispose();
             }
             if (_sid2item != null) _sid2item.Clear();
             InnerList.Clear();
