@@ -1105,10 +1105,10 @@ namespace Aladdin.Kernel.Reflection
         /// </summary>
         public void Dispose()
         {
-            foreach (StateAction state in InnerList)
+            foreach (StateAction access in InnerList)
             {
-                if (state != null)
-                    state.Dispose();
+                if (access != null)
+                    access.Dispose();
             }
             // The SID map is not cleared here.
             if (_action2items != null) _action2items.Clear();
