@@ -1077,10 +1077,10 @@ namespace Aladdin.Kernel.Reflection
         public bool IsAvailable(State state, Action action)
         {
             StateAction access = null;
-            ArrayList states = null;
+            ArrayList indicies = null;
 
-            states = (ArrayList)_state2items[state];
-            foreach (BoxedInt num in states)
+            indicies = (ArrayList)_state2items[state];
+            foreach (BoxedInt num in indicies)
             {
                 access = this[num.Value];
                 if (access.Action.SID == action.SID)
