@@ -870,9 +870,9 @@ where p.id=pa.pat_id and ap.id=p.product_id
         private static Tuple RestoreHierarchy(IDataReader reader)
         {
             Tuple       parent=null;
-            Tuple       child=null;
+            Tuple       lastParent=null;
             Hashtable   SidHash=null;
-            string      s=String.Empty;
+            string      parentSid=String.Empty;
             
             try
             {
@@ -882,18 +882,18 @@ where p.id=pa.pat_id and ap.id=p.product_id
                 parent=new Tuple(reader);                    
                 SidHash.Add(parent.SID,parent);
                 
-                child=parent;
+                lastParent=parent;
                 
                 while(reader.NextResult())
                 {
                     while(reader.Read())
                     {
-                        s=reader[1].ToString();
+                        parentSid=reader[1].ToString();
                         // Rows that share a parent with the previous row reuse the same parent
                         // object without a hash lookup.
-                        if(s!=child.SID) 
-                            child=(Tuple)SidHash[s];
-                        SidHash.Add(reader[0],new Tuple(reader,child));
+                        if(parentSid!=lastParent.SID) 
+                            lastParent=(Tuple)SidHash[parentSid];
+                        SidHash.Add(reader[0],new Tuple(reader,lastParent));
                     }
                 }
 
