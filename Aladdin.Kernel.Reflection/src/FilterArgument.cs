@@ -169,8 +169,8 @@ namespace Aladdin.Kernel.Reflection
 
 		public IDocumentInfo Parent
 		{
-			// The owning method is the parent; the cast assumes Action implements IDocumentInfo.
-			get { return (IDocumentInfo)_action; }
+			// Родитель - метод, которому принадлежит аргумент.
+			get { return _action; }
 		}
 
 		public IDocumentInfo[] Children

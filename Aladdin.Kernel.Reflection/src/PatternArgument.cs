@@ -148,8 +148,8 @@ namespace Aladdin.Kernel.Reflection
 
 		public IDocumentInfo Parent
 		{
-			// The owning pattern is the parent; the cast assumes Pattern implements IDocumentInfo.
-			get { return (IDocumentInfo)_pattern; }
+			// Родитель - шаблон, которому принадлежит аргумент.
+			get { return _pattern; }
 		}
 
 		public IDocumentInfo[] Children
