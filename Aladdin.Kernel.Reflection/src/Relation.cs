@@ -77,7 +77,7 @@ namespace Aladdin.Kernel.Reflection
 					case 0:
 					case 1:
 					case 2:
-					case 4:
+					case Reflection.ClassID.Link:
 					case 5:
 						return (_propertyId != null) ? _source.Properties[_propertyId] : null;
 					default:
