@@ -170,7 +170,7 @@ namespace Aladdin.Kernel.Reflection
 		{
 			// The system type that describes actions is found by its type and document codes;
 			// TypeOf and DocState depend on it.
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTIONS : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTIONS : ALD_SQL");
 
 			// A null id means no reference: the lookup is skipped, the field stays null and
 			// Related leaves it out.
@@ -183,14 +183,14 @@ namespace Aladdin.Kernel.Reflection
 			// The method text is loaded by the action SID.
 			m_methodText = Segments.Load(_sid);
 
-			m_typeof = Document.LoadType(sql);
+			m_typeof = Document.LoadType(sDoc);
 		}
 
 		private void Initialize(DocumentType type, Tuple data)
 		{
 			// One counter is passed by reference to every collection in turn, so keep the order of
 			// the collection constructors below unchanged.
-			int r = 0;
+			int index = 0;
 
 			_sid                   = data.SID;
 			_code                  = data.GetString(7);
@@ -227,10 +227,10 @@ namespace Aladdin.Kernel.Reflection
 
 			// The child collections receive this action, whose Type is already set, so their own
 			// deferred steps can resolve through it.
-			_actionRelations       = new ActionRelationCollection	(this, data, ref r);
-			_binds                 = new BindCollection				(this, data, ref r);
-			_calculatedProperties  = new CalculatedPropertyCollection	(this, data, ref r);
-			_filterArguments       = new FilterArgumentCollection	(this, data, ref r);
+			_actionRelations       = new ActionRelationCollection	(this, data, ref index);
+			_binds                 = new BindCollection				(this, data, ref index);
+			_calculatedProperties  = new CalculatedPropertyCollection	(this, data, ref index);
+			_filterArguments       = new FilterArgumentCollection	(this, data, ref index);
 
 			_version               = new VersionInfo(data);
 		}

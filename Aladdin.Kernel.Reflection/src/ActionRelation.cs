@@ -58,19 +58,19 @@ namespace Aladdin.Kernel.Reflection
 		private void DefferedInitialize()
 		{
 			// The system type describing action relations; TypeOf and DocState depend on it.
-			var sql = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTION2RELATION : ALD_SQL");
+			string sDoc = Document.FindSystemDocument("TYPES : ALD_SQL", "ACTION2RELATION : ALD_SQL");
 			
 			// The relation id is read in Initialize; an unknown id is handled by the Relations
 			// indexer.
 			_relation = _action.Type.Relations[_relationId];
 			
-			m_typeof = Document.LoadType(sql);
+			m_typeof = Document.LoadType(sDoc);
 		}
 
 		private void Initialize(Action action, Tuple data)
 		{
 			// The property collection starts reading at position 0.
-			int r = 0;
+			int index = 0;
 
 			_sid            = data.SID;
 			_action         = action;
@@ -82,7 +82,7 @@ namespace Aladdin.Kernel.Reflection
 			// requests run in queue order Relation is set when theirs run.
 			Document.DefferRequest(new DefferedRequestDelegate(DefferedInitialize));
 
-			m_actionRelationProperties = new ActionRelationPropertyCollection(this, data, ref r);
+			m_actionRelationProperties = new ActionRelationPropertyCollection(this, data, ref index);
 			_version               = new VersionInfo(data);
 		}
 		
@@ -130,11 +130,11 @@ namespace Aladdin.Kernel.Reflection
 			{
 				// A fresh array is built on every call, so callers cannot change the inner
 				// collection through it.
-				var voids = new IDocumentInfo[m_actionRelationProperties.Count];
+				IDocumentInfo[] items = new IDocumentInfo[m_actionRelationProperties.Count];
 
-				m_actionRelationProperties.CopyTo(voids);
+				m_actionRelationProperties.CopyTo(items);
 
-				return voids;
+				return items;
 			}
 		}
 		/// <summary>

@@ -402,10 +402,10 @@ namespace Aladdin.Kernel.Reflection
         /// </summary>
         public void Dispose()
         {
-            foreach (CalculatedProperty _calcProp in InnerList)
+            foreach (CalculatedProperty calcProp in InnerList)
             {
-                if (_calcProp != null)
-                    _calcProp.Dispose();
+                if (calcProp != null)
+                    calcProp.Dispose();
             }
             if (_sid2item != null) _sid2item.Clear();
             InnerList.Clear();
@@ -1077,10 +1077,10 @@ namespace Aladdin.Kernel.Reflection
         public bool IsAvailable(State state, Action action)
         {
             StateAction access = null;
-            ArrayList states = null;
+            ArrayList indicies = null;
 
-            states = (ArrayList)_state2items[state];
-            foreach (BoxedInt num in states)
+            indicies = (ArrayList)_state2items[state];
+            foreach (BoxedInt num in indicies)
             {
                 access = this[num.Value];
                 if (access.Action.SID == action.SID)
@@ -1105,10 +1105,10 @@ namespace Aladdin.Kernel.Reflection
         /// </summary>
         public void Dispose()
         {
-            foreach (StateAction state in InnerList)
+            foreach (StateAction access in InnerList)
             {
-                if (state != null)
-                    state.Dispose();
+                if (access != null)
+                    access.Dispose();
             }
             // The SID map is not cleared here.
             if (_action2items != null) _action2items.Clear();
