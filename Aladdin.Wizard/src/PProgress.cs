@@ -36,9 +36,6 @@ public class PProgress : UserControl, IPageLogic
     private bool m_isCompleted;                         // признак выполнения действия
     private bool m_isTerminated;                        // признак прерывания действия
     private DateTime m_startTime;                       // время начала работы
-    /// <summary>
-    /// Not read anywhere in the code shown.
-    /// </summary>
     private string[] m_updateArgs = new string[1];      // аргументы передачи для обновления интерфейса в потоке
     private System.Windows.Forms.ImageList ilTaskStatus;
     private TextBox tbInfo;
