@@ -233,11 +233,11 @@ namespace Aladdin.Wizard
 			}
 			catch(Exception x)
 			{
-				AladdinException xx = new AladdinException(
+				AladdinException exception = new AladdinException(
 					"Строка состояния задачи не обновлена.", x
 				);
-				xx.AddParameter("Индекс", index);
-				throw xx;
+				exception.AddParameter("Индекс", index);
+				throw exception;
 			}
 		}
 
