@@ -324,12 +324,12 @@ namespace Aladdin.Wizard
 			
 			try
 			{
-				foreach(TaskListItem i in Controls)
+				foreach(TaskListItem item in Controls)
 				{
-					i.Width  = width;
-					i.Top    = current;
-					i.Left   = 0;
-					i.Height = m_itemHeight;
+					item.Width  = width;
+					item.Top    = current;
+					item.Left   = 0;
+					item.Height = m_itemHeight;
 					current += m_itemHeight;
 				}
 				
