@@ -233,11 +233,11 @@ namespace Aladdin.Wizard
 			}
 			catch(Exception x)
 			{
-				AladdinException xx = new AladdinException(
+				AladdinException exception = new AladdinException(
 					"Строка состояния задачи не обновлена.", x
 				);
-				xx.AddParameter("Индекс", index);
-				throw xx;
+				exception.AddParameter("Индекс", index);
+				throw exception;
 			}
 		}
 
@@ -324,12 +324,12 @@ namespace Aladdin.Wizard
 			
 			try
 			{
-				foreach(TaskListItem i in Controls)
+				foreach(TaskListItem item in Controls)
 				{
-					i.Width  = width;
-					i.Top    = current;
-					i.Left   = 0;
-					i.Height = m_itemHeight;
+					item.Width  = width;
+					item.Top    = current;
+					item.Left   = 0;
+					item.Height = m_itemHeight;
 					current += m_itemHeight;
 				}
 				
